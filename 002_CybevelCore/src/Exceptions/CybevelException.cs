@@ -60,3 +60,14 @@ internal class HyperlinkTargetNotFoundException : ArgumentException
     {
     }
 }
+
+/// <summary>
+/// Raised when a resource cannot be found.
+/// </summary>
+public class ResourceNotFoundException : Exception
+{
+    public ResourceNotFoundException(string message)
+        : base(message)
+    {
+    }
+}

@@ -10,7 +10,7 @@ namespace Cybevel.Core.Localization;
 /// Loads the gettext catalog for one domain whenever the culture changes and passes it on to its
 /// observers.
 /// </summary>
-public class CatalogProvider : ICatalogProvider
+public class CatalogProvider : ICatalogProvider, IObserver<CultureInfo>
 {
     private readonly ObservableDelegate<ICatalog> observableDelegate;
     private readonly string domain;

@@ -7,4 +7,18 @@ namespace Cybevel.Core.Logging
     {
         Debug, Info, Warning, Error
     }
+
+    /// <summary>
+    /// Text forms of <see cref="ELogLevel"/>.
+    /// </summary>
+    public static class ELogLevelExtensions
+    {
+        /// <summary>
+        /// Gets the upper-case name of the level, as a log line shows it.
+        /// </summary>
+        public static string ToDisplayString(this ELogLevel level)
+        {
+            return level.ToString().ToUpperInvariant();
+        }
+    }
 }

@@ -12,7 +12,7 @@ namespace Cybevel.Core.Navigation
     /// <summary>
     /// ナビゲーションサービスの具象クラス。
     /// </summary>
-    public class NavigationService : INavigationService
+    public class NavigationService
     {
         /// <summary>
         /// ビューモデルの型から対応するビューのインスタンスを検索するためのマップ
@@ -183,7 +183,7 @@ namespace Cybevel.Core.Navigation
                 {
                     // On entry the outer page is signalled before its nested presenter's page, so
                     // outer view models are prepared first.
-                    viewModel.HandleNavigatingTo(isForwardNavigation);
+                    _ = viewModel.HandleNavigatingToAsync(isForwardNavigation);
 
                     if (!(navigationPage is null))
                     { 
@@ -202,7 +202,7 @@ namespace Cybevel.Core.Navigation
                 {
                     // On leaving, the nested page is signalled first and the outer page last, the
                     // reverse of the entry order.
-                    viewModel.HandleNavigatingFrom(isForwardNavigation);
+                    _ = viewModel.HandleNavigatingFromAsync(isForwardNavigation);
 
                     if (!(navigationPage is null))
                     { navigationPage.HandleNavigatingFrom(); }

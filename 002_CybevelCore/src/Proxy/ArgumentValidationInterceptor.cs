@@ -97,18 +97,19 @@ namespace Cybevel.Core.Proxy
         {
             // The loop runs over the recorded arguments only. Actual arguments beyond the recorded
             // count are not compared.
+            int[] argumentIndexes = CallRecordFactory.GetRecordedArgumentIndexes(invocation);
             for (int i = 0; i < callArgumentsRecord.Arguments.Length; i++)
             {
                 var recordedArgument = JsonSerializer.Serialize(callArgumentsRecord.Arguments[i], jsonSerializerOptions);
-                var actualArgument = JsonSerializer.Serialize(invocation.Arguments[i], jsonSerializerOptions);
+                var actualArgument = JsonSerializer.Serialize(invocation.Arguments[argumentIndexes[i]], jsonSerializerOptions);
 
                 if (recordedArgument != actualArgument)
                 {
                     throw new ArgumentMismatchException(
                         message: $"The argument at index {i} for method {invocation.Method.Name} does not match the recorded argument.",
                         methodName: invocation.Method.Name,
-                        expectedArgument: callArgumentsRecord.Arguments[i],
-                        actualArgument: invocation.Arguments[i]);
+                        recordedArgument: callArgumentsRecord.Arguments[i],
+                        actualArgument: invocation.Arguments[argumentIndexes[i]]);
                 }
             }
         }

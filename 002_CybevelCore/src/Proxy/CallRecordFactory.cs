@@ -40,6 +40,27 @@ namespace Cybevel.Core.Proxy
         }
 
         /// <summary>
+        /// The index in invocation.Arguments of each recorded argument, which leaves out the
+        /// CancellationToken parameters as GetArguments does.
+        /// </summary>
+        internal static int[] GetRecordedArgumentIndexes(IInvocation invocation)
+        {
+            var indexes = new List<int>();
+
+            ParameterInfo[] parameters = invocation.Method.GetParameters();
+
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                if (parameters[i].ParameterType != typeof(CancellationToken))
+                {
+                    indexes.Add(i);
+                }
+            }
+
+            return indexes.ToArray();
+        }
+
+        /// <summary>
         /// CancellationToken parameters are left out, so the result can be shorter than
         /// invocation.Arguments. Example: (string name, CancellationToken token, int n) gives
         /// [name, n].

@@ -163,11 +163,12 @@ namespace Cybevel.Core.Proxy
         private void LoadCallRecordArgumentsIntoInvocation(IInvocation invocation, CallRecord callRecord)
         {
             // A null entry marks a parameter that was not out, so that argument is left untouched.
+            int[] argumentIndexes = CallRecordFactory.GetRecordedArgumentIndexes(invocation);
             for (int i = 0; i < callRecord.ArgumentValues.Length; i++)
             {
                 if (callRecord.ArgumentValues[i] != null)
                 {
-                    invocation.SetArgumentValue(i, callRecord.ArgumentValues[i]);
+                    invocation.SetArgumentValue(argumentIndexes[i], callRecord.ArgumentValues[i]);
                 }
             }
         }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
@@ -22,7 +23,7 @@ namespace Cybevel.Core.Security
         public async Task ChangeCredentialAsync(NetworkCredential newCredential)
         {
             var passwordPtr = Marshal.SecureStringToBSTR(newCredential.SecurePassword);
-            int passwordLength = Marshal.ReadByte(passwordPtr, -4);
+            int passwordLength = Marshal.ReadInt32(passwordPtr, -4);
             // Layout is [int password byte count][password bytes][int user name byte count][UTF-16
             // user name]; for example, user "ab" contributes 4 + 4 bytes.
             var byteResult = new byte[newCredential.UserName.Length * sizeof(char) + sizeof(int) + passwordLength + sizeof(int)];

@@ -26,7 +26,7 @@ namespace Cybevel.Core.Threading
         /// The returned task completes when the asynchronous provided action completes.
         /// </summary>
         /// <param name="action">The action to execute.</param>
-        public Task RunAsync<T>(Func<Task> action);
+        public Task RunAsync(Func<Task> action);
 
         /// <summary>
         /// Run an asynchronous action on the current context.

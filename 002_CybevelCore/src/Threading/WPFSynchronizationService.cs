@@ -25,7 +25,7 @@ namespace Cybevel.Core.Threading
             return synchronizationTaskFactory.StartNew(action);
         }
 
-        public Task RunAsync<T>(Func<Task> action)
+        public Task RunAsync(Func<Task> action)
         {
             // Unwrap makes the returned task finish when the inner async work finishes, not when
             // it is merely started.

@@ -9,6 +9,10 @@ namespace Cybevel.Core.Utility
         /// Application is the default value, 0, so an unset scope targets the application.
         /// </summary>
         Application,
-        User
+        User,
+        /// <summary>
+        /// Shared by every user of the machine.
+        /// </summary>
+        Machine
     }
 }

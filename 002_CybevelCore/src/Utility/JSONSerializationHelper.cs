@@ -2,6 +2,7 @@ using Cybevel.Core.Attributes;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using JsonRequiredAttribute = Cybevel.Core.Attributes.JsonRequiredAttribute;
 
 namespace Cybevel.Core.Utility
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Data;
 using System.Windows;
-using ModernWpf;
 
 namespace Cybevel.Core.ModernWpf.Converters;
 
