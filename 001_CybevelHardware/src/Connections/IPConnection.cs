@@ -20,7 +20,7 @@ namespace Cybevel.Hardware.Connections;
 /// text.
 /// </summary>
 [GenerateSyncMethods]
-internal class IPConnection: IConnection
+internal partial class IPConnection: IConnection
 {
     public IPConnection(IPAddress ipAddress, int port, char endOfMessageCharacter,  ICatalogProvider catalogProvider)
     {

@@ -34,7 +34,7 @@ namespace Cybevel.Hardware.Services
     /// Finds connected instruments and creates a device object for each one found.
     /// </summary>
     [GenerateSyncMethods]
-    public interface IHardwareDetectionService
+    public partial interface IHardwareDetectionService
     {
         /// <summary>
         /// Depends on the outcome of CheckForVISA; false means USB devices are skipped.
@@ -83,14 +83,14 @@ namespace Cybevel.Hardware.Services
         /// </summary>
         /// <param name="ipAddress"></param>
         /// <returns>The IP device found at the given IP address or null.</returns>
-        Task<(bool, IDevice)> TryDetectIPDeviceAsync(IPAddress ipAddress);
+        Task<(bool DeviceDetected, IDevice? DetectedDevice)> TryDetectIPDeviceAsync(IPAddress ipAddress);
 
         /// <summary>
         /// Checks if an IP device is available and instantiates an object for it.
         /// </summary>
         /// <param name="ipAddress"></param>
         /// <returns>The IP device at the given IP address or null.</returns>
-        Task<(bool, T)> TryDetectIPDeviceAsync<T>(IPAddress ipAddress) 
+        Task<(bool DeviceDetected, T? DetectedDevice)> TryDetectIPDeviceAsync<T>(IPAddress ipAddress) 
             where T : class, IDevice;
     }
 }

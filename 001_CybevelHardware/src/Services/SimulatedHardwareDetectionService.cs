@@ -163,7 +163,7 @@ namespace Cybevel.Hardware.Services
         }
 
         [GenerateSyncMethod]
-        public async Task<(bool DetectionSucceeded, IDevice? Device)> TryDetectIPDeviceAsync(IPAddress ipAddress)
+        public async Task<(bool DeviceDetected, IDevice? DetectedDevice)> TryDetectIPDeviceAsync(IPAddress ipAddress)
         {
             if (DetectRealHardware)
             {
@@ -178,7 +178,7 @@ namespace Cybevel.Hardware.Services
         }
 
         [GenerateSyncMethod]
-        public async Task<(bool DetectionSucceeded, T? Device)> TryDetectIPDeviceAsync<T>(IPAddress ipAddress) where T : class, IDevice
+        public async Task<(bool DeviceDetected, T? DetectedDevice)> TryDetectIPDeviceAsync<T>(IPAddress ipAddress) where T : class, IDevice
         {
             if (DetectRealHardware)
             {
@@ -288,7 +288,7 @@ namespace Cybevel.Hardware.Services
         /// Blocking version of TryDetectIPDeviceAsync; gives (false, null) when real detection is
         /// off.
         /// </summary>
-        public (bool DetectionSucceeded, IDevice? Device) TryDetectIPDevice(IPAddress ipAddress)
+        public (bool DeviceDetected, IDevice? DetectedDevice) TryDetectIPDevice(IPAddress ipAddress)
         {
             if (DetectRealHardware)
             {
@@ -300,7 +300,7 @@ namespace Cybevel.Hardware.Services
             }
         }
 
-        public (bool DetectionSucceeded, T? Device) TryDetectIPDevice<T>(IPAddress ipAddress) where T : class, IDevice
+        public (bool DeviceDetected, T? DetectedDevice) TryDetectIPDevice<T>(IPAddress ipAddress) where T : class, IDevice
         {
             if (DetectRealHardware)
             {

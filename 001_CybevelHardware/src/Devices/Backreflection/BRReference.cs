@@ -2,7 +2,6 @@ using Cybevel.Core.Localization;
 using Cybevel.Hardware.Connections;
 using Cybevel.Hardware.Devices.General;
 using Cybevel.Hardware.Devices.Modular;
-using Cybevel.Hardware.Devices.Modular.DevicePolicies;
 using Cybevel.Hardware.Devices.Modular.Modules;
 using Cybevel.Hardware.Exceptions;
 using System.Collections.Generic;

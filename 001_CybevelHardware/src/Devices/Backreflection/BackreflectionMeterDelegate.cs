@@ -112,9 +112,9 @@ namespace Cybevel.Hardware.Devices.Backreflection
             this.deviceExceptionDelegate.ThrowExceptionIfUninitialized();
             // Execute 'DARK:BR' command as 'DARK:BR;*OPC' to ensure it's completed.
             var response = await this.connection.QueryOrThrowDeviceTimeoutExceptionAsync(
-                                    parentDevice: this.parentDevice,
-                                    command: $"DARK:BR;*OPC?{Environment.NewLine}",
-                                    message: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out darking BR detector.", this.parentDevice.Name),
+                                    device: this.parentDevice,
+                                    message: $"DARK:BR;*OPC?{Environment.NewLine}",
+                                    timeoutMessage: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out darking BR detector.", this.parentDevice.Name),
                                     cancellationToken: cancellationToken);
             // The query ends in *OPC?, so the device answers only once darking is done, and the
             // reply is expected to be exactly the integer 1.
@@ -140,9 +140,9 @@ namespace Cybevel.Hardware.Devices.Backreflection
             // does not list.
             this.deviceExceptionDelegate.ThrowExceptionIfUnsupportedWavelength(wavelength);
             var response = await this.connection.QueryOrThrowDeviceTimeoutExceptionAsync(
-                                    parentDevice: this.parentDevice,
-                                    command: $"REF:BR? {wavelength}{Environment.NewLine}",
-                                    message: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out retrieving BR reference.", this.parentDevice.Name),
+                                    device: this.parentDevice,
+                                    message: $"REF:BR? {wavelength}{Environment.NewLine}",
+                                    timeoutMessage: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out retrieving BR reference.", this.parentDevice.Name),
                                     cancellationToken: cancellationToken);
             // Parsed with the invariant culture so a decimal point is read the same way whatever
             // the thread culture is.
@@ -187,9 +187,9 @@ namespace Cybevel.Hardware.Devices.Backreflection
             this.deviceExceptionDelegate.ThrowExceptionIfUninitialized();
             this.deviceExceptionDelegate.ThrowExceptionIfUnsupportedWavelength(wavelength);
             var response = await this.connection.QueryOrThrowDeviceTimeoutExceptionAsync(
-                                    parentDevice: this.parentDevice,
-                                    command: $"READ:BR? {wavelength}{Environment.NewLine}",
-                                    message: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out reading BR.", this.parentDevice.Name),
+                                    device: this.parentDevice,
+                                    message: $"READ:BR? {wavelength}{Environment.NewLine}",
+                                    timeoutMessage: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out reading BR.", this.parentDevice.Name),
                                     cancellationToken: cancellationToken);
             // Any parse failure is thrown again as one exception naming the parent device and
             // carrying the raw reply.
@@ -226,9 +226,9 @@ namespace Cybevel.Hardware.Devices.Backreflection
             // Sets the zero reference, waits on *OPC, then reads the reference back in the same
             // exchange, so the returned value is what the device stored.
             var response = await this.connection.QueryOrThrowDeviceTimeoutExceptionAsync(
-                                    parentDevice: this.parentDevice,
-                                    command: $"REF:BR {wavelength};*OPC;REF:BR? {wavelength}{Environment.NewLine}",
-                                    message: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out referencing BR zero.", this.parentDevice.Name),
+                                    device: this.parentDevice,
+                                    message: $"REF:BR {wavelength};*OPC;REF:BR? {wavelength}{Environment.NewLine}",
+                                    timeoutMessage: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out referencing BR zero.", this.parentDevice.Name),
                                     cancellationToken: cancellationToken);
             // Only the read-back value is checked; the reply holds no separate result for the
             // REF:BR set itself.
@@ -274,9 +274,9 @@ namespace Cybevel.Hardware.Devices.Backreflection
             // The reference goes out fixed to two decimals with a point, e.g. 12.345 becomes
             // "12.35" and 5 becomes "5.00".
             var response = await this.connection.QueryOrThrowDeviceTimeoutExceptionAsync(
-                                    parentDevice: this.parentDevice,
-                                    command: $"REF:BR {wavelength},{reference.ToString("F2", CultureInfo.InvariantCulture)};*OPC;REF:BR? {wavelength}{Environment.NewLine}",
-                                    message: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out setting BR reference.", this.parentDevice.Name),
+                                    device: this.parentDevice,
+                                    message: $"REF:BR {wavelength},{reference.ToString("F2", CultureInfo.InvariantCulture)};*OPC;REF:BR? {wavelength}{Environment.NewLine}",
+                                    timeoutMessage: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out setting BR reference.", this.parentDevice.Name),
                                     cancellationToken: cancellationToken);
             // The read-back must match "#.##" text exactly, which drops trailing zeros, e.g. 5
             // expects "5" and 12.30 expects "12.3"; a device echo such as "5.00" fails this check.
@@ -327,7 +327,7 @@ namespace Cybevel.Hardware.Devices.Backreflection
             // it falls through to number parsing and fails there.
             if (br == "--")
             {
-                brValue = new ReadingValue(value: Double.NaN, status: ERangeStatus.None);
+                brValue = new ReadingValue(value: Double.NaN, rangeStatus: ERangeStatus.None);
             }
             else
             {
@@ -348,11 +348,11 @@ namespace Cybevel.Hardware.Devices.Backreflection
 
                 if (outOfLowerRange)
                 {
-                    brValue = new ReadingValue(value: parsedbr, status: ERangeStatus.OutOfLowerRange);
+                    brValue = new ReadingValue(value: parsedbr, rangeStatus: ERangeStatus.OutOfLowerRange);
                 }
                 else
                 {
-                    brValue = new ReadingValue(value: parsedbr, status: ERangeStatus.InRange);
+                    brValue = new ReadingValue(value: parsedbr, rangeStatus: ERangeStatus.InRange);
                 }
             }
             return brValue;
@@ -384,9 +384,9 @@ namespace Cybevel.Hardware.Devices.Backreflection
             this.deviceExceptionDelegate.ThrowExceptionIfUninitialized();
             // Execute 'DARK:BR' command as 'DARK:BR;*OPC' to ensure it's completed.
             var response = this.connection.QueryOrThrowDeviceTimeoutException(
-                                    parentDevice: this.parentDevice,
-                                    command: $"DARK:BR;*OPC?{Environment.NewLine}",
-                                    message: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out darking BR detector.", this.parentDevice.Name));
+                                    device: this.parentDevice,
+                                    message: $"DARK:BR;*OPC?{Environment.NewLine}",
+                                    timeoutMessage: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out darking BR detector.", this.parentDevice.Name));
             if (!int.TryParse(response, out int responseInt))
             {
                 throw new UnexpectedDeviceResponseException(this.parentDevice,
@@ -407,9 +407,9 @@ namespace Cybevel.Hardware.Devices.Backreflection
             this.deviceExceptionDelegate.ThrowExceptionIfUninitialized();
             this.deviceExceptionDelegate.ThrowExceptionIfUnsupportedWavelength(wavelength);
             var response = this.connection.QueryOrThrowDeviceTimeoutException(
-                                    parentDevice: this.parentDevice,
-                                    command: $"REF:BR? {wavelength}{Environment.NewLine}",
-                                    message: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out retrieving BR reference.", this.parentDevice.Name));
+                                    device: this.parentDevice,
+                                    message: $"REF:BR? {wavelength}{Environment.NewLine}",
+                                    timeoutMessage: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out retrieving BR reference.", this.parentDevice.Name));
             if (!double.TryParse(response, NumberStyles.Float, CultureInfo.InvariantCulture, out double reference))
             {
                 throw new UnexpectedDeviceResponseException(
@@ -441,9 +441,9 @@ namespace Cybevel.Hardware.Devices.Backreflection
             this.deviceExceptionDelegate.ThrowExceptionIfUninitialized();
             this.deviceExceptionDelegate.ThrowExceptionIfUnsupportedWavelength(wavelength);
             var response = this.connection.QueryOrThrowDeviceTimeoutException(
-                                    parentDevice: this.parentDevice,
-                                    command: $"READ:BR? {wavelength}{Environment.NewLine}",
-                                    message: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out reading BR.", this.parentDevice.Name));
+                                    device: this.parentDevice,
+                                    message: $"READ:BR? {wavelength}{Environment.NewLine}",
+                                    timeoutMessage: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out reading BR.", this.parentDevice.Name));
             try
             {
                 return ParseBRValue(response);
@@ -465,9 +465,9 @@ namespace Cybevel.Hardware.Devices.Backreflection
             this.deviceExceptionDelegate.ThrowExceptionIfUninitialized();
             this.deviceExceptionDelegate.ThrowExceptionIfUnsupportedWavelength(wavelength);
             var response = this.connection.QueryOrThrowDeviceTimeoutException(
-                                    parentDevice: this.parentDevice,
-                                    command: $"REF:BR {wavelength};*OPC;REF:BR? {wavelength}{Environment.NewLine}",
-                                    message: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out referencing BR zero.", this.parentDevice.Name));
+                                    device: this.parentDevice,
+                                    message: $"REF:BR {wavelength};*OPC;REF:BR? {wavelength}{Environment.NewLine}",
+                                    timeoutMessage: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out referencing BR zero.", this.parentDevice.Name));
             if (!double.TryParse(response, NumberStyles.Float, CultureInfo.InvariantCulture, out double reference))
             {
                 throw new UnexpectedDeviceResponseException(
@@ -499,9 +499,9 @@ namespace Cybevel.Hardware.Devices.Backreflection
             this.deviceExceptionDelegate.ThrowExceptionIfUninitialized();
             this.deviceExceptionDelegate.ThrowExceptionIfUnsupportedWavelength(wavelength);
             var response = this.connection.QueryOrThrowDeviceTimeoutException(
-                                    parentDevice: this.parentDevice,
-                                    command: $"REF:BR {wavelength},{reference.ToString("F2", CultureInfo.InvariantCulture)};*OPC;REF:BR? {wavelength}{Environment.NewLine}",
-                                    message: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out setting BR reference.", this.parentDevice.Name));
+                                    device: this.parentDevice,
+                                    message: $"REF:BR {wavelength},{reference.ToString("F2", CultureInfo.InvariantCulture)};*OPC;REF:BR? {wavelength}{Environment.NewLine}",
+                                    timeoutMessage: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out setting BR reference.", this.parentDevice.Name));
             if (response != reference.ToString("#.##", CultureInfo.InvariantCulture))
             {
                 throw new UnexpectedDeviceResponseException(this.parentDevice,

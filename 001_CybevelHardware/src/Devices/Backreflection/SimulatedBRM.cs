@@ -19,7 +19,7 @@ namespace Cybevel.Hardware.Devices.Backreflection
     /// members. Their signatures must stay compatible with that generator.
     /// </summary>
     [GenerateSyncMethods]
-    public class SimulatedBRM : SimulatedCybevelDevice, IBRM
+    public partial class SimulatedBRM : SimulatedCybevelDevice, IBRM, ISimulatedInsertionLossMeter, ISimulatedBackreflectionMeter
     {
         private bool ilCompensationEnabled;
         private List<int> wavelengths;

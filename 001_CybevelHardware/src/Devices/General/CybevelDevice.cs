@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 namespace Cybevel.Hardware.Devices.General
 {
 	[GenerateSyncMethods]
-	public abstract class CybevelDevice : PhysicalDevice, ICybevelDevice
+	public abstract partial class CybevelDevice : PhysicalDevice, ICybevelDevice
 	{
 		private readonly InteractionModeConverter interactionModeConverter;
 		private readonly DeviceExceptionDelegate deviceExceptionDelegate;

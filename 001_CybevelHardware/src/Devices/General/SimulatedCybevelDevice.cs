@@ -15,7 +15,7 @@ namespace Cybevel.Hardware.Devices.General;
 /// Base class for simulated Cybevel devices.
 /// </summary>
 [GenerateSyncMethods]
-public abstract class SimulatedCybevelDevice : ICybevelDevice, IDevice, IDisposable, ISimulatedDevice
+public abstract partial class SimulatedCybevelDevice : ICybevelDevice, IDevice, IDisposable, ISimulatedDevice
 {
     /// <summary>
     /// Starts null and stays null until SetIPAddressAsync is called. Until then GetIPAddressAsync

@@ -4,7 +4,6 @@ using Cybevel.Core.Localization;
 using Cybevel.Hardware.Connections;
 using Cybevel.Hardware.Converters;
 using Cybevel.Hardware.Devices.Modular.Modules;
-using Cybevel.Hardware.Exceptions.CybevelExceptions.CommandExceptions;
 
 using System;
 using System.Collections.Generic;

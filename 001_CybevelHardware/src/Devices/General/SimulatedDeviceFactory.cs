@@ -9,7 +9,6 @@ using Cybevel.Hardware.Devices.Polarity;
 using Cybevel.Hardware.Devices.ReturnLoss;
 using Cybevel.Hardware.Devices.Switching;
 using Cybevel.Hardware.Factories;
-using Cybevel.Hardware.Connections.Network;
 using Cybevel.Hardware.Connections;
 using Cybevel.Hardware.Exceptions;
 using Cybevel.Hardware.Devices.Polarization;

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Hardware.Generators.Attributes;
 using Cybevel.Hardware.Connections;
-using Cybevel.Hardware.Connections.Network;
 using Cybevel.Hardware.Exceptions;
 using Cybevel.Core.Localization;
 
@@ -13,7 +12,7 @@ namespace Cybevel.Hardware.Devices.General;
 /// Polls the device's operation condition register until it reads 0.
 /// </summary>
 [GenerateSyncMethods]
-internal class WaitForOperationCompleteDelegate
+internal partial class WaitForOperationCompleteDelegate
 {
     private readonly IDevice parentDevice;
     private readonly IConnection connection;

@@ -163,7 +163,7 @@ namespace Cybevel.Hardware.Devices.Modular
                 ThrowIncorrectResponseFormatException(moduleController, moduleIndex, moduleInfoResponse, false);
 
             if (!int.TryParse(infoWithoutModuleType[0], out var commonChannels))
-                ThrowInvalidCommonChannelResponseException(moduleController, moduleIndex, info[1], moduleInfoResponse);
+                ThrowInvalidCommonChannelResponseException(moduleController, moduleIndex, infoWithoutModuleType[0], moduleInfoResponse);
 
             if (commonChannels < 1)
                 ThrowCommonChannelsLessThanOneException(moduleController, moduleIndex, commonChannels);

@@ -9,7 +9,7 @@ namespace Cybevel.Hardware.Devices.Modular
    /// <summary>
    /// Represents a Simulated XCS.
    /// </summary>
-   public class SimulatedXCS : SimulatedCybevelDevice<EXCSModel>, IXCS
+   public class SimulatedXCS : SimulatedCybevelDevice, IXCS
    {
       internal List<IModule> modules;
       private readonly DeviceExceptionDelegate deviceExceptionDelegate;

@@ -15,7 +15,7 @@ namespace Cybevel.Hardware.Devices.Modular
    /// Represents a XCS.
    /// </summary>
    [GenerateSyncMethods]
-   public class XCS : CybevelDevice<EXCSModel>, IXCS
+   public class XCS : CybevelDevice, IXCS
    {
       private IReadOnlyList<IModule> modules;
 

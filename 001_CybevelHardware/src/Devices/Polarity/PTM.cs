@@ -15,7 +15,7 @@ namespace Cybevel.Hardware.Devices.Polarity
     /// Represents a Cybevel Polarity Meter.
     /// </summary>
     [GenerateSyncMethods]
-    public class PTM : CybevelDevice, IPTM<EPTMModel>
+    public partial class PTM : CybevelDevice, IPTM<EPTMModel>
     {
         #region Instance fields
         /// <summary>

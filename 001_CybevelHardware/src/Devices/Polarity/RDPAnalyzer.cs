@@ -538,12 +538,12 @@ namespace Cybevel.Hardware.Devices.Polarity
 			if (foundRows <= foundColumns)
 			{
 				orientationIndependentOutputDetectionData = validOutputDetectionResultsSortedSecondaryAxis.Select(outputDetectionData =>
-					new OrientationIndependentOutputDetectionData(outputDetectionData, invertPrimaryCoordinate: true)).ToList();
+					new OrientationIndependentOutputDetectionData(outputDetectionData, isHorizontalOrientation: true)).ToList();
 			}
 			else
 			{
 				orientationIndependentOutputDetectionData = validOutputDetectionResults.Select(outputDetectionData =>
-					new OrientationIndependentOutputDetectionData(outputDetectionData, invertPrimaryCoordinate: false)).ToList();
+					new OrientationIndependentOutputDetectionData(outputDetectionData, isHorizontalOrientation: false)).ToList();
 				// The other orientation is always treated as ascending, whatever the mapping mode.
 				sortedAscendingOrder = true;
 			}

@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 namespace Cybevel.Hardware.Devices.Polarity
 {
     [GenerateSyncMethods]
-    internal class RDPDelegate : IInternalRDP, RD_P.IRDPPolarityMappingCapabilities
+    internal partial class RDPDelegate : IInternalRDP, RD_P.IRDPPolarityMappingCapabilities
     {
         private readonly List<RDPDetector> detectors; // List for each detector in the RD-P
         private readonly IRDP parentDevice; // RD-P as IRDP for the uninitialized check and device information

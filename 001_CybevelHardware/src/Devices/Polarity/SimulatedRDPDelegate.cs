@@ -19,7 +19,7 @@ namespace Cybevel.Hardware.Devices.Polarity
     /// RDP device simulated delegate (runs without hardware).
     /// </summary>
     [GenerateSyncMethods]
-    internal class SimulatedRDPDelegate : ISimulatedRDP, IInternalRDP
+    internal partial class SimulatedRDPDelegate : ISimulatedRDP, IInternalRDP
     {
         private readonly IRDP parentDevice;
         private readonly IRDPCore rdpCore;

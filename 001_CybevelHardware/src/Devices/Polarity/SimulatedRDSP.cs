@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Core.Localization.Resources;
 using OpenCvSharp;
 using RD_P;
 using RD_P.Core;
@@ -16,7 +15,7 @@ using Cybevel.Core.Localization;
 using Cybevel.Hardware.Devices.Power;
 using Cybevel.Hardware.Devices.Source;
 using Cybevel.Hardware.Devices.Switching;
-using Hardware.Generators.Attributes;
+using global::Hardware.Generators.Attributes;
 
 /// <summary>
 /// Simulated polarity device layered over a loss meter. Loss, laser, switch, reference and raw

@@ -20,7 +20,7 @@ namespace Cybevel.Hardware.Devices.Polarization;
 /// Represents a Cybevel Polarization Controller
 /// </summary>
 [GenerateSyncMethods]
-public class PEM : CybevelDevice, IPEM
+public partial class PEM : CybevelDevice, IPEM
 {
     private List<int> wavelengths;
     private int numberOfDetectors;

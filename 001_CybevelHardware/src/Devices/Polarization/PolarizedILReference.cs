@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using static Cybevel.Core.Modules.ColorizerBase;
 
 namespace Cybevel.Hardware.Devices.Polarization
 {

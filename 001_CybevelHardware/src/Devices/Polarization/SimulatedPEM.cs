@@ -20,7 +20,7 @@ namespace Cybevel.Hardware.Devices.Polarization
     /// ranges.
     /// </summary>
     [GenerateSyncMethods]
-    public class SimulatedPEM : SimulatedCybevelDevice, IPEM
+    public class SimulatedPEM : SimulatedCybevelDevice, IPEM, ISimulatedInsertionLossMeter
     {
         private readonly Random random;
         override public string Name => "PEM";

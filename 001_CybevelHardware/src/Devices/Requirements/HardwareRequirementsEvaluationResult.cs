@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Linq;
 
 using Cybevel.Hardware.Devices.General;
+using Cybevel.Hardware.Devices.Polarity;
 
 /// <summary>
 /// Represents the result of a hardware requirements evaluation for a device.

@@ -18,7 +18,7 @@ namespace Cybevel.Hardware.Devices.ReturnLoss
     /// source and switch control into one device.
     /// </summary>
     [GenerateSyncMethods]
-    public interface IRLM :
+    public partial interface IRLM :
         ICybevelDevice,
         IDiscretePowerMeter,
         IPowerMeter,

@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 namespace Cybevel.Hardware.Devices.Source
 {
 	[GenerateSyncMethods]
-	internal class CybevelLaserSourceDelegate : ILaserSourceWithMonitor
+	internal partial class CybevelLaserSourceDelegate : ILaserSourceWithMonitor
 	{
 		private readonly IConnection connection;
 		private readonly ILaserSource parentDevice;

@@ -12,7 +12,7 @@ namespace Cybevel.Hardware.Devices.Source
     /// time.
     /// </summary>
     [GenerateSyncMethods]
-    public interface ILaserSource :
+    public partial interface ILaserSource :
         IWavelengthDevice
     {
         /// <summary>
@@ -79,7 +79,7 @@ namespace Cybevel.Hardware.Devices.Source
     /// Laser source that also reports its internal monitor power and its factory power values.
     /// </summary>
     [GenerateSyncMethods]
-    public interface ILaserSourceWithMonitor : ILaserSource
+    public partial interface ILaserSourceWithMonitor : ILaserSource
     {
         /// <summary>
         /// Monitor power is read separately for each wavelength.

@@ -10,7 +10,7 @@ namespace Cybevel.Hardware.Devices.Source
     /// Basic source with a single on/off state.
     /// </summary>
     [GenerateSyncMethods]
-    public interface ISource : 
+    public partial interface ISource : 
         IFiberDevice
     {
         Task<ESourceState> GetSourceStateAsync(CancellationToken cancellationToken = default);

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Cybevel.Core.Localization;
 using Cybevel.Hardware.Devices.General;
-using Cybevel.Hardware.Devices.General.InterDeviceCommunication;
 using Cybevel.Hardware.Devices.Switching;
 
 namespace Cybevel.Hardware.Devices.Source
@@ -16,7 +15,7 @@ namespace Cybevel.Hardware.Devices.Source
     /// readings. State lives in memory only and is lost with the instance.
     /// </summary>
     [GenerateSyncMethods]
-    internal class SimulatedLaserSourceDelegate : ISimulatedLaserSourceWithMonitor
+    internal partial class SimulatedLaserSourceDelegate : ISimulatedLaserSourceWithMonitor
     {
         private readonly ILaserSource parentDevice;
         private readonly ISwitchController parentSwitchController;

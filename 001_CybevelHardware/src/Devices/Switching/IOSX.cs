@@ -3,7 +3,6 @@ using Hardware.Generators.Attributes;
 using Cybevel.Hardware.Devices.General;
 using Cybevel.Hardware.Devices.Modular;
 using Cybevel.Hardware.Devices.Modular.Modules.Switching;
-using Cybevel.Hardware.Devices.Switching.Modules;
 
 using System.Collections.Generic;
 using System.Threading;
@@ -23,7 +22,7 @@ namespace Cybevel.Hardware.Devices.Switching
     /// Modular optical switch; each entry in Modules is one switch module, selected by its index.
     /// </summary>
     [GenerateSyncMethods]
-    public interface IOSX :
+    public partial interface IOSX :
         ICybevelDevice,
         IModuleController,
         IDevice<EOSXModel>

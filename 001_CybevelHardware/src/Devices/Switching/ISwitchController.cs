@@ -12,7 +12,7 @@ namespace Cybevel.Hardware.Devices.Switching
     /// Device that drives built-in switches, each addressed by its index in Switches.
     /// </summary>
     [GenerateSyncMethods]
-    public interface ISwitchController : IDevice
+    public partial interface ISwitchController : IDevice
     {
         List<DeviceSwitch> Switches { get; }
 

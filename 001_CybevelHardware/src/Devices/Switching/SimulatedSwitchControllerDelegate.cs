@@ -13,7 +13,7 @@ namespace Cybevel.Hardware.Devices.Switching
 	/// NotSupportedException, so callers reach them only on the parent device.
 	/// </summary>
 	[GenerateSyncMethods]
-	internal class SimulatedSwitchControllerDelegate : ISwitchController
+	internal partial class SimulatedSwitchControllerDelegate : ISwitchController
 	{
 		private readonly DeviceExceptionDelegate deviceExceptionDelegate;
 

@@ -18,7 +18,7 @@ namespace Cybevel.Hardware.Devices.Switching
     // ISwitchController methods that make no sense from within the perspective of a SwitchController embedded into
     // another instrument should throw a NotSupportedException.
     [GenerateSyncMethods]
-    internal class SwitchControllerDelegate : ISwitchController
+    internal partial class SwitchControllerDelegate : ISwitchController
     {
         // Data
         private readonly IConnection connection;

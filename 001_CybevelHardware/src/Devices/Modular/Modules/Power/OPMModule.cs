@@ -13,7 +13,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Power
     /// Represents module with detector.
     /// </summary>
     [GenerateSyncMethods]
-    public class OPMModule : IOPMModule
+    public partial class OPMModule : IOPMModule
     {
         #region Private data
 

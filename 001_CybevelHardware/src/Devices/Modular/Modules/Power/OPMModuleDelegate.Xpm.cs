@@ -560,11 +560,11 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Power
                     throw new UnexpectedDeviceResponseException(parentDevice, catalogProvider.CurrentCatalog.GetString("Unexpected {0} response starting module {1} logging. Expected: 1. Received: {2}.", parentDevice.Name, parentModule.Index, result));
                 }
             }
-            // This polls every 10 ms with no limit until the instrument reports COMPLETED. If the
+            // This polls every 10 ms with no limit until the instrument reports Complete. If the
             // trigger never arrives, only a status error, a timeout or a thrown exception ends the
             // wait. The delay itself ignores the cancellation token; each status query receives
             // it.
-            while (await InternalGetLoggingStatusAsync(cancellationToken) != ELoggingStatus.COMPLETED)
+            while (await InternalGetLoggingStatusAsync(cancellationToken) != ELoggingStatus.Complete)
             {
                 await Task.Delay(10);
             }

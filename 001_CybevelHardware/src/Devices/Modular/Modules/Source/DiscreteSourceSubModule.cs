@@ -12,7 +12,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source;
 ///     Source submodule for a discrete tunable source (such as SWS-1x)
 /// </summary>
 [GenerateSyncMethods]
-public class DiscreteSourceSubModule : IDiscreteSourceSubModule
+public partial class DiscreteSourceSubModule : IDiscreteSourceSubModule
 {
     private readonly IConnection                       connection;
     private readonly DeviceExceptionDelegate           deviceExceptionDelegate;
@@ -49,7 +49,7 @@ public class DiscreteSourceSubModule : IDiscreteSourceSubModule
         // this discrete source type; the cast throws InvalidCastException if the parent device is
         // not an IModuleController.
         sourceSubModuleDelegate = new SourceSubModuleDelegate((IModuleController)parentDevice, parentModule, this,
-                                     minimumPowerLowerLimit: 20, minimumPowerUpperLimit: 24.5,
+                                     absolutePowerLowerLimit: 20, absolutePowerUpperLimit: 24.5,
                                      deviceExceptionDelegate, connection, catalogProvider);
     }
 

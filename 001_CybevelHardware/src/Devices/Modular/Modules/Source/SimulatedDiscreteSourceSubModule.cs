@@ -9,7 +9,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source;
 ///     Simulated source submodule for a discrete tunable source (such as SWS-1x)
 /// </summary>
 [GenerateSyncMethods]
-public class SimulatedDiscreteSourceSubModule : IDiscreteSourceSubModule
+public partial class SimulatedDiscreteSourceSubModule : IDiscreteSourceSubModule
 {
     private readonly DeviceExceptionDelegate deviceExceptionDelegate;
     private readonly Random                  random;

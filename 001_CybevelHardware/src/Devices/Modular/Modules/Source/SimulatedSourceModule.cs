@@ -9,7 +9,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source;
 ///     Simulated Source module
 /// </summary>
 [GenerateSyncMethods]
-public class SimulatedSourceModule : ISourceModule
+public partial class SimulatedSourceModule : ISourceModule
 {
     private readonly DeviceExceptionDelegate   deviceExceptionDelegate;
     private readonly IDevice                   parent;

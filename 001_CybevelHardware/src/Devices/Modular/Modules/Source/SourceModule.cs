@@ -11,7 +11,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source;
 ///     Source Module
 /// </summary>
 [GenerateSyncMethods]
-public class SourceModule : ISourceModule
+public partial class SourceModule : ISourceModule
 {
     private readonly IConnection connection;
     private readonly DeviceExceptionDelegate deviceExceptionDelegate;

@@ -8,7 +8,7 @@ using Cybevel.Hardware.Exceptions;
 namespace Cybevel.Hardware.Devices.Modular.Modules.Source;
 
 [GenerateSyncMethods]
-internal class SourceModuleDelegate
+internal partial class SourceModuleDelegate
 {
     private readonly IConnection connection;
     private readonly IModuleController       parentDevice;

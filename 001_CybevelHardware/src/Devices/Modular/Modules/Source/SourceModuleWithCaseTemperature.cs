@@ -13,7 +13,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source;
 ///     Source Module
 /// </summary>
 [GenerateSyncMethods]
-public class SourceModuleWithCaseTemperature : ISourceModuleWithCaseTemperature
+public partial class SourceModuleWithCaseTemperature : ISourceModuleWithCaseTemperature
 {
     private readonly IConnection connection;
     private readonly DeviceExceptionDelegate deviceExceptionDelegate;

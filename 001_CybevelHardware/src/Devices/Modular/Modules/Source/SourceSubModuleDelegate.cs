@@ -18,7 +18,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source
     /// channel by the module index followed by the submodule index.
     /// </summary>
     [GenerateSyncMethods]
-    internal class SourceSubModuleDelegate
+    internal partial class SourceSubModuleDelegate
     {
         private readonly IModuleController parentDevice;
         private readonly ISourceModule parentModule;

@@ -1,0 +1,26 @@
+using Cybevel.Stubs.Instruments;
+using Xunit;
+
+namespace Cybevel.Hardware.Tests;
+
+/// <summary>
+/// Presents the stand-in instruments of this project's instruments.json to the device classes,
+/// over USB (the Ivi.Visa replacement) and over TCP on loopback.
+/// </summary>
+public sealed class StandInFixture : IDisposable
+{
+    private readonly InstrumentServer server;
+
+    public StandInFixture()
+    {
+        StandInInstruments.Current = StandInInstruments.Load(Path.Combine(AppContext.BaseDirectory, "instruments.json"));
+        server = InstrumentServer.Start();
+    }
+
+    public void Dispose() => server.Dispose();
+}
+
+[CollectionDefinition("Stand-in instruments")]
+public class StandInCollection : ICollectionFixture<StandInFixture>
+{
+}
