@@ -93,7 +93,7 @@ public sealed class InstrumentServer : IDisposable
                     pending.Remove(0, end + 1);
                     var reply = instrument.Respond(line);
                     if (reply != null)
-                        await stream.WriteAsync(Encoding.Latin1.GetBytes(reply + "\n"), stopping.Token);
+                        await stream.WriteAsync(Encoding.UTF8.GetBytes(reply + "\n"), stopping.Token);
                 }
             }
         }

@@ -42,8 +42,8 @@ internal sealed class MessageBasedSession : IMessageBasedSession, IMessageBasedR
                 continue;
             lock (output)
             {
-                // Latin-1 maps each char 0-255 to one byte, so replies may carry raw bytes.
-                output.AddRange(Encoding.Latin1.GetBytes(reply + "\n"));
+                // UTF-8, as the connection classes decode it (for example the µ of "9µm").
+                output.AddRange(Encoding.UTF8.GetBytes(reply + "\n"));
                 Monitor.PulseAll(output);
             }
         }

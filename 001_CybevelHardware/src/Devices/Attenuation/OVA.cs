@@ -7,6 +7,7 @@ using Cybevel.Hardware.Devices.Modular;
 using Cybevel.Hardware.Exceptions;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -154,7 +155,7 @@ namespace Cybevel.Hardware.Devices.Attenuation
             // anything else is treated as a failure.
             var response = await this.connection.QueryOrThrowDeviceTimeoutExceptionAsync(
                 this, 
-                $":Input:Attenuation:All {attenuation};*OPC?{Environment.NewLine}",
+                string.Create(CultureInfo.InvariantCulture, $":Input:Attenuation:All {attenuation};*OPC?{Environment.NewLine}"),
                 this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out changing all module attenuations.", this.Name), 
                 cancellationToken);
             // A reply that is not an integer is reported with the raw text, while a wrong integer
@@ -316,7 +317,7 @@ namespace Cybevel.Hardware.Devices.Attenuation
 
             var response = this.connection.QueryOrThrowDeviceTimeoutException(
                 this, 
-                $":Input:Attenuation:All {attenuation};*OPC?{Environment.NewLine}",
+                string.Create(CultureInfo.InvariantCulture, $":Input:Attenuation:All {attenuation};*OPC?{Environment.NewLine}"),
                 this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out changing all module attenuations.", this.Name));
             if (!int.TryParse(response, out var result))
             {

@@ -231,7 +231,7 @@ namespace Cybevel.Hardware.Devices.Modular
             // The second field holds the maximum variable attenuation with a dB unit and a closing
             // quote. Only that exact ending is removed before parsing.
             var variableAttenuation = info[1].Replace("dB\"", string.Empty);
-            if(!double.TryParse(variableAttenuation, out var maximumVariableAttenuation))
+            if(!double.TryParse(variableAttenuation, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var maximumVariableAttenuation))
                 ThrowInvalidMaximumAttenuationException(ova, moduleIndex, variableAttenuation, moduleInfoResponse);
 
             if (maximumVariableAttenuation < minimumVariableAttenuationDB)
@@ -294,7 +294,7 @@ namespace Cybevel.Hardware.Devices.Modular
             // Strips the "dB\"" ending so that a value such as 60dB" parses as 60. The limit is
             // checked as at least 60 dB, and a value of exactly 60 passes.
             var variableAttenuation = infoWithoutModuleType[2].Replace("dB\"", string.Empty);
-            if (!double.TryParse(variableAttenuation, out var maximumVariableAttenuation))
+            if (!double.TryParse(variableAttenuation, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var maximumVariableAttenuation))
                 ThrowInvalidMaximumAttenuationException(moduleController, moduleIndex, variableAttenuation, moduleInfoResponse);
 
             if (maximumVariableAttenuation < minimumVariableAttenuationDB)

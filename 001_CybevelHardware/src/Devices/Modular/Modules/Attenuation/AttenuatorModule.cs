@@ -1,4 +1,5 @@
   using System;
+  using System.Globalization;
   using System.Diagnostics.CodeAnalysis;
   using System.Threading;
   using System.Threading.Tasks;
@@ -177,9 +178,9 @@
       this.deviceExceptionDelegate.ThrowExceptionIfModuleAttenuationOutOfRange(this, attenuation);
     
       // "*OPC?" makes the device answer only once the attenuation command is done, so the reply is
-      // expected to be "1". The value is formatted with the current culture.
+      // expected to be "1". The value is formatted with the invariant culture.
       string response = await this.connection.QueryOrThrowDeviceTimeoutExceptionAsync(this.parentDevice,
-        $":Input{this.Index}:Attenuation {attenuation};*OPC?{Environment.NewLine}",
+        string.Create(CultureInfo.InvariantCulture, $":Input{this.Index}:Attenuation {attenuation};*OPC?{Environment.NewLine}"),
         this.catalogProvider.CurrentCatalog.GetString(
           "{0} connection timed out changing module {1} attenuation.", this.parentDevice.Name, this.Index),
         cancellationToken);
@@ -224,9 +225,8 @@
           "{0} connection timed out retrieving module {1} attenuation.", this.parentDevice.Name, this.Index),
         cancellationToken);
     
-      // double.TryParse uses the current culture, so the device's decimal separator must match it
-      // or a valid reply fails as "not a number".
-      if (!double.TryParse(response, out double attenuation))
+      // Parsed with the invariant culture, as SCPI numbers use '.' whatever the local culture.
+      if (!double.TryParse(response, NumberStyles.Float, CultureInfo.InvariantCulture, out double attenuation))
       {
         throw new UnexpectedDeviceResponseException(
           this.parentDevice, this.catalogProvider.CurrentCatalog.GetString(
@@ -360,7 +360,7 @@
       this.deviceExceptionDelegate.ThrowExceptionIfModuleAttenuationOutOfRange(this, attenuation);
     
       string response = this.connection.QueryOrThrowDeviceTimeoutException(this.parentDevice,
-        $":Input{this.Index}:Attenuation {attenuation};*OPC?{Environment.NewLine}",
+        string.Create(CultureInfo.InvariantCulture, $":Input{this.Index}:Attenuation {attenuation};*OPC?{Environment.NewLine}"),
         this.catalogProvider.CurrentCatalog.GetString(
           "{0} connection timed out changing module {1} attenuation.", this.parentDevice.Name, this.Index));
     
@@ -395,9 +395,9 @@
         this.catalogProvider.CurrentCatalog.GetString(
           "{0} connection timed out retrieving module {1} attenuation.", this.parentDevice.Name, this.Index));
     
-      // The same culture-dependent parsing and range checks as the async query; keep the two in
+      // The same invariant-culture parsing and range checks as the async query; keep the two in
       // step.
-      if (!double.TryParse(response, out double attenuation))
+      if (!double.TryParse(response, NumberStyles.Float, CultureInfo.InvariantCulture, out double attenuation))
       {
         throw new UnexpectedDeviceResponseException(
           this.parentDevice, this.catalogProvider.CurrentCatalog.GetString(
