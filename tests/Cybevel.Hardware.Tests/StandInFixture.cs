@@ -4,8 +4,8 @@ using Xunit;
 namespace Cybevel.Hardware.Tests;
 
 /// <summary>
-/// Presents the stand-in instruments of this project's instruments.json to the device classes,
-/// over USB (the Ivi.Visa replacement) and over TCP on loopback.
+/// Presents the stand-in instruments of this project's instruments*.json files to the device
+/// classes, over USB (the Ivi.Visa replacement) and over TCP on loopback.
 /// </summary>
 public sealed class StandInFixture : IDisposable
 {
@@ -13,7 +13,8 @@ public sealed class StandInFixture : IDisposable
 
     public StandInFixture()
     {
-        StandInInstruments.Current = StandInInstruments.Load(Path.Combine(AppContext.BaseDirectory, "instruments.json"));
+        StandInInstruments.Current = Directory.GetFiles(AppContext.BaseDirectory, "instruments*.json")
+            .SelectMany(StandInInstruments.Load).ToList();
         server = InstrumentServer.Start();
     }
 
