@@ -64,6 +64,11 @@ public sealed partial class StandInInstrument
                 {
                     // The value keeps its case: ":Sense1:Mode dBm" makes ":SENSE1:MODE?" reply "dBm".
                     values[header + "?"] = argument;
+                    // Leading arguments address the value: "REF:BR 1310,55.5" also makes
+                    // "REF:BR? 1310" reply "55.5".
+                    int lastComma = argument.LastIndexOf(',');
+                    if (lastComma > 0)
+                        values[Normalize(header + "? " + argument[..lastComma])] = argument[(lastComma + 1)..].Trim();
                 }
             }
         }

@@ -50,7 +50,7 @@ namespace Cybevel.Hardware.Converters
 				case "standard":
 					return ERLMode.Standard;
 				case "custom":
-					return ERLMode.Unknown;
+					return ERLMode.MaximumResolution;
 				// Unrecognised text throws instead of defaulting to a mode.
 				default:
 					throw new ArgumentException("Value has no matching RL mode.");
