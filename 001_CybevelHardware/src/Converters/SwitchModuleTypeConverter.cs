@@ -28,7 +28,7 @@ namespace Cybevel.Hardware.Converters
 				case ESwitchModuleType.Optomechnical:
 					return "OPTx";
 				case ESwitchModuleType.Relay:
-					return "RELx";
+					return "RLYx";
 				// Unknown is sent as "ROUTe". When read back, that text falls into ToEnum's
 				// default branch and maps to Unknown.
 				case ESwitchModuleType.Unknown:

@@ -127,9 +127,10 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source
 
             // One line sets the power, waits on *OPC, then reads the power back. The readback
             // therefore reflects the completed set and not the value from before it. For example,
-            // module 2 channel 1 at 50 gives ":SOURce2:POWer1 50;*OPC;:SOURce2:POWer1?".
+            // module 2 channel 1 at 50 gives ":SOURce2:POWer1 50;*OPC;:SOURce2:POWer1?". The value
+            // is written with the invariant culture: SCPI numbers use '.' whatever the culture.
             string manualPowerLevel = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice,
-                ":SOURce" + parentModule.Index + ":POWer" + submodule.Index + " " + power + ";*OPC;:SOURce" + parentModule.Index + ":POWer" + submodule.Index + "?" + Environment.NewLine,
+                ":SOURce" + parentModule.Index + ":POWer" + submodule.Index + " " + power.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";*OPC;:SOURce" + parentModule.Index + ":POWer" + submodule.Index + "?" + Environment.NewLine,
                 catalogProvider.CurrentCatalog.GetString("{0} connection timed out setting module power.", parentDevice.Name), cancellationToken);
 
             // NumberStyles.Integer accepts only whole numbers, so a readback such as "50.5" fails
@@ -181,9 +182,9 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source
             }
 
             // This uses the same set, *OPC and read-back sequence as relative power, but against
-            // the ABSolute node.
+            // the ABSolute node, and writes the value with the invariant culture too.
             string manualPowerLevel = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice,
-                ":SOURce" + parentModule.Index + ":POWer" + submodule.Index + ":ABSolute " + power + ";*OPC;:SOURce" + parentModule.Index + ":POWer" + submodule.Index + ":ABSolute?" + Environment.NewLine,
+                ":SOURce" + parentModule.Index + ":POWer" + submodule.Index + ":ABSolute " + power.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";*OPC;:SOURce" + parentModule.Index + ":POWer" + submodule.Index + ":ABSolute?" + Environment.NewLine,
                 catalogProvider.CurrentCatalog.GetString("{0} connection timed out setting module power.", parentDevice.Name), cancellationToken);
 
             // Only the reply's format is checked here; its value is never compared with the
