@@ -46,7 +46,7 @@ namespace Cybevel.Hardware.Devices.Backreflection
             ECoreSize coreSize = ECoreSize.Unknown)
             : base(serialNumber, catalogProvider, firmwareVersion)
         {
-            if (wavelengths.Count() < 0 || wavelengths.Count() > 4)
+            if (wavelengths.Count() < 1 || wavelengths.Count() > 4)
             {
                 throw new ArgumentException(catalogProvider
                     .CurrentCatalog.GetString(

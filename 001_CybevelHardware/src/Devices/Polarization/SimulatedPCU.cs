@@ -32,13 +32,14 @@ namespace Cybevel.Hardware.Devices.Polarization
             {
                 throw new ArgumentException(catalogProvider.CurrentCatalog.GetString("Invalid number of inputs. The simulated PCU must have 1 or more inputs. Number of inputs: {0}.", numberOfInputs));
             }
-            simulatedSwitchControllerDelegate = new SimulatedSwitchControllerDelegate(this, catalogProvider);
-            simulatedPolarizationControllerDelegate = new SimulatedPolarizationControllerDelegate(this, catalogProvider);
             NumberOfInputs = numberOfInputs;
             Switches = new List<DeviceSwitch>
             {
                 new DeviceSwitch(1, numberOfInputs)
             };
+            // The switch delegate reads Switches, so it is created after them.
+            simulatedSwitchControllerDelegate = new SimulatedSwitchControllerDelegate(this, catalogProvider);
+            simulatedPolarizationControllerDelegate = new SimulatedPolarizationControllerDelegate(this, catalogProvider);
             // Clearing the flag re-enables the uninitialized checks in NumberOfInputs and
             // Switches. The flag lets those getters be read while the constructor is still
             // building the device.

@@ -307,11 +307,10 @@ namespace Cybevel.Hardware.Devices.Polarization
         [GenerateSyncMethod]
         public async Task DarkAllDetectorsAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
-            // Detector numbers run from 1 to NumberOfDetectors here, while the single
-            // DeviceDetector is built with index 0.
-            for (int i = 1; i <= NumberOfDetectors; i++)
+            // Darks each detector by its index; the single detector has index 0.
+            foreach (var detector in Detectors)
             {
-                await DarkDetectorAsync(i, cancellationToken);
+                await DarkDetectorAsync(detector.Index, cancellationToken);
             }
         }
 
@@ -503,10 +502,10 @@ namespace Cybevel.Hardware.Devices.Polarization
 
         public void DarkAllDetectors()
         {
-            // Same 1-based detector loop as DarkAllDetectorsAsync.
-            for (int i = 1; i <= NumberOfDetectors; i++)
+            // Same detector loop as DarkAllDetectorsAsync.
+            foreach (var detector in Detectors)
             {
-                DarkDetector(i);
+                DarkDetector(detector.Index);
             }
         }
 

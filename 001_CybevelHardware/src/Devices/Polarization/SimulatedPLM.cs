@@ -53,7 +53,7 @@ namespace Cybevel.Hardware.Devices.Polarization
         {
             random = new Random();
             polarizedILReferences = new List<PolarizedILReference>();
-            if (wavelengths.Count() < 0 || wavelengths.Count() > 4)
+            if (wavelengths.Count() < 1 || wavelengths.Count() > 4)
                 throw new ArgumentException(catalogProvider.CurrentCatalog.GetString("Invalid number of wavelengths. The simulated PLM must have between 1 and 4 wavelengths. Number of wavelengths: {0}.", wavelengths.Count()));
 
             if (numberOfDetectors < 0)

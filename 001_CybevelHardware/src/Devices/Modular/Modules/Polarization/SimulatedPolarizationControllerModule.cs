@@ -20,8 +20,7 @@
       
     private EPolarizationState polarizationState;
     /// <summary>
-    /// Starts empty and is never filled, so every waveplate get or set indexes an empty list and
-    /// throws ArgumentOutOfRangeException.
+    /// One position for each of the two waveplates (indexes 0 and 1), starting at 0.
     /// </summary>
     private readonly IList<double> waveplatePositions;
     
@@ -41,7 +40,7 @@
       var polarizationStates = Enum.GetValues(typeof(EPolarizationState));
       this.polarizationState = (EPolarizationState)polarizationStates.GetValue(random.Next(polarizationStates.Length));
       
-      this.waveplatePositions = new List<double>();
+      this.waveplatePositions = new List<double> { 0, 0 };
     }
     
     
