@@ -79,8 +79,8 @@ namespace Hardware.Generators
             string syncName = SyncName(method.Name);
             int count = NonTokenParameterCount(method);
             return SelfBasesAndInterfaces(method.ContainingType).Any(type =>
-                type.GetMembers(syncName).OfType<IMethodSymbol>().Any(m => NonTokenParameterCount(m) == count)
-                || type.GetMembers(method.Name).OfType<IMethodSymbol>().Any(m => NonTokenParameterCount(m) == count && IsGeneratedFor(type, m)));
+                type.GetMembers(syncName).OfType<IMethodSymbol>().Any(m => m.Arity == method.Arity && NonTokenParameterCount(m) == count)
+                || type.GetMembers(method.Name).OfType<IMethodSymbol>().Any(m => m.Arity == method.Arity && NonTokenParameterCount(m) == count && IsGeneratedFor(type, m)));
         }
 
         private static IEnumerable<INamedTypeSymbol> SelfBasesAndInterfaces(INamedTypeSymbol type)

@@ -80,8 +80,8 @@ namespace Hardware.Generators
                 string syncName = AsyncSymbols.SyncName(syntax.Identifier.ValueText);
                 int count = AsyncSymbols.NonTokenParameterCount(method);
                 bool exists = type.GetMembers().OfType<IMethodSymbol>()
-                    .Any(m => m.Name.Split('.').Last() == syncName && AsyncSymbols.NonTokenParameterCount(m) == count);
-                string signature = syntax.ExplicitInterfaceSpecifier + syncName + "(" + string.Join(",",
+                    .Any(m => m.Name.Split('.').Last() == syncName && m.Arity == method.Arity && AsyncSymbols.NonTokenParameterCount(m) == count);
+                string signature = syntax.ExplicitInterfaceSpecifier + syncName + "`" + method.Arity + "(" + string.Join(",",
                     method.Parameters.Where(p => !AsyncSymbols.IsCancellationToken(p.Type)).Select(p => p.Type.ToDisplayString())) + ")";
                 if (exists || !generatedSignatures.Add(signature))
                 {

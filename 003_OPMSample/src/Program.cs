@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Cybevel.Hardware.Devices.General;
 using Cybevel.Hardware.Devices.Power;
 using Cybevel.Hardware.Services;
 
@@ -26,7 +27,7 @@ namespace OPMSample
 
             // Detect connected OPMs
             Console.WriteLine("Finding USB OPM...");
-            List<IOPM> detectedOPMs = await hardwareDetectionService.DetectHardwareAsync<IOPM>(EConnectionTypesToDetect.UsbOnly); // Detect supported USB devices
+            List<IOPM> detectedOPMs = await hardwareDetectionService.DetectHardwareAsync<IOPM>(EConnectionTypesToDetect.USB); // Detect supported USB devices
 
             // With no USB meter found, the sample stops here. Later steps all need an initialized
             // device.
@@ -45,16 +46,16 @@ namespace OPMSample
 
             // Apply the device settings for all channels
             Console.WriteLine("Setting OPM reading settings...");
-            await opm.SetAllDetectorResolutionsAsync(EResolution.SuperHigh);  // Sets all channels to super high resolution
+            await opm.SetAllDetectorResolutionsAsync(EResolution.ThreeDigits); // Sets all channels to the highest resolution
             await opm.SetAllDetectorAveragingTimesAsync(20);                  // Sets all channels averaging time to 20ms
-            await opm.SetAllDetectorReadingModesAsync(EReadingMode.ManualGain); // Set all detectors to Manual Gain mode
+            await opm.SetAllDetectorReadingModesAsync(EReadingMode.Power); // Set all detectors to read power; the gain set below makes it manual
 
             // Add additional settings as required for each channel
 
             // Set the gain for all channels.
             for (int ch = 0; ch < opm.NumberOfDetectors; ch++)
             {
-                await opm.SetDetectorGainRangeAsync(EGainRange.Level6);
+                await opm.SetDetectorGainRangeAsync(ch, opm.Detectors[ch].GainRanges.Last());
             }
 
             Console.WriteLine("Done setting OPM reading settings.");
@@ -88,8 +89,8 @@ namespace OPMSample
             // Logging example
             Console.WriteLine("Log Detectors? Y for yes. Any other key to exit...");
             // Only the Y key starts logging. Any other key skips to the end of Main and exits.
-            var keyInfo = Console.ReadKey();
-            if (keyInfo.Key == ConsoleKey.Y)
+            var key = Console.IsInputRedirected ? (ConsoleKey)char.ToUpperInvariant((char)Console.Read()) : Console.ReadKey().Key;
+            if (key == ConsoleKey.Y)
             {
                 Console.WriteLine();
                 Console.WriteLine("Setting all OPM detectors to 1310nm...");
@@ -102,7 +103,7 @@ namespace OPMSample
                 for (int ch = 0; ch < opm.NumberOfDetectors; ch++)
                 {
                     // Start logging each channel
-                    loggingTasks.Add(opm.LogDetectorAsync(ch, 1000, 0.1, ETriggerEdge.Rising, ETriggerBehaviourMode.OnTime));
+                    loggingTasks.Add(opm.LogDetectorAsync(ch, 1000, opm.Detectors[ch].GainRanges.Last(), 100, ETriggerEdge.Rising, ETriggerBehaviourMode.FreeRun)); // 100 ms a point
                     Console.WriteLine($"Logging started for detector {ch}...");
                 }
 
@@ -121,7 +122,8 @@ namespace OPMSample
                 }
 
                 Console.WriteLine("Press any key to exit...");
-                Console.ReadKey();
+                if (!Console.IsInputRedirected)
+                    Console.ReadKey();
             }
         }
     }

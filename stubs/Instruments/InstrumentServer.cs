@@ -9,7 +9,8 @@ namespace Cybevel.Stubs.Instruments;
 /// <summary>
 /// Serves network stand-in instruments on their loopback address and port (5025). Each line a
 /// client sends (ended by <c>\n</c>, a <c>\r</c> before it is ignored) goes to the instrument's
-/// <see cref="StandInInstrument.Respond"/>; a reply is sent back followed by <c>\n</c>.
+/// <see cref="StandInInstrument.RespondBytes"/>; a reply is sent back followed by <c>\n</c> (a
+/// binary block as its bytes alone).
 /// Dispose to stop.
 /// </summary>
 public sealed class InstrumentServer : IDisposable
@@ -91,9 +92,9 @@ public sealed class InstrumentServer : IDisposable
                 {
                     var line = pending.ToString(0, end);
                     pending.Remove(0, end + 1);
-                    var reply = instrument.Respond(line);
+                    var reply = instrument.RespondBytes(line);
                     if (reply != null)
-                        await stream.WriteAsync(Encoding.UTF8.GetBytes(reply + "\n"), stopping.Token);
+                        await stream.WriteAsync(reply, stopping.Token);
                 }
             }
         }

@@ -9,7 +9,8 @@ namespace Cybevel.Stubs.Instruments;
 /// </summary>
 /// <remarks>
 /// The file is JSON: <c>{ "instruments": [ { "usbResource" | "address", "port", "manufacturer",
-/// "model", "serial", "firmware", "values": { query: reply } } ] }</c>. Its path is taken from
+/// "model", "serial", "firmware", "values": { query: reply }, "rules": [ { "command", "query",
+/// "reply" } ], "blocks": { query: { "float32": [ … ], "count" } | { "base64": "…" } } } ] }</c>. Its path is taken from
 /// <see cref="EnvironmentVariable"/>; without it, from the first folder holding
 /// <c>stubs/instruments.json</c>, walking up from the application folder and then from the
 /// current folder. With no file there are no instruments.

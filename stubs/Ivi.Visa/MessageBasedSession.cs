@@ -1,6 +1,5 @@
 // Ivi.Visa replacement: a session to one stand-in USB instrument. Each write is a complete
 // message (as with USBTMC); replies wait in this session's output buffer until read.
-using System.Text;
 using Cybevel.Stubs.Instruments;
 
 namespace Ivi.Visa;
@@ -37,13 +36,13 @@ internal sealed class MessageBasedSession : IMessageBasedSession, IMessageBasedR
         {
             if (line.Trim().Length == 0)
                 continue;
-            var reply = instrument.Respond(line);
+            // A reply line in UTF-8 with its newline, or a binary block's bytes alone.
+            var reply = instrument.RespondBytes(line);
             if (reply == null)
                 continue;
             lock (output)
             {
-                // UTF-8, as the connection classes decode it (for example the µ of "9µm").
-                output.AddRange(Encoding.UTF8.GetBytes(reply + "\n"));
+                output.AddRange(reply);
                 Monitor.PulseAll(output);
             }
         }

@@ -412,12 +412,12 @@ namespace Cybevel.Hardware.Devices.Modular
             int moduleIndex, string moduleInfoResponse, IConnection connection, bool useDetectorTerminology,
             EPowerMeterModuleType moduleType = EPowerMeterModuleType.OPM)
         {
-            // The averaging-time and autorange-threshold limits are fixed here and are not read
-            // from the reply.
+            // The averaging-time limits (ms) and logging-point limits are fixed here and are not
+            // read from the reply.
             const int minimumAveragingTime = 1;
             const int maximumAveragingTime = 128000;
-            const double minimumAutorangePowerThreshold = 0.05;
-            const double maximumAutorangePowerThreshold = 1000;
+            const int minimumNumberOfLoggingPoints = 1;
+            const int maximumNumberOfLoggingPoints = 128000;
 
             var info = moduleInfoResponse.Split(',');
             // An OPM reply needs six fields. Only fields 4 and 5, the minimum and maximum
@@ -440,8 +440,8 @@ namespace Cybevel.Hardware.Devices.Modular
                 ThrowMaximumWavelengthLessThanMinimumWavelengthException(moduleController, moduleIndex, minimumWavelength, maximumWavelength, useDetectorTerminology);
 
             return new OPMModule(moduleController, moduleType, moduleIndex, minimumWavelength, maximumWavelength, 
-                minimumAutorangePowerThreshold, maximumAutorangePowerThreshold, minimumAveragingTime, 
-                maximumAveragingTime, connection, useDetectorTerminology, catalogProvider);
+                minimumAveragingTime, maximumAveragingTime, minimumNumberOfLoggingPoints, 
+                maximumNumberOfLoggingPoints, connection, useDetectorTerminology, catalogProvider);
         }
         #endregion
 

@@ -249,8 +249,8 @@ namespace Cybevel.Hardware.Devices.Polarity
 
             mappingInProgress = true;
             segmentedMappingInProgress = true;
-            // The multi-cable flag is set only by this overload. EndMappingPolarityAsync does not
-            // clear it, so it stays true after the run ends.
+            // The multi-cable flag is set only by this overload, and EndMappingPolarityAsync clears
+            // it with the other flags.
             multiCableMappingInProgress = true;
             mappingOperationData = new List<List<OutputDetectionData[]>>();
             foreach (CableInformation cable in cables)
@@ -270,6 +270,7 @@ namespace Cybevel.Hardware.Devices.Polarity
             // the mapping still counts as ended, so it can be started again.
             mappingInProgress = false;
             segmentedMappingInProgress = false;
+            multiCableMappingInProgress = false;
 
             //End live mode in all cameras
             foreach (RDPDetector detector in detectors)
@@ -372,7 +373,7 @@ namespace Cybevel.Hardware.Devices.Polarity
                 {
                     // Each call creates new black 1920x1080 single-channel Mats. The caller
                     // receives them and they are not disposed here.
-                    Mat formattedImage = new Mat(new Size(1920, 1080), MatType.CV_8UC1, 0);
+                    Mat formattedImage = new Mat(new Size(1920, 1080), MatType.CV_8UC1, Scalar.All(0));
                     AddFiberToImage(formattedImage, detectionData);
                     return formattedImage;
                 })
@@ -397,7 +398,7 @@ namespace Cybevel.Hardware.Devices.Polarity
                 .Select(detector => mappingOperationData[cableIndex][detector.Index - 1][fiberIndex])
                 .Select(detectionData =>
                 {
-                    Mat formattedImage = new Mat(new Size(1920, 1080), MatType.CV_8UC1, 0);
+                    Mat formattedImage = new Mat(new Size(1920, 1080), MatType.CV_8UC1, Scalar.All(0));
                     AddFiberToImage(formattedImage, detectionData);
                     return formattedImage;
                 })
@@ -483,7 +484,7 @@ namespace Cybevel.Hardware.Devices.Polarity
                 {
                     // All spots of one detector for one cable are drawn into one combined image,
                     // and that image is passed along with the per-fiber data.
-                    Mat combinedImage = new Mat(new Size(1920, 1080), MatType.CV_8UC1, 0);
+                    Mat combinedImage = new Mat(new Size(1920, 1080), MatType.CV_8UC1, Scalar.All(0));
                     foreach (OutputDetectionData outputDetectionData in mappingOperationData[cableIndex][detectorIndex])
                     {
                         AddFiberToImage(combinedImage, outputDetectionData);
@@ -525,7 +526,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 
             for (int detectorIndex = 0; detectorIndex < detectors.Count; ++detectorIndex)
             {
-                Mat combinedImage = new Mat(new Size(1920, 1080), MatType.CV_8UC1, 0);
+                Mat combinedImage = new Mat(new Size(1920, 1080), MatType.CV_8UC1, Scalar.All(0));
                 foreach (OutputDetectionData outputDetectionData in mappingOperationData[cableIndex][detectorIndex])
                 {
                     AddFiberToImage(combinedImage, outputDetectionData);
@@ -770,7 +771,7 @@ namespace Cybevel.Hardware.Devices.Polarity
             List<List<OutputDetectionData>> detectorDetectionResults = detectors.Select(_ => new List<OutputDetectionData>()).ToList();
             // One black 1920x1080 combined image is made per detector. These are disposed here
             // only if collection fails. On success, ownership passes with the returned data.
-            List<Mat> detectorCombinedImages = detectors.Select(_ => new Mat(new Size(1920, 1080), MatType.CV_8UC1, 0)).ToList();
+            List<Mat> detectorCombinedImages = detectors.Select(_ => new Mat(new Size(1920, 1080), MatType.CV_8UC1, Scalar.All(0))).ToList();
             try
             {
                 // Ensure all cameras are in live mode
@@ -939,7 +940,7 @@ namespace Cybevel.Hardware.Devices.Polarity
                 // sized 2073600 (= 1920 * 1080) to match. The frame buffer is disposed only after
                 // this copy, because the Mat below wraps imageBytes and not the frame memory.
                 Marshal.Copy(nextFrame.GetIntPtr(), imageBytes, 0, 1920 * 1080);
-                Mat originalMat = new Mat(1080, 1920, MatType.CV_8UC1, imageBytes);
+                Mat originalMat = Mat.FromPixelData(1080, 1920, MatType.CV_8UC1, imageBytes);
                 managedResources.T(originalMat);
                 nextFrame.Dispose(); // Free up the IFrameQueueBuffer.
                 // This is checked after the frame is freed. The Mat was built from the copied

@@ -198,7 +198,7 @@ namespace Cybevel.Hardware.Devices.Polarity
                     Refresh(cameraSettings);
 
                     CameraHasError = false;
-                });
+                }).GetAwaiter().GetResult();
             }
             catch (Exception)
             {
@@ -232,7 +232,7 @@ namespace Cybevel.Hardware.Devices.Polarity
                 ImagingThread.Factory.Run(() =>
                 {
                     ImagingControl.LiveStart();
-                });
+                }).GetAwaiter().GetResult();
             }
         }
 
@@ -247,7 +247,7 @@ namespace Cybevel.Hardware.Devices.Polarity
                 ImagingThread.Factory.Run(() =>
                 {
                     ImagingControl.LiveStop();
-                });
+                }).GetAwaiter().GetResult();
             }
         }
     }

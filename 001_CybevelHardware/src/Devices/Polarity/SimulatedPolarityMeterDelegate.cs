@@ -128,12 +128,11 @@ internal class SimulatedPolarityMeterDelegate : ISimulatedPolarityMeter, IDispos
             // does. For example, with 25 it passes for draws 1 to 25, so about one call in four.
             if(random.Next(1, 101) <= FailureChance) {
                 // random.Next(1, 3) returns 1 or 2. This splits a failure evenly between a wrong
-                // output and a missing one.
-                if(random.Next(1, 3) == 1) {
+                // output and a missing one. A single-entry mapping has no other output to give, so
+                // its failure is always a missing one.
+                if(random.Next(1, 3) == 1 && PolarityMapping.Count() > 1) {
                     // The loop keeps drawing until the output differs from the configured one, so
-                    // a wrong answer is never the correct one by chance. If the mapping has a
-                    // single entry and that entry is 1, every draw equals it and the loop never
-                    // ends.
+                    // a wrong answer is never the correct one by chance.
                     do {
                         result = random.Next(1, PolarityMapping.Count() + 1);
                     } while (result == PolarityMapping[channel - 1]);
@@ -185,9 +184,9 @@ internal class SimulatedPolarityMeterDelegate : ISimulatedPolarityMeter, IDispos
             // failure roll hits, because a swap may pick the same index twice or swap two equal
             // values, and deleting may hit an entry that is already null. This loop keeps adding
             // single operations until the result differs from the unmodified mapping, so a hit
-            // always returns a wrong answer. If every entry is null, no swap or delete can ever
-            // change the list, so the loop never ends.
-            while(result.SequenceEqual(mapping)) {
+            // always returns a wrong answer. If every entry is null, no swap or delete can change
+            // the list, so the all-null mapping is returned as it is.
+            while(result.SequenceEqual(mapping) && mapping.Any(output => output != null)) {
                 RandomSwapOrDelete(result, 1);
             }
         }
@@ -336,7 +335,7 @@ internal class SimulatedPolarityMeterDelegate : ISimulatedPolarityMeter, IDispos
         } else {
             result = PolarityMapping[channel - 1];
             if(random.Next(1, 101) <= FailureChance) {
-                if(random.Next(1, 3) == 1) {
+                if(random.Next(1, 3) == 1 && PolarityMapping.Count() > 1) {
                     do {
                         result = random.Next(1, PolarityMapping.Count() + 1);
                     } while (result == PolarityMapping[channel - 1]);

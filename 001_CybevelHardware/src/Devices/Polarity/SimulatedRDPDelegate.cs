@@ -592,7 +592,7 @@ namespace Cybevel.Hardware.Devices.Polarity
             // The simulated mapping time shrinks by 50 ms per channel. For example, 12 channels
             // give 2500 - 600 = 1900 ms, and 60 channels take the zero branch. The duration is set
             // before the initialization check, so it changes even when the call then throws.
-            if ((2550 - (numberOfChannels * 50)) < 0)
+            if ((2500 - (numberOfChannels * 50)) < 0)
             {
                 simulatedPolarityMeterDelegate.ConfigurePolarityMappingDuration(0);
             }
@@ -656,7 +656,7 @@ namespace Cybevel.Hardware.Devices.Polarity
             // Same duration rule as MapPolarityAsync, but based on the fiber total across all
             // cables. For example, 12 + 8 fibers give 2500 - 1000 = 1500 ms.
             var totalNumberOfFibers = CalculateTotalNumberOfFibers();
-            if ((2550 - (totalNumberOfFibers * 50)) < 0)
+            if ((2500 - (totalNumberOfFibers * 50)) < 0)
             {
                 simulatedPolarityMeterDelegate.ConfigurePolarityMappingDuration(0);
             }
@@ -710,7 +710,7 @@ namespace Cybevel.Hardware.Devices.Polarity
             // Same duration rule, based on this cable's fiber count alone. For example, 8 fibers
             // give 2100 ms.
             var numberOfFibers = cables[cableIndex].NumberOfFibers;
-            if ((2550 - (numberOfFibers * 50)) < 0)
+            if ((2500 - (numberOfFibers * 50)) < 0)
             {
                 simulatedPolarityMeterDelegate.ConfigurePolarityMappingDuration(0);
             }

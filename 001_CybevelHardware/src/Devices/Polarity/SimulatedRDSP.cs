@@ -18,13 +18,13 @@ using Cybevel.Hardware.Devices.Switching;
 using global::Hardware.Generators.Attributes;
 
 /// <summary>
-/// Simulated polarity device layered over a loss meter. Loss, laser, switch, reference and raw
-/// command calls go straight to the wrapped IRLM, while mapping, camera, VFL, laser-off and
+/// Simulated polarity device layered over a loss meter. Loss, laser (laser-off included), switch,
+/// reference and raw command calls go straight to the wrapped IRLM, while mapping, camera, VFL and
 /// loss-compensation calls go to the simulation delegate. Because the loss meter is passed to the
 /// base as the only child device, its lifetime and initialization are handled there.
 /// </summary>
 [GenerateSyncMethods]
-public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP
+public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimulatedRDP
 {
     /// <summary>
     /// This is the wrapped loss meter that receives every RLM pass-through. It also supplies the
@@ -518,7 +518,7 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP
     #region RLM Pass Through
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task TurnOffLaserAsync(CancellationToken cancellationToken = default) => simulatedRDPDelegate.TurnOffLaserAsync(cancellationToken);
+    public Task TurnOffLaserAsync(CancellationToken cancellationToken = default) => ((ILaserSource)rlm).TurnOffLaserAsync(cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
@@ -773,7 +773,7 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP
 
     #region RLM Pass Through
     /// <inheritdoc/>
-    public void TurnOffLaser() => simulatedRDPDelegate.TurnOffLaser();
+    public void TurnOffLaser() => rlm.TurnOffLaser();
 
     /// <inheritdoc/>
     public void TurnOnFlashingVFLMode(int channel) => simulatedRDPDelegate.TurnOnFlashingVFLMode(channel);

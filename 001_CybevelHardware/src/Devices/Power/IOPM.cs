@@ -75,14 +75,14 @@ namespace Cybevel.Hardware.Devices.Power
 		/// </summary>
 		/// <param name="detector">The detector index.</param>
 		/// <param name="cancellationToken">The cancellation token.</param>
-		/// <returns>The detector averaging time, in seconds.</returns>
+		/// <returns>The detector averaging time, in milliseconds.</returns>
 		Task<double> GetDetectorAveragingTimeAsync(int detector, CancellationToken cancellationToken = default);
 
 		/// <summary>
 		/// Sets the detector averaging time.
 		/// </summary>
 		/// <param name="detector">The detector index.</param>
-		/// <param name="averagingTime">The averaging time, in seconds.</param>
+		/// <param name="averagingTime">The averaging time, in milliseconds.</param>
 		/// <param name="cancellationToken">The cancellation token.</param>
 		/// <returns>A task representing the asynchronous operation.</returns>
 		Task SetDetectorAveragingTimeAsync(int detector, double averagingTime, CancellationToken cancellationToken = default);
@@ -90,7 +90,7 @@ namespace Cybevel.Hardware.Devices.Power
 		/// <summary>
 		/// Sets all detector averaging times.
 		/// </summary>
-		/// <param name="averagingTime">The averaging time, in seconds.</param>
+		/// <param name="averagingTime">The averaging time, in milliseconds.</param>
 		/// <param name="cancellationToken">The cancellation token.</param>
 		/// <returns>A task representing the asynchronous operation.</returns>
 		Task SetAllDetectorAveragingTimesAsync(double averagingTime, CancellationToken cancellationToken = default);
@@ -152,7 +152,7 @@ namespace Cybevel.Hardware.Devices.Power
 		/// <param name="detector">The detector index.</param>
 		/// <param name="numberOfPoints">The number of points to log.</param>
 		/// <param name="gainRange">The gain range.</param>
-		/// <param name="averagingTime">The averaging time, in seconds.</param>
+		/// <param name="averagingTime">The averaging time, in milliseconds.</param>
 		/// <param name="triggerEdge">The trigger edge.</param>
 		/// <param name="triggerBehaviourMode">The trigger behaviour mode.</param>
 		/// <param name="cancellationToken">The cancellation token.</param>
@@ -166,7 +166,7 @@ namespace Cybevel.Hardware.Devices.Power
 		/// <param name="numberOfPoints">The number of points to log.</param>
 		/// <param name="wavelength">The wavelength, in nanometers.</param>
 		/// <param name="gainRange">The gain range.</param>
-		/// <param name="averagingTime">The averaging time, in seconds.</param>
+		/// <param name="averagingTime">The averaging time, in milliseconds.</param>
 		/// <param name="triggerEdge">The trigger edge.</param>
 		/// <param name="triggerBehaviourMode">The trigger behaviour mode.</param>
 		/// <param name="cancellationToken">The cancellation token.</param>
@@ -352,20 +352,20 @@ namespace Cybevel.Hardware.Devices.Power
 		/// Gets the detector averaging time.
 		/// </summary>
 		/// <param name="detector">The detector index.</param>
-		/// <returns>The detector averaging time, in seconds.</returns>
+		/// <returns>The detector averaging time, in milliseconds.</returns>
 		double GetDetectorAveragingTime(int detector);
 
 		/// <summary>
 		/// Sets the detector averaging time.
 		/// </summary>
 		/// <param name="detector">The detector index.</param>
-		/// <param name="averagingTime">The averaging time, in seconds.</param>
+		/// <param name="averagingTime">The averaging time, in milliseconds.</param>
 		void SetDetectorAveragingTime(int detector, double averagingTime);
 
 		/// <summary>
 		/// Sets all detector averaging times.
 		/// </summary>
-		/// <param name="averagingTime">The averaging time, in seconds.</param>
+		/// <param name="averagingTime">The averaging time, in milliseconds.</param>
 		void SetAllDetectorAveragingTimes(double averagingTime);
 
 		/// <summary>
@@ -415,7 +415,7 @@ namespace Cybevel.Hardware.Devices.Power
 		/// <param name="detector">The detector index.</param>
 		/// <param name="numberOfPoints">The number of points to log.</param>
 		/// <param name="gainRange">The gain range.</param>
-		/// <param name="averagingTime">The averaging time, in seconds.</param>
+		/// <param name="averagingTime">The averaging time, in milliseconds.</param>
 		/// <param name="triggerEdge">The trigger edge.</param>
 		/// <param name="triggerBehaviourMode">The trigger behaviour mode.</param>
 		/// <returns>The logged detector values.</returns>
@@ -428,7 +428,7 @@ namespace Cybevel.Hardware.Devices.Power
 		/// <param name="numberOfPoints">The number of points to log.</param>
 		/// <param name="wavelength">The wavelength, in nanometers.</param>
 		/// <param name="gainRange">The gain range.</param>
-		/// <param name="averagingTime">The averaging time, in seconds.</param>
+		/// <param name="averagingTime">The averaging time, in milliseconds.</param>
 		/// <param name="triggerEdge">The trigger edge.</param>
 		/// <param name="triggerBehaviourMode">The trigger behaviour mode.</param>
 		/// <returns>The logged detector values.</returns>

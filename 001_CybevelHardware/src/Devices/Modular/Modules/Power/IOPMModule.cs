@@ -36,7 +36,7 @@ public interface IOPMModule : IPowerMeterModule
     /// </summary>
     /// <param name="numberOfPoints">The number of data points obtained during one log operation.</param>
     /// <param name="gainRange">The gain range used for the log operation.</param>
-    /// <param name="averagingTime">[s] The averaging time used for the log operation, in seconds.</param>
+    /// <param name="averagingTime">[ms] The averaging time used for the log operation, in milliseconds.</param>
     /// <param name="triggerEdge">The trigger edge used for the log operation.</param>
     /// <param name="triggerBehaviourMode">The time at which the log operation will start after the trigger is received.</param>
     Task<IReadOnlyList<double>> LogDetectorAsync(int numberOfPoints, GainRange gainRange, double averagingTime, ETriggerEdge triggerEdge, ETriggerBehaviourMode triggerBehaviourMode, CancellationToken cancellationToken = default);
@@ -47,7 +47,7 @@ public interface IOPMModule : IPowerMeterModule
     /// <param name="numberOfPoints">The number of data points obtained during one log operation.</param>
     /// <param name="wavelength">[nm] The wavelength for which the power sensor measures power, in nanometers (eg. 1550 nm).</param>
     /// <param name="gainRange">The gain range used for the log operation.</param>
-    /// <param name="averagingTime">[s] The averaging time used for the log operation, in seconds.</param>
+    /// <param name="averagingTime">[ms] The averaging time used for the log operation, in milliseconds.</param>
     /// <param name="triggerEdge">The trigger edge used for the log operation.</param>
     /// <param name="triggerBehaviourMode">The time at which the log operation will start after the trigger is received.</param>
     Task<IReadOnlyList<double>> LogDetectorAsync(int numberOfPoints, int wavelength, GainRange gainRange, double averagingTime, ETriggerEdge triggerEdge, ETriggerBehaviourMode triggerBehaviourMode, CancellationToken cancellationToken = default);
@@ -62,7 +62,7 @@ public interface IOPMModule : IPowerMeterModule
     /// </summary>
     /// <param name="numberOfPoints">The number of data points obtained during one log operation.</param>
     /// <param name="gainRange">The gain range used for the log operation.</param>
-    /// <param name="averagingTime">[s] The averaging time used for the log operation, in seconds.</param>
+    /// <param name="averagingTime">[ms] The averaging time used for the log operation, in milliseconds.</param>
     /// <param name="triggerEdge">The trigger edge used for the log operation.</param>
     /// <param name="triggerBehaviourMode">The time at which the log operation will start after the trigger is received.</param>
     IReadOnlyList<double> LogDetector(int numberOfPoints, GainRange gainRange, double averagingTime, ETriggerEdge triggerEdge, ETriggerBehaviourMode triggerBehaviourMode);
@@ -73,7 +73,7 @@ public interface IOPMModule : IPowerMeterModule
     /// <param name="numberOfPoints">The number of data points obtained during one log operation.</param>
     /// <param name="wavelength">[nm] The wavelength for which the power sensor measures power, in nanometers (eg. 1550 nm).</param>
     /// <param name="gainRange">The gain range used for the log operation.</param>
-    /// <param name="averagingTime">[s] The averaging time used for the log operation, in seconds.</param>
+    /// <param name="averagingTime">[ms] The averaging time used for the log operation, in milliseconds.</param>
     /// <param name="triggerEdge">The trigger edge used for the log operation.</param>
     /// <param name="triggerBehaviourMode">The time at which the log operation will start after the trigger is received.</param>
     IReadOnlyList<double> LogDetector(int numberOfPoints, int wavelength, GainRange gainRange, double averagingTime, ETriggerEdge triggerEdge, ETriggerBehaviourMode triggerBehaviourMode);

@@ -46,13 +46,13 @@ public interface IPowerMeterModule : IModule, IDeviceWithWavelengthRange
     /// <summary>
     /// Queries the averaging time setting for this power meter.
     /// </summary>
-    /// <returns>[s] The averaging time setting for this power meter, in seconds.</returns>
+    /// <returns>[ms] The averaging time setting for this power meter, in milliseconds.</returns>
     Task<double> GetAveragingTimeAsync(CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Sets the averaging time for this power meter.
     /// </summary>
-    /// <param name="averagingTime">[s] The averaging time setting for this power meter, in seconds.</param>
+    /// <param name="averagingTime">[ms] The averaging time setting for this power meter, in milliseconds.</param>
     Task SetAveragingTimeAsync(double averagingTime, CancellationToken cancellationToken = default);
 
     /// <summary>
@@ -205,13 +205,13 @@ public interface IPowerMeterModule : IModule, IDeviceWithWavelengthRange
     /// <summary>
     /// Queries the averaging time setting for this power meter.
     /// </summary>
-    /// <returns>[s] The averaging time setting for this power meter, in seconds.</returns>
+    /// <returns>[ms] The averaging time setting for this power meter, in milliseconds.</returns>
     double GetAveragingTime();
 
     /// <summary>
     /// Sets the averaging time for this power meter.
     /// </summary>
-    /// <param name="averagingTime">[s] The averaging time setting for this power meter, in seconds.</param>
+    /// <param name="averagingTime">[ms] The averaging time setting for this power meter, in milliseconds.</param>
     void SetAveragingTime(double averagingTime);
 
     /// <summary>

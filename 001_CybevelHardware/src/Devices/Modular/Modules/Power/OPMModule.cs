@@ -79,7 +79,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Power
             MinimumWavelength = minimumWavelength;
             MaximumWavelength = maximumWavelength;
 
-            // The averaging time limits are in seconds and are not cross-checked here.
+            // The averaging time limits are in milliseconds and are not cross-checked here.
             MinimumAveragingTime = minimumAveragingTime;
             MaximumAveragingTime = maximumAveragingTime;
 
@@ -166,7 +166,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Power
             }
         }
         /// <summary>
-        /// Minimum averaging time in seconds.
+        /// Minimum averaging time in milliseconds.
         /// </summary>
         public double MinimumAveragingTime
         {
@@ -184,7 +184,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Power
         }
 
         /// <summary>
-        /// Maximum averaging time in seconds.
+        /// Maximum averaging time in milliseconds.
         /// </summary>
         public double MaximumAveragingTime
         {
@@ -280,9 +280,9 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Power
         }
 
         /// <summary>
-        /// Returns averaging time (in seconds).
+        /// Returns averaging time (in milliseconds).
         /// </summary>
-        /// <returns>Averaging time (in seconds).</returns>
+        /// <returns>Averaging time (in milliseconds).</returns>
         [GenerateSyncMethod]
         public Task<double> GetAveragingTimeAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
@@ -520,9 +520,9 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Power
             return powerMeterModuleDelegate.ReferenceILAsync(wavelength, cancellationToken);
         }
         /// <summary>
-        /// Sets averaging time (in seconds).
+        /// Sets averaging time (in milliseconds).
         /// </summary>
-        /// <param name="averagingTime">Averaging time (in seconds).</param>
+        /// <param name="averagingTime">Averaging time (in milliseconds).</param>
         [GenerateSyncMethod]
         public Task SetAveragingTimeAsync(double averagingTime, CancellationToken cancellationToken = default(CancellationToken))
         {

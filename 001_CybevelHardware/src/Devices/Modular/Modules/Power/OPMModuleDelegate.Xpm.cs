@@ -290,7 +290,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Power
             // The gain range is sent, and later checked, as its integer UpperLimit. The averaging
             // time is sent with an MS suffix, so it is in milliseconds.
             commandMessage += $":Sense{parentModule.Index}:Power:Range {gainRange.UpperLimit};*OPC;" +
-                $":Sense{parentModule.Index}:Function:Parameter:Logging {numberOfPoints},{averagingTime}MS;*OPC;" +
+                $":Sense{parentModule.Index}:Function:Parameter:Logging {numberOfPoints},{averagingTime.ToString(System.Globalization.CultureInfo.InvariantCulture)}MS;*OPC;" +
                 $":Sense{parentModule.Index}:Trigger:Input:Edge {triggerEdgeCommandValue};*OPC;" +
                 $":Sense{parentModule.Index}:Trigger:Input {triggerBehaviourModeCommandValue};*OPC?";
 

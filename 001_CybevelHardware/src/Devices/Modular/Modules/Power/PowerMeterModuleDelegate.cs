@@ -648,16 +648,16 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Power
                 // leaves the reading mode untouched.
                 deviceExceptionDelegate.ThrowExceptionIfModuleWavelengthOutOfRange(parentModule, wavelength.Value, useDetectorTerminology);
 
-                // This sends ":Sense:Mode dB" before the power query, so the reply is in dB. The
+                // This sends ":Sense{i}:Mode dB" before the power query, so the reply is in dB. The
                 // module is left in dB mode afterwards, and a later plain ReadAsync returns dB
                 // until the mode is changed again.
-                responseMessage = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice, $":Sense{parentModule.Index}:Wavelength {wavelength};*OPC;:Sense:Mode dB;:Sense{parentModule.Index}:Power?" + Environment.NewLine, queryMessageTimeoutExceptionMessage, cancellationToken);
+                responseMessage = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice, $":Sense{parentModule.Index}:Wavelength {wavelength};*OPC;:Sense{parentModule.Index}:Mode dB;:Sense{parentModule.Index}:Power?" + Environment.NewLine, queryMessageTimeoutExceptionMessage, cancellationToken);
             }
             else
             {
                 // The no-wavelength variant also switches the mode to dB first, so both overloads
                 // leave the module in dB.
-                responseMessage = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice, $":Sense:Mode dB;:Sense{parentModule.Index}:Power?" + Environment.NewLine, queryMessageTimeoutExceptionMessage, cancellationToken);
+                responseMessage = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice, $":Sense{parentModule.Index}:Mode dB;:Sense{parentModule.Index}:Power?" + Environment.NewLine, queryMessageTimeoutExceptionMessage, cancellationToken);
             }
 
             responseMessage = responseMessage.Replace("\"", "");
@@ -741,13 +741,13 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Power
 
                 // This forces dBm mode before the power query, so the result is in dBm. The mode
                 // stays dBm after the call.
-                responseMessage = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice, $":Sense{parentModule.Index}:Wavelength {wavelength};*OPC;:Sense:Mode dbm;:Sense{parentModule.Index}:Power?" + Environment.NewLine, queryMessageTimeoutExceptionMessage, cancellationToken);
+                responseMessage = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice, $":Sense{parentModule.Index}:Wavelength {wavelength};*OPC;:Sense{parentModule.Index}:Mode dbm;:Sense{parentModule.Index}:Power?" + Environment.NewLine, queryMessageTimeoutExceptionMessage, cancellationToken);
             }
             else
             {
                 // The mode is switched to dBm without changing the wavelength, and the module
                 // keeps whatever wavelength it already had.
-                responseMessage = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice, $":Sense:Mode dbm;:Sense{parentModule.Index}:Power?" + Environment.NewLine, queryMessageTimeoutExceptionMessage, cancellationToken);
+                responseMessage = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice, $":Sense{parentModule.Index}:Mode dbm;:Sense{parentModule.Index}:Power?" + Environment.NewLine, queryMessageTimeoutExceptionMessage, cancellationToken);
             }
 
             responseMessage = responseMessage.Replace("\"", "");
@@ -831,13 +831,13 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Power
 
                 // This forces watt mode before the power query, so the result is in watts. The
                 // mode stays watt after the call.
-                responseMessage = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice, $":Sense{parentModule.Index}:Wavelength {wavelength};*OPC;:Sense:Mode watt;:Sense{parentModule.Index}:Power?" + Environment.NewLine, queryMessageTimeoutExceptionMessage, cancellationToken);
+                responseMessage = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice, $":Sense{parentModule.Index}:Wavelength {wavelength};*OPC;:Sense{parentModule.Index}:Mode watt;:Sense{parentModule.Index}:Power?" + Environment.NewLine, queryMessageTimeoutExceptionMessage, cancellationToken);
             }
             else
             {
                 // The mode is switched to watt without changing the wavelength, and the module
                 // keeps its current wavelength.
-                responseMessage = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice, $":Sense:Mode watt;:Sense{parentModule.Index}:Power?" + Environment.NewLine, queryMessageTimeoutExceptionMessage, cancellationToken);
+                responseMessage = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice, $":Sense{parentModule.Index}:Mode watt;:Sense{parentModule.Index}:Power?" + Environment.NewLine, queryMessageTimeoutExceptionMessage, cancellationToken);
             }
 
             responseMessage = responseMessage.Replace("\"", "");
