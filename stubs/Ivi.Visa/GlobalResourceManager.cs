@@ -11,8 +11,14 @@ namespace Ivi.Visa;
 /// </summary>
 public static class GlobalResourceManager
 {
-    /// <summary>Version of this VISA implementation; reading it is the "is VISA installed" probe.</summary>
-    public static Version ImplementationVersion => typeof(GlobalResourceManager).Assembly.GetName().Version ?? new Version(1, 0);
+    /// <summary>
+    /// Version of this VISA implementation; reading it is the "is VISA installed" probe. Throws
+    /// <see cref="DllNotFoundException"/>, as a missing VISA library would, when the instrument
+    /// data file sets <c>"visaInstalled": false</c> (<see cref="StandInInstruments.VisaInstalled"/>).
+    /// </summary>
+    public static Version ImplementationVersion => StandInInstruments.VisaInstalled
+        ? typeof(GlobalResourceManager).Assembly.GetName().Version ?? new Version(1, 0)
+        : throw new DllNotFoundException("Unable to load the VISA library: no VISA implementation is installed.");
 
     /// <summary>
     /// Lists the resource names that match a VISA pattern, ignoring case: <c>?</c> matches one
