@@ -1,5 +1,6 @@
 using Castle.DynamicProxy;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 
@@ -67,19 +68,7 @@ namespace Cybevel.Core.Proxy
         /// </summary>
         private object[] GetArguments(IInvocation invocation)
         {
-            var arguments = new List<object>();
-
-            ParameterInfo[] parameters = invocation.Method.GetParameters();
-
-            for (int i = 0; i < parameters.Length; i++)
-            {
-                if (parameters[i].ParameterType != typeof(CancellationToken))
-                {
-                    arguments.Add(invocation.Arguments[i]);
-                }
-            }
-
-            return arguments.ToArray();
+            return GetRecordedArgumentIndexes(invocation).Select(i => invocation.Arguments[i]).ToArray();
         }
 
         /// <summary>
@@ -88,19 +77,11 @@ namespace Cybevel.Core.Proxy
         /// </summary>
         private object[] GetArgumentValues(IInvocation invocation)
         {
-            var argumentValues = new List<object>();
-
             ParameterInfo[] parameters = invocation.Method.GetParameters();
 
-            for (int i = 0; i < parameters.Length; i++)
-            {
-                if (parameters[i].ParameterType != typeof(CancellationToken))
-                {
-                    argumentValues.Add(parameters[i].IsOut ? invocation.GetArgumentValue(i) : null);
-                }
-            }
-
-            return argumentValues.ToArray();
+            return GetRecordedArgumentIndexes(invocation)
+                .Select(i => parameters[i].IsOut ? invocation.GetArgumentValue(i) : null)
+                .ToArray();
         }
     }
 }
