@@ -1,5 +1,6 @@
 using System.Net;
 using Cybevel.Hardware.Connections;
+using Cybevel.Hardware.Converters;
 using Cybevel.Hardware.Devices.Backreflection;
 using Cybevel.Hardware.Devices.General;
 using Cybevel.Hardware.Devices.Polarization;
@@ -49,10 +50,11 @@ public class MeterTests
         // BR: read (below range), reference, set reference, dark.
         var br = brm.ReadBR(1550);
         Assert.Equal((-75.5, ERangeStatus.OutOfLowerRange), (br.Value, br.RangeStatus));
-        // SetBRReference compares the echo with "#.##" text, so the value has no trailing zero.
+        // SetBRReference sends "5.00" and "0.00", and the stand-in echoes that text.
         Assert.Equal(-12.25, brm.ReferenceBR(1550));
-        brm.SetBRReference(1310, -11.75);
-        Assert.Equal(-11.75, brm.GetBRReference(1310));
+        brm.SetBRReference(1310, 5);
+        Assert.Equal(5, brm.GetBRReference(1310));
+        await brm.SetBRReferenceAsync(1310, 0);
         brm.DarkBRDetector();
         brm.DarkDetector(1);
         brm.DarkAllDetectors();
@@ -87,6 +89,23 @@ public class MeterTests
     }
 
     [Fact]
+    public void SwitchesKeepTheirOwnInformationAndSwitchZeroChangesLast()
+    {
+        using var brm = new BRM(new IPConnection(IPAddress.Parse("127.0.0.23"), 5025, '\n', catalogProvider), "BRM0023", catalogProvider);
+        brm.Initialize();
+
+        // Switch 2 leaves firmware, fibre type and core size blank: they are not switch 1's.
+        var second = Assert.IsType<ExternalDeviceSwitch>(brm.Switches[2]);
+        Assert.Null(second.FirmwareVersion);
+        Assert.Equal(EFiberType.Unknown, second.Fiber.FiberType);
+
+        // Switch 0's channel 2 feeds switch 2: switch 2 changes before switch 0 (the stand-in sets
+        // switch 0 back to 1 when switch 2 changes after it).
+        brm.ChangeMultipleSwitchesChannels(new[] { new DeviceSwitchAndChannelPair(0, 2), new DeviceSwitchAndChannelPair(1, 3), new DeviceSwitchAndChannelPair(2, 4) });
+        Assert.Equal((2, 3, 4), (brm.GetSwitchChannel(0), brm.GetSwitchChannel(1), brm.GetSwitchChannel(2)));
+    }
+
+    [Fact]
     public void PLMPolarizationModeAndPDL()
     {
         using var plm = OpenPLM();
@@ -112,6 +131,7 @@ public class MeterTests
     {
         using var pem = OpenPEM();
 
+        Assert.Equal("panda", new FiberTypeToStringConverter(catalogProvider).Convert(pem.Fiber.FiberType, false));
         pem.SetPERMode(EPERMode.Fast);
         Assert.Equal(EPERMode.Fast, pem.GetPERMode());
 

@@ -73,10 +73,11 @@ public class ModularAndPolarityTests
             var source = ((ISourceModule)mainframe.Modules[2]).Sources;
             source[0].TurnOnSource();
             source[1].TurnOffSource();
-            source[0].SetPowerLevel(40);
+            // The absolute power reads back in exponent form.
+            source[0].SetPowerLevel(37.5);
             source[0].SetAbsolutePower(22.5);
             Assert.Equal(ESourceState.On, source[0].GetSourceState());
-            Assert.Equal(40, source[0].GetPowerLevel());
+            Assert.Equal(37.5, source[0].GetPowerLevel());
             Assert.Equal(22.5, source[0].GetAbsolutePower());
 
             var relay = (ISwitchModule)mainframe.Modules[3];
@@ -142,7 +143,7 @@ public class ModularAndPolarityTests
     }
 
     [Fact]
-    public void ChannelsOutOfRangeAreRefused()
+    public void ChannelsAndPowersOutOfRangeAreRefused()
     {
         using var xcs = OpenMainframe("XCS");
         var relay = (ISwitchModule)xcs.Modules[3];
@@ -150,6 +151,8 @@ public class ModularAndPolarityTests
         Assert.Throws<ArgumentException>(() => relay.ChangeChannel(5));
         // Refused before anything reached the instrument.
         Assert.Equal(2, relay.GetChannel());
+        var source = ((ISourceModule)xcs.Modules[2]).Sources[0];
+        Assert.Contains("between 20 and 24.5", Assert.Throws<ArgumentOutOfRangeException>(() => source.SetAbsolutePower(30)).Message);
 
         using var pcu = OpenPCU();
         Assert.Throws<ArgumentException>(() => pcu.ChangeInputChannel(5));

@@ -126,6 +126,17 @@ public sealed class PolarityMappingTests : IDisposable
             await rdsp.TurnOffLaserAsync();
         }
 
+        // As the real factory, two cameras need RD-SP detectors on the RLM; a plain start maps no cables.
+        Assert.Throws<InvalidOperationException>(() => factory.CreateRDP(rlm, [Camera, AbsentCamera]));
+        factory.ConfigureRDSPCreation(false);
+        using (var rdp = factory.CreateRDP(rlm))
+        {
+            rdp.Initialize();
+            rdp.StartMappingPolarity(2);
+            Assert.Throws<InvalidOperationException>(() => rdp.CollectOutputMappingData(1, 1));
+            rdp.EndMappingPolarity();
+        }
+
         // One shot over a simulated 51-channel PTM (from 50 channels up the simulated run takes no time).
         var ptm = devices.CreateSimulatedPTM("SPTM0001", 51);
         ptm.Initialize();
@@ -186,6 +197,9 @@ public sealed class PolarityMappingTests : IDisposable
         // Output 2 lights nothing: three fibres for four outputs cannot be mapped.
         ShowOutputs([1], [], [3], [4]);
         rdp.StartMappingPolarity([new CableInformation(4, 0)]);
+        // Starts refused during the run leave its cable alone.
+        Assert.Throws<InvalidOperationException>(() => rdp.StartMappingPolarity(2));
+        Assert.Throws<InvalidOperationException>(() => rdp.StartMappingPolarity([new CableInformation(2, 0)]));
         for (int fiber = 1; fiber <= 4; fiber++)
             Assert.Equal(fiber != 2, rdp.CollectOutputMappingData(1, fiber));
         Assert.Equal([1, 3, 4], Assert.Throws<PolarityMappingFailedException>(() => rdp.ProcessMappingData(1)).DetectedFibers.Order());

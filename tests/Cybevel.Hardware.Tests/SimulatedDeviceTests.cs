@@ -29,6 +29,8 @@ public class SimulatedDeviceTests
         brm.Initialize();
         brm.ConfigureBR(-60, -60);
         brm.ConfigurePower(-5, -5);
+        brm.SetSubnetPrefixLength(0);
+        Assert.Equal(0, brm.GetSubnetPrefixLength());
 
         var br = brm.ReadBR(1550);
         Assert.Equal(-60, br.Value);
@@ -132,6 +134,7 @@ public class SimulatedDeviceTests
         // Its one detector is detector 0.
         await pem.DarkAllDetectorsAsync();
         pem.DarkAllDetectors();
+        Assert.Equal(pem.ReferenceIL(0, 1550, true), pem.GetILReference(0, 1550));
     }
 
     [Fact]
@@ -180,8 +183,13 @@ public class SimulatedDeviceTests
 
         var sourceModule = Assert.IsAssignableFrom<ISourceModule>(Assert.Single(sls.Modules));
         Assert.Equal(2, sourceModule.NumberOfSources);
+        Assert.Equal(new[] { 1310, 1550 }, sourceModule.Sources.Cast<IDiscreteSourceSubModule>().Select(source => source.Wavelength));
         sourceModule.TurnOnAllSources();
         Assert.All(sourceModule.Sources, source => Assert.Equal(ESourceState.On, source.GetSourceState()));
+        // The relative power level and the absolute power are kept apart.
+        sourceModule.Sources[0].SetPowerLevel(40);
+        sourceModule.Sources[0].SetAbsolutePower(22.5);
+        Assert.Equal((40, 22.5), (sourceModule.Sources[0].GetPowerLevel(), sourceModule.Sources[0].GetAbsolutePower()));
     }
 
     [Fact]

@@ -18,8 +18,7 @@ namespace Cybevel.Hardware.Converters
         }
 
         /// <summary>
-        /// Only SingleMode, Multimode and Unknown have display text; Panda, BowTie and Flex reach
-        /// the default branch and throw even though FiberTypeConverter accepts them.
+        /// Gives the display text of each fiber type; a value outside EFiberType throws.
         /// </summary>
         public string Convert(EFiberType fiberType, bool capitalize, bool translate = true)
         {
@@ -98,6 +97,24 @@ namespace Cybevel.Hardware.Converters
                             return "unknown";
                         }
                     }
+                case EFiberType.Panda:
+                    if (translate)
+                    {
+                        return capitalize ? this.catalogProvider.CurrentCatalog.GetString("Panda") : this.catalogProvider.CurrentCatalog.GetString("panda");
+                    }
+                    return capitalize ? "Panda" : "panda";
+                case EFiberType.BowTie:
+                    if (translate)
+                    {
+                        return capitalize ? this.catalogProvider.CurrentCatalog.GetString("Bow-tie") : this.catalogProvider.CurrentCatalog.GetString("bow-tie");
+                    }
+                    return capitalize ? "Bow-tie" : "bow-tie";
+                case EFiberType.Flex:
+                    if (translate)
+                    {
+                        return capitalize ? this.catalogProvider.CurrentCatalog.GetString("Flex") : this.catalogProvider.CurrentCatalog.GetString("flex");
+                    }
+                    return capitalize ? "Flex" : "flex";
                 default:
                     throw new NotImplementedException("Unimplemented fiber type.");
             }

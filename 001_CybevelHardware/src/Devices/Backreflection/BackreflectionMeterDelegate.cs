@@ -278,10 +278,8 @@ namespace Cybevel.Hardware.Devices.Backreflection
                                     message: $"REF:BR {wavelength},{reference.ToString("F2", CultureInfo.InvariantCulture)};*OPC;REF:BR? {wavelength}{Environment.NewLine}",
                                     timeoutMessage: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out setting BR reference.", this.parentDevice.Name),
                                     cancellationToken: cancellationToken);
-            // The read-back must match "#.##" text exactly, which drops trailing zeros, e.g. 5
-            // expects "5" and 12.30 expects "12.3"; a device echo such as "5.00" fails this check.
-            // A zero reference gives an empty expected string.
-            if (response != reference.ToString("#.##", CultureInfo.InvariantCulture))
+            // The read-back must match the F2 text that was sent, e.g. "5.00".
+            if (response != reference.ToString("F2", CultureInfo.InvariantCulture))
             {
                 throw new UnexpectedDeviceResponseException(this.parentDevice,
                     this.catalogProvider.CurrentCatalog.GetString("Unexpected {0} response setting BR reference. Expected: {1}. Received: {2}.", this.parentDevice.Name, reference.ToString("F2", CultureInfo.InvariantCulture), response));
@@ -494,7 +492,7 @@ namespace Cybevel.Hardware.Devices.Backreflection
         /// <inheritdoc/>
         public void SetBRReference(int wavelength, double reference)
         {
-            // Sync twin of SetBRReferenceAsync with the same F2 send format and "#.##" read-back
+            // Sync twin of SetBRReferenceAsync with the same F2 send format and F2 read-back
             // comparison.
             this.deviceExceptionDelegate.ThrowExceptionIfUninitialized();
             this.deviceExceptionDelegate.ThrowExceptionIfUnsupportedWavelength(wavelength);
@@ -502,7 +500,7 @@ namespace Cybevel.Hardware.Devices.Backreflection
                                     device: this.parentDevice,
                                     message: $"REF:BR {wavelength},{reference.ToString("F2", CultureInfo.InvariantCulture)};*OPC;REF:BR? {wavelength}{Environment.NewLine}",
                                     timeoutMessage: this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out setting BR reference.", this.parentDevice.Name));
-            if (response != reference.ToString("#.##", CultureInfo.InvariantCulture))
+            if (response != reference.ToString("F2", CultureInfo.InvariantCulture))
             {
                 throw new UnexpectedDeviceResponseException(this.parentDevice,
                     this.catalogProvider.CurrentCatalog.GetString("Unexpected {0} response setting BR reference. Expected: {1}. Received: {2}.", this.parentDevice.Name, reference.ToString("F2", CultureInfo.InvariantCulture), response));

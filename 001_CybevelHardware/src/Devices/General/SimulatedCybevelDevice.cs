@@ -193,9 +193,9 @@ public abstract partial class SimulatedCybevelDevice : ICybevelDevice, IDevice, 
     {
         deviceExceptionDelegate.ThrowExceptionIfUninitialized();
 
-        // The accepted range is 1 to 31 inclusive, and it is checked before the delay. A rejected
+        // The accepted range is 0 to 31 inclusive, and it is checked before the delay. A rejected
         // value leaves the stored prefix unchanged.
-        if (prefixLength < 1)
+        if (prefixLength < 0)
         {
             throw new ArgumentException(catalogProvider.CurrentCatalog.GetString(
                 "Invalid {0} subnet prefix length. Prefix length cannot be less than 0. Prefix length: {1}.", Name, prefixLength));

@@ -195,14 +195,14 @@ namespace Cybevel.Hardware.Devices.Polarity
         [GenerateSyncMethod]
         public async Task StartMappingPolarityAsync(int numberOfChannels)
         {
-            // A single-channel run is stored as one cable with offset 0. This lets the segmented
-            // and multi-cable paths share the same channel/cable conversion. The field is assigned
-            // before the checks, so it is replaced even when a check below throws.
-            cables = new List<CableInformation> { new CableInformation(numberOfChannels, 0) };
-
             deviceExceptionDelegate.ThrowExceptionIfUninitialized();
             deviceExceptionDelegate.ThrowExceptionIfMappingInProgress(catalogProvider.CurrentCatalog.GetString("start mapping polarity"));
             deviceExceptionDelegate.ThrowExceptionIfSegmentedMappingNumberOfChannelsOutOfRange(numberOfChannels);
+
+            // A single-channel run is stored as one cable with offset 0. This lets the segmented
+            // and multi-cable paths share the same channel/cable conversion. The field is assigned
+            // after the checks, so a refused start leaves a running mapping's cables alone.
+            cables = new List<CableInformation> { new CableInformation(numberOfChannels, 0) };
 
             //(re)Start live mode in all cameras
             foreach (RDPDetector detector in detectors)
@@ -228,17 +228,18 @@ namespace Cybevel.Hardware.Devices.Polarity
         public async Task StartMappingPolarityAsync(IEnumerable<CableInformation> cables)
         {
             // The cables are copied into a list before validation so that the checks and all later
-            // index lookups see one fixed snapshot. Cable numbers in the error messages are
-            // 1-based.
-            this.cables = cables.ToList();
+            // index lookups see one fixed snapshot, which replaces the field only after the checks.
+            // Cable numbers in the error messages are 1-based.
+            var cableList = cables.ToList();
 
             deviceExceptionDelegate.ThrowExceptionIfUninitialized();
             deviceExceptionDelegate.ThrowExceptionIfMappingInProgress(catalogProvider.CurrentCatalog.GetString("start mapping polarity"));
             for (int i = 0; i < cables.Count(); i++)
             {
-                deviceExceptionDelegate.ThrowExceptionIfCableNumberOfFibersOutOfRange(i + 1, this.cables[i].NumberOfFibers);
-                deviceExceptionDelegate.ThrowExceptionIfCableOffsetIsLessThanZero(i + 1, this.cables[i].Offset);
+                deviceExceptionDelegate.ThrowExceptionIfCableNumberOfFibersOutOfRange(i + 1, cableList[i].NumberOfFibers);
+                deviceExceptionDelegate.ThrowExceptionIfCableOffsetIsLessThanZero(i + 1, cableList[i].Offset);
             }
+            this.cables = cableList;
 
             //(re)Start live mode in all cameras
             foreach (RDPDetector detector in detectors)

@@ -33,6 +33,7 @@ namespace Cybevel.Hardware.Devices.Polarity
         private readonly CameraSettings cameraSettings;
         private bool mappingInProgress;
         private bool segmentedMappingInProgress;
+        private bool multiCableMappingInProgress;
         private List<CableInformation> cables;
         private List<List<int?>> mappings;
         private List<bool[]> dataCollected;
@@ -180,9 +181,6 @@ namespace Cybevel.Hardware.Devices.Polarity
         /// </summary>
         bool IInternalRDP.SegmentedMappingInProgress
         {
-            // Both in-progress properties return this same flag. A multi-cable check therefore
-            // passes whenever any segmented mapping is running, including one started with a
-            // single channel count.
             get => segmentedMappingInProgress;
         }
 
@@ -191,7 +189,8 @@ namespace Cybevel.Hardware.Devices.Polarity
         /// </summary>
         bool IInternalRDP.MultiCableMappingInProgress
         {
-            get => segmentedMappingInProgress;
+            // Set only by the cables overload of StartMappingPolarityAsync.
+            get => multiCableMappingInProgress;
         }
 
         /// <summary>
@@ -441,6 +440,7 @@ namespace Cybevel.Hardware.Devices.Polarity
             // until the next start replaces them.
             mappingInProgress = false;
             segmentedMappingInProgress = false;
+            multiCableMappingInProgress = false;
 
             return Task.CompletedTask;
         }
@@ -971,6 +971,7 @@ namespace Cybevel.Hardware.Devices.Polarity
             // leaves no session open.
             mappingInProgress = true;
             segmentedMappingInProgress = true;
+            multiCableMappingInProgress = true;
 
             // One flag array is built per cable, sized to that cable's fiber count.
             // CalculateTotalNumberOfFibers sums these sizes.

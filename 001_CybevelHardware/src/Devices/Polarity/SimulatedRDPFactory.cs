@@ -183,9 +183,9 @@ namespace Cybevel.Hardware.Devices.Polarity
 			ISimulatedRDP simulatedRdp;
 			ICameraConfigurator cameraConfigurator;
 
-			// Requirements are evaluated against the RLM alone, not the cameras passed in, so the
-			// camera-aware overload of the check is never used by this path.
-			HardwareRequirementsEvaluationResult<ERDPRequirementFailureReason> requirementsEvaluationResult = CheckIfRLMMeetsHardwareRequirementsWithDetails(rlm);
+			// Requirements are evaluated against the RLM and the cameras passed in, as the real
+			// factory does.
+			HardwareRequirementsEvaluationResult<ERDPRequirementFailureReason> requirementsEvaluationResult = CheckIfRLMMeetsHardwareRequirementsWithDetails(rlm, cameras);
 			if (requirementsEvaluationResult.DeviceMeetsRequirements is false)
 			{
 				// Only the first requirement failure becomes the exception message; any further

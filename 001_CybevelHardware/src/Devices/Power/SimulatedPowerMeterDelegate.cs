@@ -331,10 +331,9 @@ namespace Cybevel.Hardware.Devices.Power
 
             if (applyReferenceToAllDetectors)
             {
-                // Detector numbers are 1-based, running from 1 to the parent's detector count. The
-                // count is read from parentDevice because this class's own Detectors property
-                // always throws.
-                for (var detectorIndex = 1; detectorIndex <= parentDevice.Detectors.Count; detectorIndex++)
+                // Detector numbers are the parent's own detector indices. They are read from
+                // parentDevice because this class's own Detectors property always throws.
+                foreach (var detectorIndex in parentDevice.Detectors.Select(parentDetector => parentDetector.Index))
                 {
                     if (detectorIndex != detector)
                     {

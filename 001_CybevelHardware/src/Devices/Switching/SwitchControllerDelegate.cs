@@ -89,12 +89,6 @@ namespace Cybevel.Hardware.Devices.Switching
         [GenerateSyncMethod]
         public async Task<List<DeviceSwitch>> GetSwitchesAsync()
         {
-            // These three are declared outside the loop, so a later switch whose reply leaves them
-            // blank or unparsed inherits the values from an earlier switch.
-            Version firmwareVersion = null;
-            var fiberType = EFiberType.Unknown;
-            var coreSize = ECoreSize.Unknown;
-
             var switches = new List<DeviceSwitch>();
 
             // Now, let's figure out which switches are attached and their settings
@@ -114,6 +108,12 @@ namespace Cybevel.Hardware.Devices.Switching
                 // and core size.
                 if (response != "0")
                 {
+                    // These three are declared per switch, so a reply that leaves them blank
+                    // reports them as unknown.
+                    Version firmwareVersion = null;
+                    var fiberType = EFiberType.Unknown;
+                    var coreSize = ECoreSize.Unknown;
+
                     var responseComponents = response.Split(',');
                     if (responseComponents.Length != 2 && responseComponents.Length != 4 && responseComponents.Length != 6)
                     {
@@ -135,7 +135,7 @@ namespace Cybevel.Hardware.Devices.Switching
                     // Parse out the firmware version, if present
                     if (responseComponents.Length >= 4)
                     {
-                        // An empty firmware field is allowed and leaves firmwareVersion unchanged;
+                        // An empty firmware field is allowed and leaves firmwareVersion null;
                         // a value that Version.Parse rejects ends the whole query with an
                         // exception.
                         if (!string.IsNullOrEmpty(responseComponents[3]))
@@ -155,7 +155,7 @@ namespace Cybevel.Hardware.Devices.Switching
                     if (responseComponents.Length == 6)
                     {
                         // Both fields must be non-empty before either is parsed; if one is blank,
-                        // both keep their previous values.
+                        // both stay unknown.
                         if (!string.IsNullOrEmpty(responseComponents[4]) && !string.IsNullOrEmpty(responseComponents[5]))
                         {
                             try
@@ -277,8 +277,8 @@ namespace Cybevel.Hardware.Devices.Switching
             // issue #8709 force switch 0 change to be last
             var outputSwitchAndChannel = deviceSwitchesAndChannels.FirstOrDefault(deviceSwitchAndChannel => deviceSwitchAndChannel.DeviceSwitchIndex == 0);
             // The ordering puts switch 0 last; if another pair's index equals switch 0's channel,
-            // that pair is moved after it. Example: pairs (0→2),(1→3),(2→4) are sent as 1→3, then
-            // 0→2, then 2→4.
+            // that pair is moved just before it. Example: pairs (0→2),(1→3),(2→4) are sent as 1→3,
+            // then 2→4, then 0→2.
             if (outputSwitchAndChannel != null)
             {
                 // force this output channel to be set last
@@ -287,7 +287,7 @@ namespace Cybevel.Hardware.Devices.Switching
                 {
                     // Except also drops duplicate pairs by equality, so a repeated pair is sent
                     // only once. Concat then appends both moved pairs in the fixed order.
-                    deviceSwitchesAndChannels = deviceSwitchesAndChannels.Except(new[] { outputSwitchAndChannel, inputSwitchAndChannelPair }).Concat(new[] { outputSwitchAndChannel, inputSwitchAndChannelPair });
+                    deviceSwitchesAndChannels = deviceSwitchesAndChannels.Except(new[] { outputSwitchAndChannel, inputSwitchAndChannelPair }).Concat(new[] { inputSwitchAndChannelPair, outputSwitchAndChannel });
                 }
                 else
                 {

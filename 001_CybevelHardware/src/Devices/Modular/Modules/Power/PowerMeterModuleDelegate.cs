@@ -1063,6 +1063,8 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Power
             // would not match.
             var responseMessage = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice, $":Sense{parentModule.Index}:Range:Auto 0;:Sense{parentModule.Index}:Power:Range {gainRange.UpperLimit};*OPC;:Sense{parentModule.Index}:Power:Range?" + Environment.NewLine, queryMessageTimeoutExceptionMessage, cancellationToken);
 
+            responseMessage = responseMessage.Replace("\"", "");
+
             // The parse uses the invariant culture with Float styles, and the result must then
             // equal the requested upper limit.
             var isQueriedGainRangeValueParseSuccessful = int.TryParse(responseMessage, NumberStyles.Float, CultureInfo.InvariantCulture, out int queriedGainRangeValue);

@@ -18,6 +18,7 @@ public partial class SimulatedDiscreteSourceSubModule : IDiscreteSourceSubModule
     private FiberInformation  fiber;
     private int               wavelength;
     private double            setPower;
+    private double            absolutePower;
     private ESourceState state;
 
     internal SimulatedDiscreteSourceSubModule(IDevice parentDevice, ISourceModule parentModule,
@@ -33,9 +34,6 @@ public partial class SimulatedDiscreteSourceSubModule : IDiscreteSourceSubModule
         random = new Random((parentModule.Index * 10) + index);
         // Start power is a value in the range 0 up to but not including 100.
         setPower = random.NextDouble() * 100;
-        // This overwrites the wavelength passed in, giving a value from 1260 to 1359 inclusive;
-        // Random.Next excludes the upper bound.
-        this.wavelength = random.Next(1260, 1360);
     }
 
     public int Index
@@ -96,16 +94,15 @@ public partial class SimulatedDiscreteSourceSubModule : IDiscreteSourceSubModule
     public async Task<double> GetAbsolutePowerAsync(CancellationToken cancellationToken = default)
     {
         await Task.Delay(25);
-        // Relative and absolute power share one stored value, so setting either changes what both
-        // getters return.
-        return setPower;
+        // Absolute power is stored apart from the relative power level.
+        return absolutePower;
     }
 
     [GenerateSyncMethod]
     public async Task SetAbsolutePowerAsync(double power, CancellationToken cancellationToken = default)
     {
         await Task.Delay(25);
-        setPower = power;
+        absolutePower = power;
     }
 
     [GenerateSyncMethod]

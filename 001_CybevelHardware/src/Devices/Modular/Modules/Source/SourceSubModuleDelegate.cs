@@ -133,9 +133,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source
                 ":SOURce" + parentModule.Index + ":POWer" + submodule.Index + " " + power.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";*OPC;:SOURce" + parentModule.Index + ":POWer" + submodule.Index + "?" + Environment.NewLine,
                 catalogProvider.CurrentCatalog.GetString("{0} connection timed out setting module power.", parentDevice.Name), cancellationToken);
 
-            // NumberStyles.Integer accepts only whole numbers, so a readback such as "50.5" fails
-            // here and is reported as unexpected.
-            if (!double.TryParse(manualPowerLevel, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out double actualManualPowerLevel))
+            if (!double.TryParse(manualPowerLevel, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double actualManualPowerLevel))
             {
                 throw new UnexpectedDeviceResponseException((IDevice)parentDevice,
                     catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to module {1} while setting source power on source {2}. Expected: {3}. Received: {4}.", parentDevice.Name, parentModule.Index, submodule.Index, power, manualPowerLevel));
@@ -174,11 +172,10 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source
         {
             deviceExceptionDelegate.ThrowExceptionIfUninitialized();
 
-            // Absolute power is checked against the limits given to the constructor, not against 0
-            // to 100 as the message text says.
+            // Absolute power is checked against the limits given to the constructor.
             if (power < powerLowerLimit || power > powerUpperLimit)
             {
-                throw new ArgumentOutOfRangeException("power", power, catalogProvider.CurrentCatalog.GetString("Power must be between 0 and 100%."));
+                throw new ArgumentOutOfRangeException("power", power, catalogProvider.CurrentCatalog.GetString("Power must be between {0} and {1}.", powerLowerLimit, powerUpperLimit));
             }
 
             // This uses the same set, *OPC and read-back sequence as relative power, but against
@@ -188,9 +185,8 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source
                 catalogProvider.CurrentCatalog.GetString("{0} connection timed out setting module power.", parentDevice.Name), cancellationToken);
 
             // Only the reply's format is checked here; its value is never compared with the
-            // requested power. AllowDecimalPoint accepts no sign and no exponent, so a negative
-            // reply or one in exponent form, such as "-3.2" or "2.1E+01", fails this parse.
-            if (!double.TryParse(manualPowerLevel, System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out double actualManualPowerLevel))
+            // requested power.
+            if (!double.TryParse(manualPowerLevel, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double actualManualPowerLevel))
             {
                 throw new UnexpectedDeviceResponseException((IDevice)parentDevice,
                     catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to module {1} while setting absolute power for channel {2}. Expected: {3}. Received: {4}.", parentDevice.Name, parentModule.Index, submodule.Index, power, manualPowerLevel));
