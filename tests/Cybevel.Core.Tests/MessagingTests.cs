@@ -8,7 +8,7 @@ public class MessagingTests
     private sealed record Ping(int Number);
 
     [Fact]
-    public void SuppressionScope_DropsMessagesUntilDisposed()
+    public void SuppressionScope_QueuesMessagesUntilDisposed()
     {
         ISuppressibleMessenger messenger = new SuppressibleMessenger(new WeakReferenceMessenger());
         using var recorder = new MessageRecorder<Ping>(messenger);
@@ -16,13 +16,15 @@ public class MessagingTests
         messenger.Send(new Ping(1));
         using (new MessageSuppressionScope(messenger))
         {
-            messenger.Send(new Ping(2));
+            var ping2 = new Ping(2);
+            Assert.Same(ping2, messenger.Send(ping2));
+            messenger.Send(new Ping(3));
             Assert.Equal(new[] { 1 }, recorder.Messages.Select(m => m.Number));
         }
-        messenger.Send(new Ping(3));
+        messenger.ResumeMessages();
+        messenger.Send(new Ping(4));
 
-        // Not asserted: whether Ping(2) arrives on resume (the interface says queued, the class drops it).
-        Assert.Equal(3, recorder.Messages[^1].Number);
+        Assert.Equal(new[] { 1, 2, 3, 4 }, recorder.Messages.Select(m => m.Number));
     }
 
     [Fact]
@@ -33,9 +35,10 @@ public class MessagingTests
 
         messenger.SuppressMessages();
         messenger.Send(new Ping(1));
+        Assert.Empty(recorder.Messages);
         messenger.ResumeMessages();
         messenger.Send(new Ping(2));
 
-        Assert.Equal(2, Assert.Single(recorder.Messages).Number);
+        Assert.Equal(new[] { 1, 2 }, recorder.Messages.Select(m => m.Number));
     }
 }

@@ -92,13 +92,15 @@ public sealed class SaveServiceTests : IDisposable
     }
 
     [Fact]
-    public void SaveByTagInUserScope_ThenExistsAndLoads()
+    public void SaveByTagInUserScope_ThenExistsAndLoads_NotInTheApplicationScope()
     {
         Assert.False(service.Exists("profile.xml", EScope.User));
 
         service.Save(new Profile { Name = "OPM" }, "profile.xml", EScope.User);
 
         Assert.True(service.Exists("profile.xml", EScope.User));
+        // Application is the per-machine scope: a different folder.
+        Assert.False(service.Exists("profile.xml", EScope.Application));
         Assert.Equal("OPM", service.Load<Profile>("profile.xml", EScope.User).Name);
     }
 

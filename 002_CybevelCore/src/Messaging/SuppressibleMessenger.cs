@@ -1,16 +1,18 @@
 using CommunityToolkit.Mvvm.Messaging;
 using System;
+using System.Collections.Generic;
 
 namespace Cybevel.Core.Messaging;
 
 /// <summary>
-/// Wraps an IMessenger so that sends can be dropped while suppressed; registration calls always
-/// pass straight through.
+/// Wraps an IMessenger so that sends are queued while suppressed and delivered in order on resume;
+/// registration calls always pass straight through.
 /// </summary>
 public class SuppressibleMessenger : ISuppressibleMessenger
 {
     private readonly IMessenger messenger;
     private bool suppressMessages = false;
+    private readonly List<Action> queuedSends = new();
 
     public SuppressibleMessenger(IMessenger messenger)
     {
@@ -25,14 +27,24 @@ public class SuppressibleMessenger : ISuppressibleMessenger
     public void ResumeMessages()
     {
         suppressMessages = false;
+        var sends = queuedSends.ToArray();
+        queuedSends.Clear();
+        foreach (var send in sends)
+        {
+            send();
+        }
     }
 
     /// <summary>
-    /// Messages sent while suppressed are dropped, not queued, so nothing is delivered on resume.
+    /// Messages sent while suppressed are queued and delivered in order on resume.
     /// </summary>
     public void Send<TMessage>(TMessage message) where TMessage : class
     {
-        if (!suppressMessages)
+        if (suppressMessages)
+        {
+            queuedSends.Add(() => messenger.Send(message));
+        }
+        else
         {
             messenger.Send(message);
         }
@@ -44,9 +56,9 @@ public class SuppressibleMessenger : ISuppressibleMessenger
     {
         if (suppressMessages)
         {
-            // While suppressed the caller gets default, which is null for a class message, instead
-            // of the message handlers have seen.
-            return default!;
+            // While suppressed the send is queued and the caller gets the message back.
+            queuedSends.Add(() => messenger.Send(message, token));
+            return message;
         }
 
         return messenger.Send(message, token);
@@ -83,12 +95,13 @@ public class SuppressibleMessenger : ISuppressibleMessenger
     }
 
     /// <summary>
-    /// Clears suppression as well as resetting the inner messenger, so registrations and the flag
-    /// both start fresh.
+    /// Clears suppression and the queued sends as well as resetting the inner messenger, so
+    /// registrations and the flag both start fresh.
     /// </summary>
     public void Reset()
     {
         suppressMessages = false;
+        queuedSends.Clear();
         messenger.Reset();
     }
 }

@@ -29,10 +29,12 @@ namespace Cybevel.Core.ScottPlot
             get => isSnapEnabled; set
             {
                 isSnapEnabled = value;
-                // Toggling snap moves the crosshair to the nearest point at once. This happens
-                // even when snap is being turned off.
-                var coordinates = GetSnapCoordinates(Position);
-                Position = coordinates;
+                // Turning snap on moves the crosshair to the nearest point at once.
+                if (value)
+                {
+                    var coordinates = GetSnapCoordinates(Position);
+                    Position = coordinates;
+                }
             }
         }
 
@@ -163,10 +165,12 @@ namespace Cybevel.Core.ScottPlot
 
         private void Plot_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            // Every mouse up ends a drag and turns interaction back on, even if no drag was in
-            // progress.
-            isBeingDragged = false;
-            plot.Interaction.Enable();
+            // A mouse up that ends a drag turns interaction back on.
+            if (isBeingDragged)
+            {
+                isBeingDragged = false;
+                plot.Interaction.Enable();
+            }
             plot.Refresh();
         }
 

@@ -9,10 +9,6 @@ namespace Cybevel.Core.Utility
         /// Application is the default value, 0, so an unset scope targets the application.
         /// </summary>
         Application,
-        User,
-        /// <summary>
-        /// Shared by every user of the machine.
-        /// </summary>
-        Machine
+        User
     }
 }

@@ -19,7 +19,7 @@ namespace Cybevel.Core.Utility
             userSaveFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Cybevel", subFolderName);
 
             // Only the user folder is created here; the machine folder under CommonApplicationData
-            // must already exist before a Machine-scope save or load.
+            // must already exist before an Application-scope save or load.
             Directory.CreateDirectory(userSaveFolderPath);
         }
 
@@ -95,10 +95,11 @@ namespace Cybevel.Core.Utility
         /// <param name="contentScope">The <see cref="EScope"> for which the User or Machine save folder path should be retrieved.</see></param>
         private string GetSaveFolderPath(EScope contentScope)
         {
-            // Any scope other than Machine, including values added later, maps to the user folder.
+            // Application, the per-machine scope, maps to the common folder; any other scope,
+            // including values added later, maps to the user folder.
             return contentScope switch
             {
-                EScope.Machine => commonSaveFolderPath,
+                EScope.Application => commonSaveFolderPath,
                 _ => userSaveFolderPath,
             };
         }

@@ -80,9 +80,7 @@ namespace Cybevel.Core.WPF.Services
             await Dispatcher.Yield();
 
             // focus first valid element
-            UIElement? firstElement = elements.FirstOrDefault(element => element is not TextBox || (((TextBox)element).IsEnabled && ((TextBox)element).IsVisible && ((TextBox)element).Visibility == Visibility.Visible && (string.IsNullOrEmpty(((TextBox)element).Text) || Validation.GetErrors(((TextBox)element))!.Any())));
-            // Non-TextBox elements pass without an IsEnabled check here, unlike in
-            // FocusNextElement.
+            UIElement? firstElement = elements.FirstOrDefault(element => (element is not TextBox && element.IsEnabled) || (element is TextBox && ((TextBox)element).IsEnabled && ((TextBox)element).IsVisible && ((TextBox)element).Visibility == Visibility.Visible && (string.IsNullOrEmpty(((TextBox)element).Text) || Validation.GetErrors(((TextBox)element))!.Any())));
             if (firstElement != null)
             {
                 Keyboard.Focus(firstElement!);
