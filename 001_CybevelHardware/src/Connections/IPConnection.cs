@@ -75,6 +75,7 @@ internal partial class IPConnection: IConnection
             this.client.Dispose();
             throw new TimeoutException(this.catalogProvider.CurrentCatalog.GetString("A timeout occurred connecting to {0}:{1}.", this.ipAddress, this.port));
         } else {
+            await tcpConnectTask;
             this.stream = this.client.GetStream();
             await Task.Delay(25);
             // A fresh connection has no stale replies, so any count left from cancelled reads on
