@@ -162,8 +162,8 @@ internal class USBConnection : IConnection
         }
 
         // The VISA read blocks, so it runs on the thread pool while a second task polls for
-        // cancellation every 25 ms. When cancelled, the method returns while the blocking read
-        // keeps running and may consume the reply.
+        // cancellation every 25 ms. When cancelled, the method waits for the blocking read to
+        // end before it returns, so the read cannot consume a later reply.
         Task<string> readTask;
         Task cancellationTask;
         try {
@@ -177,9 +177,13 @@ internal class USBConnection : IConnection
                 }
             });
 
-            // The lock is released once either task finishes. After a cancel, the next operation
-            // can get the lock while the old read is still using the session.
+            // After a cancel, the lock is held until the pending read has finished with the
+            // session.
             await Task.WhenAny(readTask, cancellationTask);
+            if (!readTask.IsCompleted)
+            {
+                try { await readTask; } catch (Exception) { }
+            }
         }
         finally
         {
@@ -269,6 +273,10 @@ internal class USBConnection : IConnection
             });
 
             await Task.WhenAny(readTask, cancellationTask);
+            if (!readTask.IsCompleted)
+            {
+                try { await readTask; } catch (Exception) { }
+            }
         }
         finally
         {
@@ -320,7 +328,7 @@ internal class USBConnection : IConnection
             buffer = visaSession.RawIO.Read(pageSize);
             response.AddRange(buffer);
         }
-        while (response.Count() != numberOfBytes);
+        while (response.Count() < numberOfBytes);
 
         return response;
     }
