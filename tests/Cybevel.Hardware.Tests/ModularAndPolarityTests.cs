@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Net;
 using Cybevel.Hardware.Connections;
 using Cybevel.Hardware.Converters;
+using Cybevel.Hardware.Devices.General;
 using Cybevel.Hardware.Devices.Modular;
 using Cybevel.Hardware.Devices.Modular.Modules.Attenuation;
 using Cybevel.Hardware.Devices.Modular.Modules.Polarization;
@@ -161,6 +162,20 @@ public class ModularAndPolarityTests
         using var ptm = OpenPTM();
         Assert.Throws<ArgumentException>(() => ptm.TurnOnVFLMode(13));
         Assert.Throws<ArgumentException>(() => ptm.MapPolarity(13));
+    }
+
+    [Theory]
+    [InlineData("PTM0015")]
+    [InlineData("XCS0016")]
+    public void AnIdentificationThatFailsLeavesTheConnectionTimeoutAsItWas(string serial)
+    {
+        // A firmware field ending in " beta" is no version, so the base initialization throws.
+        var connection = new USBConnection($"USB0::0x29CE::{(serial.StartsWith("PTM") ? "0xD008" : "0xD00D")}::{serial}::INSTR", '\n', catalogProvider);
+        using PhysicalDevice device = serial.StartsWith("PTM") ? new PTM(connection, serial, catalogProvider) : new XCS(connection, serial, catalogProvider);
+        int timeout = connection.Timeout;
+
+        Assert.Throws<UnexpectedDeviceResponseException>(() => device.Initialize());
+        Assert.Equal(timeout, connection.Timeout);
     }
 
     [Fact]

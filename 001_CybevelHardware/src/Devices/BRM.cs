@@ -193,7 +193,15 @@ namespace Cybevel.Hardware.Devices
                 // includes the base handshake and the full refresh below.
                 timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
 
-                await base.InitializeAsync();
+                try
+                {
+                    await base.InitializeAsync();
+                }
+                catch (Exception)
+                {
+                    timeoutConfigurer.RestoreTimeout();
+                    throw;
+                }
 
                 // The flag must be raised here even though the base initialization has just run;
                 // the catch block below lowers it again if the refresh fails.
@@ -544,7 +552,15 @@ namespace Cybevel.Hardware.Devices
                 // base initialization, raising the flag, firmware check, then refresh.
                 timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
 
-                base.Initialize();
+                try
+                {
+                    base.Initialize();
+                }
+                catch (Exception)
+                {
+                    timeoutConfigurer.RestoreTimeout();
+                    throw;
+                }
 
                 // The flag is raised before Refresh for the same reason as in the async path,
                 // because Refresh checks it first.

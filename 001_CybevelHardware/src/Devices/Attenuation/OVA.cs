@@ -104,7 +104,8 @@ namespace Cybevel.Hardware.Devices.Attenuation
             // Initialization may take longer than normal commands, so a 2500 timeout is applied
             // and the finally block restores the usual one whether or not the refresh succeeds.
             this.timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
-            await base.InitializeAsync();
+            try { await base.InitializeAsync(); }
+            catch (Exception) { this.timeoutConfigurer.RestoreTimeout(); throw; }
             // Set before refreshing because RefreshAsync throws while uninitialized; if the
             // refresh fails the flag is cleared again so the device never looks ready with a
             // partial module list.
@@ -274,7 +275,8 @@ namespace Cybevel.Hardware.Devices.Attenuation
         public override void Initialize()
         {
             this.timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
-            base.Initialize();
+            try { base.Initialize(); }
+            catch (Exception) { this.timeoutConfigurer.RestoreTimeout(); throw; }
             this.IsInitialized = true;
             try { this.Refresh(); }
             catch (Exception) { this.IsInitialized = false; throw; }

@@ -84,7 +84,15 @@ namespace Cybevel.Hardware.Devices.Modular
          // scan run under it. The finally block restores the previous timeout whether or not the
          // refresh succeeds.
          timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
-         await base.InitializeAsync();
+         try
+         {
+            await base.InitializeAsync();
+         }
+         catch (Exception)
+         {
+            timeoutConfigurer.RestoreTimeout();
+            throw;
+         }
          // Set before refreshing because RefreshAsync throws on an uninitialized device. It is
          // cleared again if the refresh fails, so the device is not reported as initialized with
          // an unread module list.
@@ -132,7 +140,15 @@ namespace Cybevel.Hardware.Devices.Modular
          // Synchronous mirror of InitializeAsync, with the same timeout handling and the same
          // initialized-flag rollback on failure.
          timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
-         base.Initialize();
+         try
+         {
+            base.Initialize();
+         }
+         catch (Exception)
+         {
+            timeoutConfigurer.RestoreTimeout();
+            throw;
+         }
          IsInitialized = true;
 
          try

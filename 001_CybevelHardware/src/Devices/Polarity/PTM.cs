@@ -103,7 +103,16 @@ namespace Cybevel.Hardware.Devices.Polarity
             timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
 
             // initialize base
-            await base.InitializeAsync();
+            try
+            {
+                await base.InitializeAsync();
+            }
+            catch (Exception)
+            {
+                // restore the connection timeout before rethrowing
+                timeoutConfigurer.RestoreTimeout();
+                throw;
+            }
 
             // set initializing flag
             IsInitializing = true;

@@ -78,7 +78,15 @@ namespace Cybevel.Hardware.Devices.Polarization
             // The initialization timeout is widened to 2500 before the base handshake and is
             // always restored in the finally block, whether refresh succeeds or throws.
             timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
-            await base.InitializeAsync();
+            try
+            {
+                await base.InitializeAsync();
+            }
+            catch (Exception)
+            {
+                timeoutConfigurer.RestoreTimeout();
+                throw;
+            }
             // IsInitialized must be set before RefreshAsync, because RefreshAsync begins with the
             // uninitialized check and would otherwise throw on the first call.
             IsInitialized = true;
@@ -231,7 +239,15 @@ namespace Cybevel.Hardware.Devices.Polarization
         public override void Initialize()
         {
             timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
-            base.Initialize();
+            try
+            {
+                base.Initialize();
+            }
+            catch (Exception)
+            {
+                timeoutConfigurer.RestoreTimeout();
+                throw;
+            }
             IsInitialized = true;
             try
             {

@@ -177,7 +177,15 @@ public partial class PEM : CybevelDevice, IPEM
         // Initialization and the first refresh run under a 2500 ms timeout. The finally block
         // restores the previous timeout whether the refresh succeeds or throws.
         this.timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
-        await base.InitializeAsync();
+        try
+        {
+            await base.InitializeAsync();
+        }
+        catch (Exception)
+        {
+            this.timeoutConfigurer.RestoreTimeout();
+            throw;
+        }
         // RefreshAsync and the delegates it calls reject an uninitialized device, so the flag has
         // to be raised before the refresh. If the refresh fails, the catch below lowers it again.
         this.IsInitialized = true;

@@ -207,7 +207,15 @@ namespace Cybevel.Hardware.Devices.Polarization
             // here and always restored in the finally block, even on failure.
             timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
 
-            await base.InitializeAsync();
+            try
+            {
+                await base.InitializeAsync();
+            }
+            catch (Exception)
+            {
+                timeoutConfigurer.RestoreTimeout();
+                throw;
+            }
 
             // IsInitializing is set after the base initialization and before the refresh, which is
             // what lets RefreshAsync pass its initialization check while IsInitialized is still

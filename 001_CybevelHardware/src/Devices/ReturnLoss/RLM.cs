@@ -254,7 +254,15 @@ namespace Cybevel.Hardware.Devices
                 // includes the base handshake and the full refresh below.
                 timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
 
-                await base.InitializeAsync();
+                try
+                {
+                    await base.InitializeAsync();
+                }
+                catch (Exception)
+                {
+                    timeoutConfigurer.RestoreTimeout();
+                    throw;
+                }
 
                 // The flag must be raised here even though the base initialization has just run;
                 // the catch block below lowers it again if the refresh fails.

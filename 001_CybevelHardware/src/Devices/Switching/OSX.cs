@@ -72,7 +72,15 @@ namespace Cybevel.Hardware.Devices.Switching
             // The longer 2500 timeout covers the base initialization and the module refresh; the
             // finally block restores the previous timeout whether or not either step fails.
             timeoutConfigurer!.ConfigureInitiailizationTimeout(2500);
-            await base.InitializeAsync();
+            try
+            {
+                await base.InitializeAsync();
+            }
+            catch (Exception)
+            {
+                timeoutConfigurer!.RestoreTimeout();
+                throw;
+            }
             // Set before RefreshAsync because RefreshAsync throws if the device is uninitialized.
             IsInitialized = true;
             try
