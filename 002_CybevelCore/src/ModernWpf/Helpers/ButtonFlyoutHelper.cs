@@ -39,6 +39,10 @@ public static class ButtonFlyoutHelper
     {
         Button button = (Button)d;
         FlyoutBase flyout = FlyoutService.GetFlyout(button);
+        if (flyout == null)
+        {
+            return;
+        }
 
         // While open only Closed is watched, and while closed only Opened, so each handler
         // reflects a real change back to the bound value.
@@ -47,8 +51,11 @@ public static class ButtonFlyoutHelper
             flyout.Opened -= FlyoutBase_Opened;
             flyout.Closed += FlyoutBase_Closed;
             flyout.ShowAt(button);
-            // The cast assumes the button's flyout is a Flyout; any other FlyoutBase throws here.
-            FocusContent((Flyout)flyout);
+            // Only a Flyout has content to focus; any other FlyoutBase is shown without focusing.
+            if (flyout is Flyout contentFlyout)
+            {
+                FocusContent(contentFlyout);
+            }
         }
         else
         {
