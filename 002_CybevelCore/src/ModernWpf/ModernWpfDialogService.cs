@@ -333,7 +333,8 @@ namespace Cybevel.Core.ModernWpf
             {
                 // Not awaited: the result comes from the response buttons through the completion
                 // source, not from ShowAsync.
-                dialog.ShowAsync();
+                Task<ContentDialogResult> showTask = dialog.ShowAsync();
+                _ = showTask.ContinueWith(failedShowTask => dialogCompletionSource.TrySetException(failedShowTask.Exception.InnerExceptions), TaskContinuationOptions.OnlyOnFaulted);
                 response = await dialogCompletionSource.Task;
             }
             finally
