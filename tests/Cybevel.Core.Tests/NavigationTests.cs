@@ -45,7 +45,7 @@ public class NavigationTests
 
         Assert.False(navigation.CanGoBack());
         Assert.Equal(new[] { "Home to forward", "Home from forward", "Settings to forward", "Settings from back", "Home to back" }, log);
-        Assert.Equal(new IViewModel[] { home, settings }, recorder.Messages.Select(m => m.Destination));
+        Assert.Equal(new IViewModel[] { home, settings, home }, recorder.Messages.Select(m => m.Destination));
         Assert.All(recorder.Messages, m => Assert.Equal("default", m.Tag));
     }
 

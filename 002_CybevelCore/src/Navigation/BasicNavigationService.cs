@@ -48,7 +48,13 @@ public class BasicNavigationService : INavigationService
         // reaches the screen at the top at that moment.
         await SignalNavigatingAsync(tag, false, false, cancellationToken);
         tagToHistoryMap[tag].Pop();
+        tagToHistoryMap[tag].Peek().TryGetTarget(out var destination);
         await SignalNavigatingAsync(tag, true, false, cancellationToken);
+
+        if (destination != null)
+        {
+            WeakReferenceMessenger.Default.Send(new NavigatedMessage(destination, tag));
+        }
     }
 
     /// <inheritdoc />
@@ -129,7 +135,10 @@ public class BasicNavigationService : INavigationService
         // about leaving.
         if (tagToHistoryMap[tag].Any())
         {
-            tagToHistoryMap[tag].Peek().TryGetTarget(out var historyCurrentViewModel);
+            if (!tagToHistoryMap[tag].Peek().TryGetTarget(out var historyCurrentViewModel))
+            {
+                return;
+            }
 
             if (navigatingTo)
             {

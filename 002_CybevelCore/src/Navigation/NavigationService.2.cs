@@ -97,10 +97,11 @@ namespace Cybevel.Core.Navigation
 
             if (checkPresenterInNavigation)
             {
-                // Unlike forward navigation, this runs after the presenter has shown the page, and
-                // no NavigatedMessage is sent for a back navigation.
+                // Unlike forward navigation, this runs after the presenter has shown the page.
                 SignalNavigating(tag, true, false); // 戻った先のページで、画面遷移しようとしていることを伝える。
             }
+
+            WeakReferenceMessenger.Default.Send(new NavigatedMessage(previousViewModel, tag));
         }
 
         /// <summary>

@@ -75,6 +75,8 @@ public class NavigationService<T> : INavigationService where T : System.Windows.
         {
             await SignalNavigatingAsync(tag, true, false, cancellationToken);
         }
+
+        WeakReferenceMessenger.Default.Send(new NavigatedMessage(viewModel, tag));
     }
 
     /// <inheritdoc />
