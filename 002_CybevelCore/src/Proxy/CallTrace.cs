@@ -25,32 +25,50 @@ namespace Cybevel.Core.Proxy
             get
             {
                 // Returns a copy, so edits to the list do not reach the queue.
-                return queue.ToList();
+                lock (queue)
+                {
+                    return queue.ToList();
+                }
             }
             set
             {
                 // Replaces the whole queue without raising CallEnqueued. A null value leaves it
                 // empty.
-                queue.Clear();
-                if (value != null)
+                lock (queue)
                 {
-                    foreach (var item in value)
+                    queue.Clear();
+                    if (value != null)
                     {
-                        queue.Enqueue(item);
+                        foreach (var item in value)
+                        {
+                            queue.Enqueue(item);
+                        }
                     }
                 }
             }
         }
 
         [JsonIgnore]
-        public int Count => queue.Count;
+        public int Count
+        {
+            get
+            {
+                lock (queue)
+                {
+                    return queue.Count;
+                }
+            }
+        }
 
         public event EventHandler<T> CallEnqueued;
         public event EventHandler<T> CallDequeued;
 
         public void Enqueue(T item)
         {
-            queue.Enqueue(item);
+            lock (queue)
+            {
+                queue.Enqueue(item);
+            }
 
             CallEnqueued?.Invoke(this, item);
         }
@@ -59,7 +77,11 @@ namespace Cybevel.Core.Proxy
         {
             // Throws InvalidOperationException when empty. CallDequeued is raised only after a
             // successful removal.
-            var item = queue.Dequeue();
+            T item;
+            lock (queue)
+            {
+                item = queue.Dequeue();
+            }
 
             CallDequeued?.Invoke(this, item);
 
@@ -69,7 +91,10 @@ namespace Cybevel.Core.Proxy
         public T Peek()
         {
             // Throws InvalidOperationException when empty.
-            return queue.Peek();
+            lock (queue)
+            {
+                return queue.Peek();
+            }
         }
 
         public void ClearEventHandlers()
