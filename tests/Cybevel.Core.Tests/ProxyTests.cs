@@ -82,6 +82,16 @@ public class ProxyTests
 
         Assert.Equal(recorded.Message, played.Message);
         Assert.Equal(0, trace.Count);
+
+        // An exception type that cannot be made from its message still takes its record along.
+        trace.Enqueue(new CallRecord("opm", "Fail", [], new DetectorLostException()));
+        trace.Enqueue(new CallRecord("opm", "Fail", [], recorded));
+        Assert.Throws<MissingMethodException>(() => Player(trace).Fail());
+        Assert.Throws<InvalidOperationException>(() => Player(trace).Fail());
+    }
+
+    private sealed class DetectorLostException : Exception
+    {
     }
 
     [Fact]

@@ -111,9 +111,13 @@ namespace Cybevel.Core.Proxy
                 }
 
                 var record = callTrace.Peek();
-                if (record.Id == id && record.MethodName == invocation.Method.Name)
+                lock (claimLock)
                 {
-                    return;
+                    if (record.Id == id && record.MethodName == invocation.Method.Name && !ReferenceEquals(record, claimedRecord))
+                    {
+                        claimedRecord = record;
+                        return;
+                    }
                 }
 
                 await Task.Delay(50);
@@ -133,9 +137,13 @@ namespace Cybevel.Core.Proxy
                 }
 
                 var record = callTrace.Peek();
-                if (record.Id == id && record.MethodName == invocation.Method.Name)
+                lock (claimLock)
                 {
-                    return;
+                    if (record.Id == id && record.MethodName == invocation.Method.Name && !ReferenceEquals(record, claimedRecord))
+                    {
+                        claimedRecord = record;
+                        return;
+                    }
                 }
 
                 Thread.Sleep(50);
@@ -146,6 +154,9 @@ namespace Cybevel.Core.Proxy
         {
             if (callRecord.ExceptionType != null)
             {
+                // Removed before throwing so the next call sees the following record.
+                callTrace.Dequeue();
+
                 // Searches all loaded assemblies for the recorded type name, takes the first that
                 // has it, and calls its (string message) constructor.
                 var exception = Activator.CreateInstance(AppDomain.CurrentDomain.GetAssemblies()
@@ -154,8 +165,6 @@ namespace Cybevel.Core.Proxy
                     .FirstOrDefault(),
                     callRecord.ExceptionMessage) as Exception;
 
-                // Removed before throwing so the next call sees the following record.
-                callTrace.Dequeue();
                 throw exception;
             }
         }
@@ -175,5 +184,7 @@ namespace Cybevel.Core.Proxy
 
         private readonly string id;
         private readonly CallTrace<CallRecord> callTrace;
+        private readonly object claimLock = new object();
+        private CallRecord claimedRecord;
     }
 }
