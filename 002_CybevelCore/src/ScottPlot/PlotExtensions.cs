@@ -215,9 +215,8 @@ namespace Cybevel.Core.ScottPlot
             {
                 DataPoint checkedPoint;
 
-                // Series are compared by data-unit distance from the mouse, but markers below are
-                // compared in pixels. The two scales are mixed in the same minimum when a plot
-                // holds both.
+                // Series and markers below are both compared by pixel distance from the mouse, so
+                // they share one scale in the same minimum when a plot holds both.
                 if (plottable is DataLogger || plottable is SignalXY)
                 {
                     if (processXCoordinatesOnly)
@@ -231,7 +230,9 @@ namespace Cybevel.Core.ScottPlot
 
                     // A series with no point in range returns DataPoint.None. Its coordinates
                     // still get a distance here, so that result can still become the nearest.
-                    auxDistanceCount = checkedPoint.Coordinates.Distance(mouseCoordinates);
+                    var seriesPixelDistanceX = plottable.Axes.XAxis.GetPixelDistance(Math.Abs(checkedPoint.Coordinates.X - mouseCoordinates.X), plot.LastRender.DataRect);
+                    var seriesPixelDistanceY = plottable.Axes.YAxis.GetPixelDistance(Math.Abs(checkedPoint.Coordinates.Y - mouseCoordinates.Y), plot.LastRender.DataRect);
+                    auxDistanceCount = Math.Sqrt((seriesPixelDistanceX * seriesPixelDistanceX) + (seriesPixelDistanceY * seriesPixelDistanceY));
                     if (auxDistanceCount < minimumDistanceCount)
                     {
                         minimumDistanceCount = auxDistanceCount;
