@@ -17,7 +17,7 @@ namespace Cybevel.Core.WPF.Services
         /// <summary>
         /// The dependency property 'FocusIndex' exposes the element focus order.
         /// </summary>
-        public static readonly DependencyProperty FocusIndexProperty = DependencyProperty.RegisterAttached("FocusIndex", typeof(int), typeof(FocusService), new PropertyMetadata(OnFocusIndexChanged));
+        public static readonly DependencyProperty FocusIndexProperty = DependencyProperty.RegisterAttached("FocusIndex", typeof(int), typeof(FocusService), new PropertyMetadata(int.MinValue, OnFocusIndexChanged));
 
         /// <summary>
         /// Lazily created on first access without locking, which assumes all access comes from the
@@ -156,6 +156,28 @@ namespace Cybevel.Core.WPF.Services
             }
         }
 
+        private static void Element_Loaded(object sender, RoutedEventArgs e)
+        {
+            UIElement element = (UIElement)sender;
+            if (!Current.elements.Contains(element))
+            {
+                int focusIndex = GetFocusIndex(element);
+                OnFocusIndexChanged(element, new DependencyPropertyChangedEventArgs(FocusIndexProperty, focusIndex, focusIndex));
+            }
+        }
+
+        private static void Element_Unloaded(object sender, RoutedEventArgs e)
+        {
+            UIElement element = (UIElement)sender;
+            element.GotKeyboardFocus -= Element_GotKeyboardFocus;
+            element.LostKeyboardFocus -= Element_LostKeyboardFocus;
+            Current.elements.Remove(element);
+            if (Current.focusedElement == element)
+            {
+                Current.focusedElement = null;
+            }
+        }
+
         /// <summary>
         /// Registers an element in the focus order according to its new focus index.
         /// </summary>
@@ -171,6 +193,14 @@ namespace Cybevel.Core.WPF.Services
                 element.GotKeyboardFocus -= Element_GotKeyboardFocus;
                 element.LostKeyboardFocus -= Element_LostKeyboardFocus;
                 Current.elements.Remove(element);
+            }
+
+            if (element is FrameworkElement frameworkElement)
+            {
+                frameworkElement.Loaded -= Element_Loaded;
+                frameworkElement.Loaded += Element_Loaded;
+                frameworkElement.Unloaded -= Element_Unloaded;
+                frameworkElement.Unloaded += Element_Unloaded;
             }
 
             // The element goes after the last one with an index less than or equal to its own.
