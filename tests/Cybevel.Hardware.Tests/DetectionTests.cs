@@ -10,8 +10,8 @@ using Xunit;
 namespace Cybevel.Hardware.Tests;
 
 /// <summary>
-/// Jobs H1, H2, H3 and the detection part of H17 through HardwareDetectionService, DeviceFactory and
-/// SimulatedHardwareDetectionService, against the stand-ins of instruments.detection.json. The
+/// Detection over USB and the network, and simulated detection, through HardwareDetectionService,
+/// DeviceFactory and SimulatedHardwareDetectionService, against the stand-ins of instruments.detection.json. The
 /// other instruments*.json files are presented too, so only the devices of that file are compared.
 /// </summary>
 [Collection("Stand-in instruments")]

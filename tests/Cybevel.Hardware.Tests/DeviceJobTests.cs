@@ -11,7 +11,7 @@ using Xunit;
 namespace Cybevel.Hardware.Tests;
 
 /// <summary>
-/// Jobs H5 (OVA over USB), H6 (OSX over TCP), H15 (network settings and lifecycle) and their
+/// The OVA over USB, the OSX over TCP, network settings and the device lifecycle, and their
 /// error paths, through the real device classes and the stand-ins OVA0002 and OSX0003.
 /// </summary>
 [Collection("Stand-in instruments")]

@@ -12,7 +12,7 @@ using Xunit;
 namespace Cybevel.Hardware.Tests;
 
 /// <summary>
-/// Jobs H8 (BRM over TCP), H9 (PLM over USB), H10 (PEM over USB) and the error paths of
+/// The BRM over TCP, the PLM over USB, the PEM over USB and the error paths of
 /// CybevelPowerMeterDelegate, through the real device classes and the stand-ins of
 /// instruments.meters.json (BRM0020, PLM0021, PEM0022).
 /// </summary>

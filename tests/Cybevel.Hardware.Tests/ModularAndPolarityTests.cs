@@ -19,7 +19,7 @@ using Xunit;
 namespace Cybevel.Hardware.Tests;
 
 /// <summary>
-/// Jobs H7 (XCS and SLS with one module of every kind), H11 (PCU) and H13 (PTM) and the error
+/// The XCS and SLS with one module of every kind, the PCU and the PTM, and the error
 /// paths they rest on, through the real device classes and the stand-ins of
 /// instruments.modular.json.
 /// </summary>

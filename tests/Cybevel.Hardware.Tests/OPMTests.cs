@@ -10,7 +10,7 @@ using Xunit;
 namespace Cybevel.Hardware.Tests;
 
 /// <summary>
-/// Job H4 (OPM) over USB and TCP, and its error paths, through the real OPM class and the
+/// The OPM over USB and TCP, and its error paths, through the real OPM class and the
 /// stand-ins of instruments.opm.json (OPM0030 to OPM0033). Detector d is module d on the wire.
 /// </summary>
 [Collection("Stand-in instruments")]

@@ -10,7 +10,7 @@ using Xunit;
 namespace Cybevel.Hardware.Tests;
 
 /// <summary>
-/// Job H14: camera polarity mapping (RD-P, RD-SP) through RDPFactory over the stand-in camera of
+/// Camera polarity mapping (RD-P, RD-SP) through RDPFactory over the stand-in camera of
 /// stubs/TIS.Imaging (its frames are the files TIS_IMAGING_FRAMES lists, one per snap) and the RLM
 /// and PTM stand-ins of instruments.polarity.json, and through SimulatedRDPFactory on simulated
 /// systems; then the rules they rest on.

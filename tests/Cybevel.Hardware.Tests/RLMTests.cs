@@ -11,7 +11,7 @@ using Xunit;
 namespace Cybevel.Hardware.Tests;
 
 /// <summary>
-/// Jobs H12 and H3: the return-loss meter made by DeviceFactory over a stand-in network instrument, and the mode rules it rests on.
+/// The return-loss meter made by DeviceFactory over a stand-in network instrument, and the mode rules it rests on.
 /// </summary>
 [Collection("Stand-in instruments")]
 public class RLMTests

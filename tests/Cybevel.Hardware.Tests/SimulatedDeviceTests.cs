@@ -13,7 +13,7 @@ using Xunit;
 namespace Cybevel.Hardware.Tests;
 
 /// <summary>
-/// Job H17: each simulated device made by SimulatedDeviceFactory initializes and answers its main
+/// Each simulated device made by SimulatedDeviceFactory initializes and answers its main
 /// calls with the values it was configured with; then the argument checks they rest on.
 /// </summary>
 public class SimulatedDeviceTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace Cybevel.Hardware.Tests;
 
 /// <summary>
-/// The generated sync twins of the async members (job H16).
+/// The generated sync twins of the async members.
 /// </summary>
 [Collection("Stand-in instruments")]
 public class SyncMethodTests

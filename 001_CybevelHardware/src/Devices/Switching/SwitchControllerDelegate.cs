@@ -274,7 +274,7 @@ namespace Cybevel.Hardware.Devices.Switching
             // Switch each switch's channels
             var query = string.Empty;
 
-            // issue #8709 force switch 0 change to be last
+            // force switch 0 change to be last
             var outputSwitchAndChannel = deviceSwitchesAndChannels.FirstOrDefault(deviceSwitchAndChannel => deviceSwitchAndChannel.DeviceSwitchIndex == 0);
             // The ordering puts switch 0 last; if another pair's index equals switch 0's channel,
             // that pair is moved just before it. Example: pairs (0→2),(1→3),(2→4) are sent as 1→3,
