@@ -15,7 +15,7 @@ namespace Cybevel.Hardware.Tests;
 /// error paths, through the real device classes and the stand-ins OVA0002 and OSX0003.
 /// </summary>
 [Collection("Stand-in instruments")]
-public class DeviceJobTests
+public class OVAAndOSXTests
 {
     private readonly Core.Localization.CatalogProvider catalogProvider = new CatalogProviderFactory().CreateCatalogProvider();
 
