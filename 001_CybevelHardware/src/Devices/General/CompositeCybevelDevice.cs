@@ -41,7 +41,7 @@ namespace Cybevel.Hardware.Devices.General
             // maximum of the underlying values, so no subdevice is shortened below its own
             // setting; SetTimeout then pushes that value down to every subdevice. With no
             // subdevices it falls back to ten seconds.
-            ETimeout maximumTimeout = Subdevices.Count > 0 ? (ETimeout)Subdevices.Select(device => device.GetTimeout()).Max() : ETimeout.Standard_10s;
+            ETimeout maximumTimeout = Subdevices.Count > 0 ? Subdevices.Select(device => device.GetTimeout()).Max() : ETimeout.Standard_10s;
             // SetTimeout runs after Subdevices is assigned, because it iterates that list; calling
             // it earlier would find no list.
             SetTimeout(maximumTimeout);

@@ -215,17 +215,17 @@ namespace Cybevel.Hardware.Devices.Polarity {
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ISwitchController))]
         public Task ChangeMultipleSwitchesChannelsAsync(IEnumerable<DeviceSwitchAndChannelPair> deviceSwitchesAndChannels, CancellationToken cancellationToken = default) =>
-            ((ISwitchController)rlm).ChangeMultipleSwitchesChannelsAsync(deviceSwitchesAndChannels, cancellationToken);
+            rlm.ChangeMultipleSwitchesChannelsAsync(deviceSwitchesAndChannels, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ILaserSource))]
         public Task ChangeOutputChannelAsync(int output, CancellationToken cancellationToken = default) =>
-            ((ILaserSource)rlm).ChangeOutputChannelAsync(output, cancellationToken);
+            rlm.ChangeOutputChannelAsync(output, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ISwitchController))]
         public Task ChangeSwitchChannelAsync(int switchIndex, int channel, CancellationToken cancellationToken = default) =>
-            ((ISwitchController)rlm).ChangeSwitchChannelAsync(switchIndex, channel, cancellationToken);
+            rlm.ChangeSwitchChannelAsync(switchIndex, channel, cancellationToken);
         /// <inheritdoc />
         public void ClearOutputMappingData() => rdpDelegate.ClearOutputMappingData();
         /// <inheritdoc />
@@ -249,7 +249,7 @@ namespace Cybevel.Hardware.Devices.Polarity {
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ILaserSource))]
         public Task<int> GetActiveLaserAsync(CancellationToken cancellationToken = default) =>
-            ((ILaserSource)rlm).GetActiveLaserAsync(cancellationToken);
+            rlm.GetActiveLaserAsync(cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IRLM))]
@@ -259,7 +259,7 @@ namespace Cybevel.Hardware.Devices.Polarity {
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ILaserSourceWithMonitor))]
         public Task<FactoryPowerReading> GetFactoryPowerAsync(int output, int wavelength, CancellationToken cancellationToken = default) =>
-            ((ILaserSourceWithMonitor)rlm).GetFactoryPowerAsync(output, wavelength, cancellationToken);
+            rlm.GetFactoryPowerAsync(output, wavelength, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IRLM))]
@@ -269,7 +269,7 @@ namespace Cybevel.Hardware.Devices.Polarity {
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IInsertionLossMeter))]
         public Task<double> GetILReferenceAsync(int detector, int wavelength, CancellationToken cancellationToken = default) =>
-            ((IInsertionLossMeter)rlm).GetILReferenceAsync(detector, wavelength, cancellationToken);
+            rlm.GetILReferenceAsync(detector, wavelength, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IRLM))]
@@ -295,7 +295,7 @@ namespace Cybevel.Hardware.Devices.Polarity {
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ILaserSource))]
         public Task<int> GetOutputChannelAsync(CancellationToken cancellationToken = default) =>
-            ((ILaserSource)rlm).GetOutputChannelAsync(cancellationToken);
+            rlm.GetOutputChannelAsync(cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IRLM))]
@@ -315,7 +315,7 @@ namespace Cybevel.Hardware.Devices.Polarity {
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ISwitchController))]
         public Task<int> GetSwitchChannelAsync(int switchIndex, CancellationToken cancellationToken = default) =>
-            ((ISwitchController)rlm).GetSwitchChannelAsync(switchIndex, cancellationToken);
+            rlm.GetSwitchChannelAsync(switchIndex, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IRLM))]
@@ -343,27 +343,27 @@ namespace Cybevel.Hardware.Devices.Polarity {
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IInsertionLossMeter))]
         public Task<double> ReadILAsync(int detector, int wavelength, CancellationToken cancellationToken = default) =>
-            ((IInsertionLossMeter)rlm).ReadILAsync(detector, wavelength, cancellationToken);
+            rlm.ReadILAsync(detector, wavelength, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ILaserSourceWithMonitor))]
         public Task<double> ReadMonitorPowerAsync(int wavelength, CancellationToken cancellationToken = default) =>
-            ((ILaserSourceWithMonitor)rlm).ReadMonitorPowerAsync(wavelength, cancellationToken);
+            rlm.ReadMonitorPowerAsync(wavelength, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IDiscretePowerMeter))]
         public Task<List<double>> ReadMultipleILsAsync(IEnumerable<int> detectors, int wavelength, CancellationToken cancellationToken = default) =>
-            ((IDiscretePowerMeter)rlm).ReadMultipleILsAsync(detectors, wavelength, cancellationToken);
+            rlm.ReadMultipleILsAsync(detectors, wavelength, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IDiscretePowerMeter))]
         public Task<List<double>> ReadMultiplePowersAsync(IEnumerable<int> detectors, int wavelength, CancellationToken cancellationToken = default) =>
-            ((IDiscretePowerMeter)rlm).ReadMultiplePowersAsync(detectors, wavelength, cancellationToken);
+            rlm.ReadMultiplePowersAsync(detectors, wavelength, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IPowerMeter))]
         public Task<double> ReadPowerAsync(int detector, int wavelength, CancellationToken cancellationToken = default) =>
-            ((IPowerMeter)rlm).ReadPowerAsync(detector, wavelength, cancellationToken);
+            rlm.ReadPowerAsync(detector, wavelength, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IRLM))]
@@ -383,12 +383,12 @@ namespace Cybevel.Hardware.Devices.Polarity {
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IInsertionLossMeter))]
         public Task<double> ReferenceILAsync(int detector, int wavelength, CancellationToken cancellationToken = default) =>
-            ((IInsertionLossMeter)rlm).ReferenceILAsync(detector, wavelength, cancellationToken);
+            rlm.ReferenceILAsync(detector, wavelength, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IInsertionLossMeter))]
         public Task<double> ReferenceILAsync(int detector, int wavelength, bool applyReferenceToAllDetectors, CancellationToken cancellationToken = default) =>
-            ((IInsertionLossMeter)rlm).ReferenceILAsync(detector, wavelength, applyReferenceToAllDetectors, cancellationToken);
+            rlm.ReferenceILAsync(detector, wavelength, applyReferenceToAllDetectors, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IRLM))]
@@ -408,12 +408,12 @@ namespace Cybevel.Hardware.Devices.Polarity {
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IInsertionLossMeter))]
         public Task SetILReferenceAsync(int detector, int wavelength, double reference, CancellationToken cancellationToken = default) =>
-            ((IInsertionLossMeter)rlm).SetILReferenceAsync(detector, wavelength, reference, cancellationToken);
+            rlm.SetILReferenceAsync(detector, wavelength, reference, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IPowerMeterWithReferencePersistence))]
         public Task SaveILReferencesAsync(CancellationToken cancellationToken = default) =>
-            ((IPowerMeterWithReferencePersistence)rlm).SaveILReferencesAsync(cancellationToken);
+            rlm.SaveILReferencesAsync(cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IRLM))]
@@ -454,7 +454,7 @@ namespace Cybevel.Hardware.Devices.Polarity {
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ILaserSource))]
         public Task TurnOffLaserAsync(CancellationToken cancellationToken = default) =>
-            ((ILaserSource)rlm).TurnOffLaserAsync(cancellationToken);
+            rlm.TurnOffLaserAsync(cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         public Task TurnOnFlashingVFLModeAsync(int channel, CancellationToken cancellationToken = default) => rdpDelegate.TurnOnFlashingVFLModeAsync(channel, cancellationToken);
@@ -462,7 +462,7 @@ namespace Cybevel.Hardware.Devices.Polarity {
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ILaserSource))]
         public Task TurnOnLaserAsync(int wavelength, CancellationToken cancellationToken = default) =>
-            ((ILaserSource)rlm).TurnOnLaserAsync(wavelength, cancellationToken);
+            rlm.TurnOnLaserAsync(wavelength, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         public Task TurnOnVFLModeAsync(int channel, CancellationToken cancellationToken = default) => rdpDelegate.TurnOnVFLModeAsync(channel, cancellationToken);
@@ -470,72 +470,72 @@ namespace Cybevel.Hardware.Devices.Polarity {
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ICybevelDevice))]
         public override Task SetInteractionModeAsync(EInteractionMode interactionMode, CancellationToken cancellationToken = default) =>
-            ((ICybevelDevice)rlm).SetInteractionModeAsync(interactionMode, cancellationToken);
+            rlm.SetInteractionModeAsync(interactionMode, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ICybevelDevice))]
         public override Task<EInteractionMode> GetInteractionModeAsync(CancellationToken cancellationToken = default) =>
-            ((ICybevelDevice)rlm).GetInteractionModeAsync(cancellationToken);
+            rlm.GetInteractionModeAsync(cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ICybevelDevice))]
         public override Task EnableDHCPAsync(CancellationToken cancellationToken = default) =>
-            ((ICybevelDevice)rlm).EnableDHCPAsync(cancellationToken);
+            rlm.EnableDHCPAsync(cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ICybevelDevice))]
         public override Task<IPAddress> GetGatewayAsync(CancellationToken cancellationToken = default) =>
-            ((ICybevelDevice)rlm).GetGatewayAsync(cancellationToken);
+            rlm.GetGatewayAsync(cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ICybevelDevice))]
         public override Task<string> GetHostnameAsync(CancellationToken cancellationToken = default) =>
-            ((ICybevelDevice)rlm).GetHostnameAsync(cancellationToken);
+            rlm.GetHostnameAsync(cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ICybevelDevice))]
         public override Task<IPAddress> GetIPAddressAsync(CancellationToken cancellationToken = default) =>
-            ((ICybevelDevice)rlm).GetIPAddressAsync(cancellationToken);
+            rlm.GetIPAddressAsync(cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ICybevelDevice))]
         public override Task<int> GetSubnetPrefixLengthAsync(CancellationToken cancellationToken = default) =>
-            ((ICybevelDevice)rlm).GetSubnetPrefixLengthAsync(cancellationToken);
+            rlm.GetSubnetPrefixLengthAsync(cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ICybevelDevice))]
         public override Task SetGatewayAsync(IPAddress address, CancellationToken cancellationToken = default) =>
-            ((ICybevelDevice)rlm).SetGatewayAsync(address, cancellationToken);
+            rlm.SetGatewayAsync(address, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ICybevelDevice))]
         public override Task SetHostnameAsync(string hostname, CancellationToken cancellationToken = default) =>
-            ((ICybevelDevice)rlm).SetHostnameAsync(hostname, cancellationToken);
+            rlm.SetHostnameAsync(hostname, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ICybevelDevice))]
         public override Task SetIPAddressAsync(IPAddress address, CancellationToken cancellationToken = default) =>
-            ((ICybevelDevice)rlm).SetIPAddressAsync(address, cancellationToken);
+            rlm.SetIPAddressAsync(address, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(ICybevelDevice))]
         public override Task SetSubnetPrefixLengthAsync(int prefixLength, CancellationToken cancellationToken = default) =>
-            ((ICybevelDevice)rlm).SetSubnetPrefixLengthAsync(prefixLength, cancellationToken);
+            rlm.SetSubnetPrefixLengthAsync(prefixLength, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IDevice))]
         public override Task<string> QueryAsync(string command, CancellationToken cancellationToken = default) =>
-            ((IDevice)rlm).QueryAsync(command, cancellationToken);
+            rlm.QueryAsync(command, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IDevice))]
         public override Task WriteAsync(string command, CancellationToken cancellationToken = default) =>
-            ((IDevice)rlm).WriteAsync(command, cancellationToken);
+            rlm.WriteAsync(command, cancellationToken);
         /// <inheritdoc />
         [GenerateSyncMethod]
         [PropagateDoc(typeof(IDevice))]
         public override Task<string> ReadAsync(CancellationToken cancellationToken = default) =>
-            ((IDevice)rlm).ReadAsync(cancellationToken);
+            rlm.ReadAsync(cancellationToken);
         /// <inheritdoc />
         public override void Initialize() {
             // This is the synchronous twin of InitializeAsync and must stay in step with it: base
@@ -657,10 +657,10 @@ namespace Cybevel.Hardware.Devices.Polarity {
         public RLReading ReadRL(int wavelength, double lengthReferenceA, double lengthReferenceB) => rlm.ReadRL(wavelength, lengthReferenceA, lengthReferenceB);
         /// <inheritdoc />
         [PropagateDoc(typeof(IInsertionLossMeter))]
-        public double ReferenceIL(int detector, int wavelength) => ((IInsertionLossMeter)rlm).ReferenceIL(detector, wavelength);
+        public double ReferenceIL(int detector, int wavelength) => rlm.ReferenceIL(detector, wavelength);
         /// <inheritdoc />
         [PropagateDoc(typeof(IInsertionLossMeter))]
-        public double ReferenceIL(int detector, int wavelength, bool applyReferenceToAllDetectors) => ((IInsertionLossMeter)rlm).ReferenceIL(detector, wavelength, applyReferenceToAllDetectors);
+        public double ReferenceIL(int detector, int wavelength, bool applyReferenceToAllDetectors) => rlm.ReferenceIL(detector, wavelength, applyReferenceToAllDetectors);
         /// <inheritdoc />
         [PropagateDoc(typeof(IRLM))]
         public double ReferenceRL() => rlm.ReferenceRL();

@@ -253,15 +253,15 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
     #region RLM Pass Through
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task ChangeMultipleSwitchesChannelsAsync(IEnumerable<DeviceSwitchAndChannelPair> deviceSwitchesAndChannels, CancellationToken cancellationToken = default) => ((ISwitchController)rlm).ChangeMultipleSwitchesChannelsAsync(deviceSwitchesAndChannels, cancellationToken);
+    public Task ChangeMultipleSwitchesChannelsAsync(IEnumerable<DeviceSwitchAndChannelPair> deviceSwitchesAndChannels, CancellationToken cancellationToken = default) => rlm.ChangeMultipleSwitchesChannelsAsync(deviceSwitchesAndChannels, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task ChangeOutputChannelAsync(int output, CancellationToken cancellationToken = default) => ((ILaserSource)rlm).ChangeOutputChannelAsync(output, cancellationToken);
+    public Task ChangeOutputChannelAsync(int output, CancellationToken cancellationToken = default) => rlm.ChangeOutputChannelAsync(output, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task ChangeSwitchChannelAsync(int switchIndex, int channel, CancellationToken cancellationToken = default) => ((ISwitchController)rlm).ChangeSwitchChannelAsync(switchIndex, channel, cancellationToken);
+    public Task ChangeSwitchChannelAsync(int switchIndex, int channel, CancellationToken cancellationToken = default) => rlm.ChangeSwitchChannelAsync(switchIndex, channel, cancellationToken);
     #endregion RLM Pass Through
 
     #region RDP Pass Through
@@ -310,7 +310,7 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
     #region RLM Pass Through
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task<int> GetActiveLaserAsync(CancellationToken cancellationToken = default) => ((ILaserSource)rlm).GetActiveLaserAsync(cancellationToken);
+    public Task<int> GetActiveLaserAsync(CancellationToken cancellationToken = default) => rlm.GetActiveLaserAsync(cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
@@ -318,7 +318,7 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task<FactoryPowerReading> GetFactoryPowerAsync(int output, int wavelength, CancellationToken cancellationToken = default) => ((ILaserSourceWithMonitor)rlm).GetFactoryPowerAsync(output, wavelength, cancellationToken);
+    public Task<FactoryPowerReading> GetFactoryPowerAsync(int output, int wavelength, CancellationToken cancellationToken = default) => rlm.GetFactoryPowerAsync(output, wavelength, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
@@ -326,7 +326,7 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task<double> GetILReferenceAsync(int detector, int wavelength, CancellationToken cancellationToken = default) => ((IInsertionLossMeter)rlm).GetILReferenceAsync(detector, wavelength, cancellationToken);
+    public Task<double> GetILReferenceAsync(int detector, int wavelength, CancellationToken cancellationToken = default) => rlm.GetILReferenceAsync(detector, wavelength, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
@@ -366,7 +366,7 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task<int> GetOutputChannelAsync(CancellationToken cancellationToken = default) => ((ILaserSource)rlm).GetOutputChannelAsync(cancellationToken);
+    public Task<int> GetOutputChannelAsync(CancellationToken cancellationToken = default) => rlm.GetOutputChannelAsync(cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
@@ -382,7 +382,7 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task<int> GetSwitchChannelAsync(int switchIndex, CancellationToken cancellationToken = default) => ((ISwitchController)rlm).GetSwitchChannelAsync(switchIndex, cancellationToken);
+    public Task<int> GetSwitchChannelAsync(int switchIndex, CancellationToken cancellationToken = default) => rlm.GetSwitchChannelAsync(switchIndex, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
@@ -412,23 +412,23 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
     #region RLM Pass Through
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task<double> ReadILAsync(int detector, int wavelength, CancellationToken cancellationToken = default) => ((IInsertionLossMeter)rlm).ReadILAsync(detector, wavelength, cancellationToken);
+    public Task<double> ReadILAsync(int detector, int wavelength, CancellationToken cancellationToken = default) => rlm.ReadILAsync(detector, wavelength, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task<double> ReadMonitorPowerAsync(int wavelength, CancellationToken cancellationToken = default) => ((ILaserSourceWithMonitor)rlm).ReadMonitorPowerAsync(wavelength, cancellationToken);
+    public Task<double> ReadMonitorPowerAsync(int wavelength, CancellationToken cancellationToken = default) => rlm.ReadMonitorPowerAsync(wavelength, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task<List<double>> ReadMultipleILsAsync(IEnumerable<int> detectors, int wavelength, CancellationToken cancellationToken = default) => ((IDiscretePowerMeter)rlm).ReadMultipleILsAsync(detectors, wavelength, cancellationToken);
+    public Task<List<double>> ReadMultipleILsAsync(IEnumerable<int> detectors, int wavelength, CancellationToken cancellationToken = default) => rlm.ReadMultipleILsAsync(detectors, wavelength, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task<List<double>> ReadMultiplePowersAsync(IEnumerable<int> detectors, int wavelength, CancellationToken cancellationToken = default) => ((IDiscretePowerMeter)rlm).ReadMultiplePowersAsync(detectors, wavelength, cancellationToken);
+    public Task<List<double>> ReadMultiplePowersAsync(IEnumerable<int> detectors, int wavelength, CancellationToken cancellationToken = default) => rlm.ReadMultiplePowersAsync(detectors, wavelength, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task<double> ReadPowerAsync(int detector, int wavelength, CancellationToken cancellationToken = default) => ((IPowerMeter)rlm).ReadPowerAsync(detector, wavelength, cancellationToken);
+    public Task<double> ReadPowerAsync(int detector, int wavelength, CancellationToken cancellationToken = default) => rlm.ReadPowerAsync(detector, wavelength, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
@@ -444,11 +444,11 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task<double> ReferenceILAsync(int detector, int wavelength, CancellationToken cancellationToken = default) => ((IInsertionLossMeter)rlm).ReferenceILAsync(detector, wavelength, cancellationToken);
+    public Task<double> ReferenceILAsync(int detector, int wavelength, CancellationToken cancellationToken = default) => rlm.ReferenceILAsync(detector, wavelength, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task<double> ReferenceILAsync(int detector, int wavelength, bool applyReferenceToAllDetectors, CancellationToken cancellationToken = default) => ((IInsertionLossMeter)rlm).ReferenceILAsync(detector, wavelength, applyReferenceToAllDetectors, cancellationToken);
+    public Task<double> ReferenceILAsync(int detector, int wavelength, bool applyReferenceToAllDetectors, CancellationToken cancellationToken = default) => rlm.ReferenceILAsync(detector, wavelength, applyReferenceToAllDetectors, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
@@ -464,11 +464,11 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task SetILReferenceAsync(int detector, int wavelength, double reference, CancellationToken cancellationToken = default) => ((IInsertionLossMeter)rlm).SetILReferenceAsync(detector, wavelength, reference, cancellationToken);
+    public Task SetILReferenceAsync(int detector, int wavelength, double reference, CancellationToken cancellationToken = default) => rlm.SetILReferenceAsync(detector, wavelength, reference, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task SaveILReferencesAsync(CancellationToken cancellationToken = default) => ((IPowerMeterWithReferencePersistence)rlm).SaveILReferencesAsync(cancellationToken);
+    public Task SaveILReferencesAsync(CancellationToken cancellationToken = default) => rlm.SaveILReferencesAsync(cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
@@ -518,7 +518,7 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
     #region RLM Pass Through
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task TurnOffLaserAsync(CancellationToken cancellationToken = default) => ((ILaserSource)rlm).TurnOffLaserAsync(cancellationToken);
+    public Task TurnOffLaserAsync(CancellationToken cancellationToken = default) => rlm.TurnOffLaserAsync(cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
@@ -526,7 +526,7 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task TurnOnLaserAsync(int wavelength, CancellationToken cancellationToken = default) => ((ILaserSource)rlm).TurnOnLaserAsync(wavelength, cancellationToken);
+    public Task TurnOnLaserAsync(int wavelength, CancellationToken cancellationToken = default) => rlm.TurnOnLaserAsync(wavelength, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
@@ -537,25 +537,25 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
     #region Cybevel Device Pass Through
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public override Task SetInteractionModeAsync(EInteractionMode interactionMode, CancellationToken cancellationToken = default) => ((ICybevelDevice)rlm).SetInteractionModeAsync(interactionMode, cancellationToken);
+    public override Task SetInteractionModeAsync(EInteractionMode interactionMode, CancellationToken cancellationToken = default) => rlm.SetInteractionModeAsync(interactionMode, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public override Task<EInteractionMode> GetInteractionModeAsync(CancellationToken cancellationToken = default) => ((ICybevelDevice)rlm).GetInteractionModeAsync(cancellationToken);
+    public override Task<EInteractionMode> GetInteractionModeAsync(CancellationToken cancellationToken = default) => rlm.GetInteractionModeAsync(cancellationToken);
     #endregion Cybevel Device Pass Through
 
     #region Device Pass Through
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public override Task<string> QueryAsync(string command, CancellationToken cancellationToken = default) => ((IDevice)rlm).QueryAsync(command, cancellationToken);
+    public override Task<string> QueryAsync(string command, CancellationToken cancellationToken = default) => rlm.QueryAsync(command, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public override Task WriteAsync(string command, CancellationToken cancellationToken = default) => ((IDevice)rlm).WriteAsync(command, cancellationToken);
+    public override Task WriteAsync(string command, CancellationToken cancellationToken = default) => rlm.WriteAsync(command, cancellationToken);
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public override Task<string> ReadAsync(CancellationToken cancellationToken = default) => ((IDevice)rlm).ReadAsync(cancellationToken);
+    public override Task<string> ReadAsync(CancellationToken cancellationToken = default) => rlm.ReadAsync(cancellationToken);
     #endregion Device Pass Through
 
     #endregion Public Methods
@@ -720,10 +720,10 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
     public RLReading ReadRL(int wavelength, double lengthReferenceA, double lengthReferenceB) => rlm.ReadRL(wavelength, lengthReferenceA, lengthReferenceB);
 
     /// <inheritdoc/>
-    public double ReferenceIL(int detector, int wavelength) => ((IInsertionLossMeter)rlm).ReferenceIL(detector, wavelength);
+    public double ReferenceIL(int detector, int wavelength) => rlm.ReferenceIL(detector, wavelength);
 
     /// <inheritdoc/>
-    public double ReferenceIL(int detector, int wavelength, bool applyReferenceToAllDetectors) => ((IInsertionLossMeter)rlm).ReferenceIL(detector, wavelength, applyReferenceToAllDetectors);
+    public double ReferenceIL(int detector, int wavelength, bool applyReferenceToAllDetectors) => rlm.ReferenceIL(detector, wavelength, applyReferenceToAllDetectors);
 
     /// <inheritdoc/>
     public double ReferenceRL() => rlm.ReferenceRL();

@@ -37,7 +37,7 @@ public partial class SimulatedSourceModule : ISourceModule
         {
             // The cast throws InvalidCastException if the factory returns an object that is not an
             // ISourceSubModule.
-            sources.Add((ISourceSubModule)moduleFactory.CreateSimulatedSourceSubModule(parent, this, subModuleIndex++,
+            sources.Add(moduleFactory.CreateSimulatedSourceSubModule(parent, this, subModuleIndex++,
                 subModuleInformation, catalogProvider));
         }
     }

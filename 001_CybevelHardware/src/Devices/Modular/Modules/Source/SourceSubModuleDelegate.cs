@@ -81,7 +81,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source
             }
             catch (ArgumentException)
             {
-                throw new UnexpectedDeviceResponseException((IDevice)parentDevice,
+                throw new UnexpectedDeviceResponseException(parentDevice,
                     catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to module {1} laser {2} state query. Expected: 0 or 1. Received: {3}", parentDevice.Name, parentModule.Index, submodule.Index, sourceStateManualValue));
             }
         }
@@ -98,7 +98,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source
             // response was missing rather than malformed.
             if (manualPowerLevel == null)
             {
-                throw new UnexpectedDeviceResponseException((IDevice)parentDevice,
+                throw new UnexpectedDeviceResponseException(parentDevice,
                     catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to module {1} response waiting for module power from source {2}. Response is null.", parentDevice.Name, parentModule.Index, submodule.Index));
             }
 
@@ -107,7 +107,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source
             // otherwise misparse or fail.
             if (!double.TryParse(manualPowerLevel, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double manualPower))
             {
-                throw new UnexpectedDeviceResponseException((IDevice)parentDevice,
+                throw new UnexpectedDeviceResponseException(parentDevice,
                     catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to module {1} response waiting for module power from source {2}. Received: {3}.", parentDevice.Name, parentModule.Index, submodule.Index, manualPowerLevel));
             }
             return manualPower;
@@ -135,12 +135,12 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source
 
             if (!double.TryParse(manualPowerLevel, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double actualManualPowerLevel))
             {
-                throw new UnexpectedDeviceResponseException((IDevice)parentDevice,
+                throw new UnexpectedDeviceResponseException(parentDevice,
                     catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to module {1} while setting source power on source {2}. Expected: {3}. Received: {4}.", parentDevice.Name, parentModule.Index, submodule.Index, power, manualPowerLevel));
             }
             else if (actualManualPowerLevel != power)
             {
-                throw new UnexpectedDeviceResponseException((IDevice)parentDevice,
+                throw new UnexpectedDeviceResponseException(parentDevice,
                     catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to module {1} response while setting source power on source {2}. Expected: {3}. Received: {4}.", parentDevice.Name, parentModule.Index, submodule.Index, power, actualManualPowerLevel));
             }
         }
@@ -155,13 +155,13 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source
                 catalogProvider.CurrentCatalog.GetString("{0} connection timed out retrieving absolute power from channel {1}.", parentDevice.Name, submodule.Index), cancellationToken);
             if (manualPowerLevel == null)
             {
-                throw new UnexpectedDeviceResponseException((IDevice)parentDevice,
+                throw new UnexpectedDeviceResponseException(parentDevice,
                     catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to module {1} response waiting for absolute power from channel {2}. Response is null.", parentDevice.Name, parentModule.Index, submodule.Index));
             }
 
             if (!double.TryParse(manualPowerLevel, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double manualPower))
             {
-                throw new UnexpectedDeviceResponseException((IDevice)parentDevice,
+                throw new UnexpectedDeviceResponseException(parentDevice,
                     catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to module {1} response waiting for absolute power from channel {2}. Received: {3}.", parentDevice.Name, parentModule.Index, submodule.Index, manualPowerLevel));
             }
             return manualPower;
@@ -188,7 +188,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source
             // requested power.
             if (!double.TryParse(manualPowerLevel, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double actualManualPowerLevel))
             {
-                throw new UnexpectedDeviceResponseException((IDevice)parentDevice,
+                throw new UnexpectedDeviceResponseException(parentDevice,
                     catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to module {1} while setting absolute power for channel {2}. Expected: {3}. Received: {4}.", parentDevice.Name, parentModule.Index, submodule.Index, power, manualPowerLevel));
             }
         }
@@ -209,7 +209,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source
                 catalogProvider.CurrentCatalog.GetString("{0} connection timed out turning off module {1} laser {2}.", parentDevice.Name, parentModule.Index, submodule.Index), cancellationToken);
             if (sourceStateManualValue != sourceStateCommandValue)
             {
-                throw new UnexpectedDeviceResponseException((IDevice)parentDevice,
+                throw new UnexpectedDeviceResponseException(parentDevice,
                     catalogProvider.CurrentCatalog.GetString("Unexpected {0} response turning off module {1} laser {2}. Expected: {3}. Received: {4}.", parentDevice.Name, parentModule.Index, submodule.Index, sourceStateCommandValue, sourceStateManualValue));
             }
         }
@@ -229,7 +229,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Source
                 catalogProvider.CurrentCatalog.GetString("{0} connection timed out turning on module {1} laser {2}.", parentDevice.Name, parentModule.Index, submodule.Index), cancellationToken);
             if (sourceStateManualValue != sourceStateCommandValue)
             {
-                throw new UnexpectedDeviceResponseException((IDevice)parentDevice,
+                throw new UnexpectedDeviceResponseException(parentDevice,
                     catalogProvider.CurrentCatalog.GetString("Unexpected {0} response turning on module {1} laser {2}. Expected: {3}. Received: {4}.", parentDevice.Name, parentModule.Index, submodule.Index, sourceStateCommandValue, sourceStateManualValue));
             }
         }
