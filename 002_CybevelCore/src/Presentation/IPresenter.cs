@@ -3,26 +3,25 @@ using System.Windows.Controls;
 namespace Cybevel.Core.Presentation
 {
     /// <summary>
-    /// A generic presenter interface with a target control designed to work with
-    /// <see cref="INavigationService"/> or as a holder for certain generic controls.
+    /// プレゼンターのインターフェース。プレゼンターはこのインターフェースを実装して定義することができる。
     /// </summary>
-    public interface IPresenter<T> where T : Control
+    public interface IPresenter
     {
         /// <summary>
-        /// Presents the current content control.
+        /// 現在表示中のPageのプロパティ
         /// </summary>
-        public T CurrentContent { get; }
+        Page CurrentPage { get; }
 
         /// <summary>
-        /// Presents a control in an out-of-scope. This should only be called by <see cref="INavigationService"/>.
+        /// ページを表示する
         /// </summary>
-        /// <param name="content">The target content to be presented by <see cref="IPresenter"/>.</param>
-        public void Present(T content);
+        /// <param name="page">表示したいページ</param>
+        void Present(Page page);
 
         /// <summary>
-        /// Present the previous content control in an out-of-scope. This should only be called by <see cref="INavigationService"/>.
+        /// ナビゲーション履歴にある１つ前のページに戻る
         /// </summary>
-        /// <param name="previousContent">The target content to be presented by <see cref="IPresenter"/>.</param>
-        public void GoBack(T previousContent);
+        /// <param name="previousPage">遷移先のページを指定する</param>
+        void GoBack(Page previousPage);
     }
 }

@@ -1,85 +1,44 @@
 using System.Collections.Generic;
-using System.Linq;
-using System.Windows.Controls;
 
 namespace Cybevel.Core.Presentation
 {
     /// <summary>
-    /// Links a presenter to the tag it was added under.
+    /// プレゼンターを管理するマップが実装するインターフェース。
     /// </summary>
-    internal class TagPresenterPair<T> where T : Control
+    public interface IPresenterMap
     {
-        public TagPresenterPair(IPresenter<T> presenter, string tag)
-        {
-            Presenter = presenter;
-            Tag = tag;
-        }
-
-        public string Tag { get; private set; }
-        public IPresenter<T> Presenter { get; private set; }
-    }
-
-    /// <summary>
-    /// Keeps presenters in insertion order under string tags. The root tag defaults to "default",
-    /// the same as Add's default tag.
-    /// </summary>
-    public class PresenterMap<T> : IPresenterMap<T>
-        where T : Control
-    {
-        public PresenterMap(string rootPresenter = "default")
-        {
-            this.tagsAndPresenters = new List<TagPresenterPair<T>>();
-            // Stored as given and never checked against added entries.
-            this.rootPresenter = rootPresenter;
-        }
+        /// <summary>
+        /// プレゼンターすなわちインターフェースIPresenterの派生クラスのインスタンスと、それを識別するためのタグをペアにする。
+        /// </summary>
+        /// <param name="presenter"> IPresenterの派生クラス </param>
+        /// <param name="tag">IPresenterを識別するためのタグ</param>
+        void Add(IPresenter presenter, string tag = "default");
 
         /// <summary>
-        /// Duplicate tags and presenters are accepted. Lookups return the first match, so
-        /// GetPresenter never returns a later entry with the same tag.
+        /// プレゼンターをタグ文字列で検索し、見つかれば返す。
         /// </summary>
-        public void Add(IPresenter<T> presenter, string tag = "default")
-        {
-            tagsAndPresenters.Add(new TagPresenterPair<T>(presenter, tag));
-        }
+        /// <param name="tag">タグ文字列</param>
+        /// <returns> 見つかったプレゼンター。IPresenterを返すのがポイント。</returns>
+        IPresenter GetPresenter(string tag = "default");
 
-        public IPresenter<T> GetPresenter(string tag = "default")
-        {
-            var entry = tagsAndPresenters.FirstOrDefault(pair => pair.Tag == tag);
+        /// <summary>
+        /// プレゼンターを渡して、それと対になっているタグ文字列が見つかれば返す。
+        /// 値型のTagプロパティを取得する用途で使う。
+        /// </summary>
+        /// <param name="presenter">プレゼンター</param>
+        /// <returns>プレゼンターの対のタグ文字列</returns>
+        string GetPresenterTag(IPresenter presenter);
 
-            if (entry == null)
-            {
-                // An unknown tag throws instead of returning null.
-                throw new System.ArgumentException($"Presenter map does not contain a presenter with the tag \"{tag}\".");
-            }
+        /// <summary>
+        /// マップ上にある全てのプレゼンターのタグ文字列の一覧を返す。
+        /// </summary>
+        /// <returns></returns>
+        List<string> GetTags();
 
-            return entry.Presenter;
-        }
-
-        public string GetPresenterTag(IPresenter<T> presenter)
-        {
-            // Presenters are compared by reference.
-            var entry = tagsAndPresenters.FirstOrDefault(pair => pair.Presenter == presenter);
-
-            if (entry == null)
-            {
-                throw new System.ArgumentException("Presenter map does not contain an entry for the specified presenter.");
-            }
-
-            return entry.Tag;
-        }
-
-        public string GetRootPresenterTag()
-        {
-            return rootPresenter;
-        }
-
-        public List<string> GetTags()
-        {
-            // In insertion order, duplicates included.
-            return tagsAndPresenters.Select(pair => pair.Tag).ToList();
-        }
-
-        private readonly List<TagPresenterPair<T>> tagsAndPresenters;
-        private readonly string rootPresenter;
+        /// <summary>
+        /// 最上段のプレゼンターのタグ文字列を返す。
+        /// </summary>
+        /// <returns>最上段のプレゼンターのタグ名</returns>
+        string GetRootPresenterTag();
     }
 }
