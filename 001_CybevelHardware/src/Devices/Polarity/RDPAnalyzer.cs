@@ -137,8 +137,8 @@ namespace Cybevel.Hardware.Devices.Polarity
 					detectorOutputDetectionResults.CombinedPolarityResultsImage.Dispose();
 				}
 
-				// The crops are disposed before the exception is thrown, so catchers of this
-				// exception get images that are already disposed.
+				// The exception holds its own clones of the crops, so the crops are disposed before
+				// it is thrown.
 				foreach (Mat detectorImage in modifiedDetectorImages)
 				{
 					detectorImage.Dispose();
