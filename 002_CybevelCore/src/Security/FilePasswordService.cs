@@ -32,22 +32,22 @@ namespace Cybevel.Core.Security
         {
 
             byte[] passwordHash;
+            byte[] storedHash = new byte[HASH_LENGTH];
             byte[] salt = new byte[SALT_LENGTH];
-            byte[] read_password_hash = new byte[HASH_LENGTH];
 
             // Expects at least 64 bytes in the file; a shorter file makes BlockCopy throw.
             byte[] allFileBytes = File.ReadAllBytes(path);
-            Buffer.BlockCopy(allFileBytes, 0, salt, 0, SALT_LENGTH);
-            Buffer.BlockCopy(allFileBytes, SALT_LENGTH, read_password_hash, 0, HASH_LENGTH);
+            Buffer.BlockCopy(allFileBytes, 0, storedHash, 0, HASH_LENGTH);
+            Buffer.BlockCopy(allFileBytes, HASH_LENGTH, salt, 0, SALT_LENGTH);
 
-            passwordHash = ComputeHash(password, read_password_hash);
+            passwordHash = ComputeHash(password, salt);
 
-            bool authenticated = passwordHash.SequenceEqual(salt);
+            bool authenticated = passwordHash.SequenceEqual(storedHash);
 
             // Clear memory by overwriting with null bytes
             Array.Clear(passwordHash, 0, passwordHash.Length);
+            Array.Clear(storedHash, 0, storedHash.Length);
             Array.Clear(salt, 0, salt.Length);
-            Array.Clear(read_password_hash, 0, read_password_hash.Length);
             Array.Clear(allFileBytes, 0, allFileBytes.Length);
 
             return authenticated;
