@@ -78,8 +78,8 @@ namespace Cybevel.Core.Navigation
 
             // Lifecycle calls go only to presenters currently reachable from the root, so pages
             // inside a hidden nested presenter are not told they are entered or left.
-            bool checkPresenterInNavigation = CheckPresenterIsInNavigationTree(tag);
-            if (checkPresenterInNavigation)
+            bool presenterIsInNavigationTree = CheckPresenterIsInNavigationTree(tag);
+            if (presenterIsInNavigationTree)
             {
                 // This must run before Pop so that the page being left is still on top of the
                 // stack.
@@ -95,7 +95,7 @@ namespace Cybevel.Core.Navigation
             // The presenter receives the page itself; the service does not keep a forward history.
             presenterMap.GetPresenter(tag).GoBack(previousPage); // プレゼンターをマップから検索して前に戻る処理を指示し、
 
-            if (checkPresenterInNavigation)
+            if (presenterIsInNavigationTree)
             {
                 // Unlike forward navigation, this runs after the presenter has shown the page.
                 SignalNavigating(tag, true, false); // 戻った先のページで、画面遷移しようとしていることを伝える。
@@ -135,8 +135,8 @@ namespace Cybevel.Core.Navigation
         {
             // The tree check uses the pages shown before this navigation, so a presenter inside
             // the page about to be shown is not yet counted.
-            bool checkPresenterInNavigation = CheckPresenterIsInNavigationTree(tag);
-            if (checkPresenterInNavigation)
+            bool presenterIsInNavigationTree = CheckPresenterIsInNavigationTree(tag);
+            if (presenterIsInNavigationTree)
             {
                 // The leave signal must run before the push, while the current page is still on
                 // top of the stack.
@@ -147,7 +147,7 @@ namespace Cybevel.Core.Navigation
             // the same page twice needs two GoBack calls to leave it.
             tagToHistoryMap[tag].Push(destination);
 
-            if (checkPresenterInNavigation)
+            if (presenterIsInNavigationTree)
             {
                 // The destination view model is told it is being entered before the presenter
                 // shows its page.

@@ -21,10 +21,10 @@ namespace Cybevel.Core.Presentation
             parent = null;
             // The window is only known once loaded, so ParentWindow is null before the first
             // Loaded.
-            Loaded += WindowedPage_Loaded;
+            Loaded += WindowedControl_Loaded;
         }
 
-        private void WindowedPage_Loaded(object sender, RoutedEventArgs e)
+        private void WindowedControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Refreshed on every Loaded. Window.GetWindow gives null when no Window hosts the
             // control.

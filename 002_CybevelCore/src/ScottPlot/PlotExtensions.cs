@@ -205,8 +205,8 @@ namespace Cybevel.Core.ScottPlot
         {
             // Starting at double.MaxValue lets the first candidate always win the comparison
             // below.
-            var minimumDistanceCount = double.MaxValue;
-            double auxDistanceCount;
+            var minimumDistance = double.MaxValue;
+            double candidateDistance;
 
             DataPoint? nearestPoint = DataPoint.None;
             IPlottable? nearestPlottable = null;
@@ -232,10 +232,10 @@ namespace Cybevel.Core.ScottPlot
                     // still get a distance here, so that result can still become the nearest.
                     var seriesPixelDistanceX = plottable.Axes.XAxis.GetPixelDistance(Math.Abs(checkedPoint.Coordinates.X - mouseCoordinates.X), plot.LastRender.DataRect);
                     var seriesPixelDistanceY = plottable.Axes.YAxis.GetPixelDistance(Math.Abs(checkedPoint.Coordinates.Y - mouseCoordinates.Y), plot.LastRender.DataRect);
-                    auxDistanceCount = Math.Sqrt((seriesPixelDistanceX * seriesPixelDistanceX) + (seriesPixelDistanceY * seriesPixelDistanceY));
-                    if (auxDistanceCount < minimumDistanceCount)
+                    candidateDistance = Math.Sqrt((seriesPixelDistanceX * seriesPixelDistanceX) + (seriesPixelDistanceY * seriesPixelDistanceY));
+                    if (candidateDistance < minimumDistance)
                     {
-                        minimumDistanceCount = auxDistanceCount;
+                        minimumDistance = candidateDistance;
                         nearestPoint = checkedPoint;
                         nearestPlottable = plottable;
                     }
@@ -249,18 +249,18 @@ namespace Cybevel.Core.ScottPlot
                     {
                         // In X-only mode the vertical offset is ignored, so a marker directly
                         // above or below the mouse has a distance of zero.
-                        auxDistanceCount = pixelDistanceX;
+                        candidateDistance = pixelDistanceX;
                     }
                     else
                     {
-                        auxDistanceCount = Math.Sqrt((pixelDistanceX * pixelDistanceX) + (pixelDistanceY * pixelDistanceY));
+                        candidateDistance = Math.Sqrt((pixelDistanceX * pixelDistanceX) + (pixelDistanceY * pixelDistanceY));
                     }
 
-                    if (auxDistanceCount < maxDistance)
+                    if (candidateDistance < maxDistance)
                     {
-                        if (auxDistanceCount < minimumDistanceCount)
+                        if (candidateDistance < minimumDistance)
                         {
-                            minimumDistanceCount = auxDistanceCount;
+                            minimumDistance = candidateDistance;
                             // Markers have no data index, so the point is given index 0.
                             nearestPoint = new DataPoint(marker.Coordinates, 0);
                             nearestPlottable = plottable;

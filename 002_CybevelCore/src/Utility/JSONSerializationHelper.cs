@@ -87,9 +87,9 @@ namespace Cybevel.Core.Utility
 
             // Only the top level is read; nested objects add no names. EnumerateObject throws if
             // the element is not a JSON object, and duplicate keys collapse into one entry.
-            foreach(JsonProperty propertyInfo in element.EnumerateObject())
+            foreach(JsonProperty jsonProperty in element.EnumerateObject())
             {
-                jsonProperties.Add(propertyInfo.Name);
+                jsonProperties.Add(jsonProperty.Name);
             }
 
             return jsonProperties;

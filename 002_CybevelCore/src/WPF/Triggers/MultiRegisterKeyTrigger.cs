@@ -11,11 +11,11 @@ namespace Cybevel.Core.WPF.Triggers
         /// <summary>
         /// The flag is never reset, so this instance fires at most once for its whole lifetime.
         /// </summary>
-        bool keyTriggerAssigned = false;
+        bool hasFired = false;
 
         protected override void OnEvent(EventArgs eventArgs)
         {
-            if(keyTriggerAssigned)
+            if(hasFired)
             {
                 return;
             }
@@ -23,7 +23,7 @@ namespace Cybevel.Core.WPF.Triggers
             base.OnEvent(eventArgs);
             // The flag is set only after base.OnEvent returns, so an exception in the invoked
             // actions leaves the trigger able to fire again.
-            keyTriggerAssigned = true;
+            hasFired = true;
         }
     }
 }
