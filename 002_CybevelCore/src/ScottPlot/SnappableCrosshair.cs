@@ -32,8 +32,7 @@ namespace Cybevel.Core.ScottPlot
                 // Turning snap on moves the crosshair to the nearest point at once.
                 if (value)
                 {
-                    var coordinates = GetSnapCoordinates(Position);
-                    Position = coordinates;
+                    Position = GetSnapCoordinates(Position);
                 }
             }
         }

@@ -17,8 +17,8 @@ namespace Cybevel.Core.ScottPlot
             var eventPoint = e.GetPosition(plot);
             // WPF positions are in device-independent units, so they are multiplied by
             // DisplayScale to get pixels. For example, 100 at a scale of 1.5 gives 150.
-            var mouseCoordinates = new Pixel(eventPoint.X * plot.DisplayScale, eventPoint.Y * plot.DisplayScale);
-            return plot.Plot.GetCoordinates(mouseCoordinates.X, mouseCoordinates.Y);
+            var mousePixel = new Pixel(eventPoint.X * plot.DisplayScale, eventPoint.Y * plot.DisplayScale);
+            return plot.Plot.GetCoordinates(mousePixel.X, mousePixel.Y);
         }
     }
 }

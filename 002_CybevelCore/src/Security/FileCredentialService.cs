@@ -134,10 +134,7 @@ namespace Cybevel.Core.Security
                 securePassword.MakeReadOnly();
 
 
-                var credential = new NetworkCredential(username, securePassword);
-
-
-                return credential;
+                return new NetworkCredential(username, securePassword);
             }
 
         }

@@ -13,11 +13,7 @@ namespace Cybevel.Core.WPF.Converters
 		/// </summary>
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			var strIpAddress = (string)value;
-
-			var ip = IPAddress.Parse(strIpAddress);
-
-			return ip;
+			return IPAddress.Parse((string)value);
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
