@@ -6,7 +6,7 @@ using Cybevel.Core.ViewModel;
 namespace Cybevel.Core.Navigation;
 
 /// <summary>
-/// Not used by the code shown here.
+/// A view model and the tag of its region; nothing uses it.
 /// </summary>
 internal class ViewModelTagPair
 {

@@ -71,8 +71,7 @@ namespace Cybevel.Core.Presentation
         /// <returns>プレゼンターの対のタグ文字列</returns>
         public string GetPresenterTag(IPresenter presenter)
         {
-            // Presenters are matched by reference, since IPresenter has no equality override in
-            // the shown code.
+            // Presenters are matched by reference, since IPresenter has no equality override.
             var wantedEntry = tagsAndPresenters.FirstOrDefault(pair => pair.Presenter == presenter);
 
             if (wantedEntry == null)
