@@ -202,10 +202,10 @@ namespace Cybevel.Hardware.Devices.Polarity
 
 		[GenerateSyncMethod]
 		public Task SetCustomCameraSettingsAsync(
-			int exposure,
-			int gain)
+			int gain,
+			int exposure)
 		{
-			return simulatedRDPDelegate.SetCustomCameraSettingsAsync(exposure, gain);
+			return simulatedRDPDelegate.SetCustomCameraSettingsAsync(gain, exposure);
 		}
 
 		public int GetLossCompensation()
@@ -380,10 +380,10 @@ namespace Cybevel.Hardware.Devices.Polarity
 		}
 
 		public void SetCustomCameraSettings(
-			int exposure,
-			int gain)
+			int gain,
+			int exposure)
 		{
-			simulatedRDPDelegate.SetCustomCameraSettings(exposure, gain);
+			simulatedRDPDelegate.SetCustomCameraSettings(gain, exposure);
 		}
 
 		public void SetLossCompensation(

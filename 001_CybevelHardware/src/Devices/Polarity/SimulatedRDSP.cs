@@ -350,7 +350,7 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
 
     /// <inheritdoc/>
     [GenerateSyncMethod]
-    public Task SetCustomCameraSettingsAsync(int exposure, int gain) => simulatedRDPDelegate.SetCustomCameraSettingsAsync(exposure, gain);
+    public Task SetCustomCameraSettingsAsync(int gain, int exposure) => simulatedRDPDelegate.SetCustomCameraSettingsAsync(gain, exposure);
 
     /// <inheritdoc/>
     public int GetLossCompensation() => simulatedRDPDelegate.GetLossCompensation();
@@ -660,7 +660,7 @@ public class SimulatedRDSP : CompositeCybevelDevice, IRDSP, IInternalRDP, ISimul
     public void SetCameraMode(ECameraMode cameraMode) => simulatedRDPDelegate.SetCameraMode(cameraMode);
 
     /// <inheritdoc/>
-    public void SetCustomCameraSettings(int exposure, int gain) => simulatedRDPDelegate.SetCustomCameraSettings(exposure, gain);
+    public void SetCustomCameraSettings(int gain, int exposure) => simulatedRDPDelegate.SetCustomCameraSettings(gain, exposure);
     #endregion RDP Pass Through
 
     #region RLM Pass Through

@@ -308,11 +308,11 @@ public partial class PEM : CybevelDevice, IPEM
         var response = await this.connection.QueryOrThrowDeviceTimeoutExceptionAsync(this, $"READ:PER:MAX:DET{detector}? {wavelength}" + Environment.NewLine, this.catalogProvider.CurrentCatalog.GetString("{0} connection timed out reading maximum power.", this.Name), cancellationToken);
         // Same parsing rules as the minimum power read: invariant culture, no placeholder
         // handling.
-        if (!double.TryParse(response, NumberStyles.Float, CultureInfo.InvariantCulture, out var minimumPower))
+        if (!double.TryParse(response, NumberStyles.Float, CultureInfo.InvariantCulture, out var maximumPower))
         {
             throw new UnexpectedDeviceResponseException(this, this.catalogProvider.CurrentCatalog.GetString("Unexpected {0} response reading maximum power. Response is not a valid number. Received: {1}.", this.Name, response));
         }
-        return minimumPower;
+        return maximumPower;
     }
 
     /// <inheritdoc />
