@@ -407,18 +407,18 @@ namespace Cybevel.Hardware.Devices.General
         /// The value checked is a channel count, limited to the PTM's physical channel count; for
         /// example, 12 is accepted on a 12-channel unit.
         /// </summary>
-        public void ThrowExceptionIfPTMNumberOfChannelsOutOfRange(int channel)
+        public void ThrowExceptionIfPTMNumberOfChannelsOutOfRange(int numberOfChannels)
         {
             IPTM ptm = parentDevice as IPTM;
 
-            if(channel <= 0)
+            if(numberOfChannels <= 0)
             {
-                throw new ArgumentException(catalogProvider.CurrentCatalog.GetString("{0} number of channels out of range. Channel cannot be less than 1. Channel: {1}.", parentDevice.Name, channel));
+                throw new ArgumentException(catalogProvider.CurrentCatalog.GetString("{0} number of channels out of range. Channel cannot be less than 1. Channel: {1}.", parentDevice.Name, numberOfChannels));
             }
 
-            if(channel > ptm.NumberOfChannels)
+            if(numberOfChannels > ptm.NumberOfChannels)
             {
-                throw new ArgumentException(catalogProvider.CurrentCatalog.GetString("{0} number of channels out of range. {0} has {1} channels. Channel: {2}.", parentDevice.Name, ptm.NumberOfChannels, channel));
+                throw new ArgumentException(catalogProvider.CurrentCatalog.GetString("{0} number of channels out of range. {0} has {1} channels. Channel: {2}.", parentDevice.Name, ptm.NumberOfChannels, numberOfChannels));
             }
         }
 

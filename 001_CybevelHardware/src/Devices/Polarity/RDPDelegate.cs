@@ -854,11 +854,11 @@ namespace Cybevel.Hardware.Devices.Polarity
             {
                 if (outputDetectionData.CenterPoint != null)
                 {
-                    using (InputOutputArray formattedFilteredMatEdgeMapIoa = InputOutputArray.Create(image))
+                    using (InputOutputArray formattedImageIoa = InputOutputArray.Create(image))
                     {
                         // A thickness of -1 draws the spot as a filled white disc, and then it is
                         // outlined and labelled.
-                        Cv2.Circle(formattedFilteredMatEdgeMapIoa, Convert.ToInt32(outputDetectionData.CenterPoint.Value.X), Convert.ToInt32(outputDetectionData.CenterPoint.Value.Y), Convert.ToInt32(outputDetectionData.Radius), new Scalar(255), -1, LineTypes.Link8);
+                        Cv2.Circle(formattedImageIoa, Convert.ToInt32(outputDetectionData.CenterPoint.Value.X), Convert.ToInt32(outputDetectionData.CenterPoint.Value.Y), Convert.ToInt32(outputDetectionData.Radius), new Scalar(255), -1, LineTypes.Link8);
                     }
                     CircleFiberAndLabel(image, outputDetectionData.CenterPoint.Value, outputDetectionData.Radius.Value, outputDetectionData.OutputChannel);
                 }

@@ -345,7 +345,7 @@ namespace Cybevel.Hardware.Devices.Polarity
             List<CameraRecord> cameras;
             int cameraNumber = 0;
             cameras = new List<CameraRecord>();
-            object ptmp;
+            object propertyBagObject;
             
             //Create the system device enumerator.
             JaldeLix.ICreateDevEnum createDevEnum = (JaldeLix.ICreateDevEnum)Activator.CreateInstance(
@@ -365,15 +365,15 @@ namespace Cybevel.Hardware.Devices.Polarity
                 // none.
                 while (c > 0)
                 {
-                    moniker.RemoteBindToStorage(null, null, ref iidIPropertyBag, out ptmp);
-                    JaldeLix.IPropertyBag propBag = (JaldeLix.IPropertyBag)ptmp;
+                    moniker.RemoteBindToStorage(null, null, ref iidIPropertyBag, out propertyBagObject);
+                    JaldeLix.IPropertyBag propBag = (JaldeLix.IPropertyBag)propertyBagObject;
                     propBag.RemoteRead("FriendlyName", out object friendlyName, null, 0u, null);
 
                     // Only devices whose friendly name equals RDP_CAMERA_NAME are listed. Other
                     // video inputs are skipped but still released.
                     if (friendlyName.ToString() == RDP_CAMERA_NAME)
                     {
-                        propBag.RemoteRead("DevicePath", out object serialNumber, null, 0u, null);
+                        propBag.RemoteRead("DevicePath", out object devicePath, null, 0u, null);
 
                         //Adjust the camera name if there is more than one camera.
                         if (cameraNumber == 0)
@@ -382,7 +382,7 @@ namespace Cybevel.Hardware.Devices.Polarity
                             // with leading zeros trimmed. For example, "a:000123:b" gives "123".
                             cameras.Add(new(
                                     friendlyName.ToString(),
-                                    serialNumber.ToString().Split(':')[1].TrimStart('0')
+                                    devicePath.ToString().Split(':')[1].TrimStart('0')
                                     ));
                         }
                         else
@@ -391,7 +391,7 @@ namespace Cybevel.Hardware.Devices.Polarity
                             // "<friendly name> 1" and the third "<friendly name> 2".
                             cameras.Add(new(
                                     $"{friendlyName} {cameraNumber}",
-                                    serialNumber.ToString().Split(':')[1].TrimStart('0')
+                                    devicePath.ToString().Split(':')[1].TrimStart('0')
                                     ));
                         }
 

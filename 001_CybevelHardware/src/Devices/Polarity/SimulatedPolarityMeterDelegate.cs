@@ -282,19 +282,19 @@ internal class SimulatedPolarityMeterDelegate : ISimulatedPolarityMeter, IDispos
     /// </summary>
     private void RandomSwapOrDelete(List<int?> list, int numberOfOperations) {
         int? swapMemory;
-        int tempIndex;
-        int index2;
+        int firstIndex;
+        int secondIndex;
         var count = list.Count();
         for(int i = 0; i < numberOfOperations; i++) {
             if(random.Next(1,3) == 1) {
-                tempIndex = random.Next(0,count);
-                index2 = random.Next(0,count);
-                swapMemory = list[tempIndex];
-                list[tempIndex] = list[index2];
-                list[index2] = swapMemory;
+                firstIndex = random.Next(0,count);
+                secondIndex = random.Next(0,count);
+                swapMemory = list[firstIndex];
+                list[firstIndex] = list[secondIndex];
+                list[secondIndex] = swapMemory;
             } else {
-                tempIndex = random.Next(0,count);
-                list[tempIndex] = null;
+                firstIndex = random.Next(0,count);
+                list[firstIndex] = null;
             }
         }
     }

@@ -36,9 +36,9 @@ namespace Cybevel.Hardware.Devices.Polarity
 			// With a subdevice, the serial number reuses the first subdevice's serial, so building
 			// twice over the same subdevice gives the same value. Without one, it gets a random
 			// suffix with the dot removed from the generated file name.
-			string random = Subdevices.Count > 0 ?
+			string serialNumberSuffix = Subdevices.Count > 0 ?
 				Subdevices[0].SerialNumber : "-External-" + Path.GetRandomFileName().Replace(".", "");
-			SerialNumber = "SRD-P" + random;
+			SerialNumber = "SRD-P" + serialNumberSuffix;
 
 			this.rdpCore = rdpCore;
 			creatingDevice = true;

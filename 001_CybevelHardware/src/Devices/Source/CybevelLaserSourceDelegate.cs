@@ -129,30 +129,30 @@ namespace Cybevel.Hardware.Devices.Source
 		public async Task<int> GetActiveLaserAsync(CancellationToken cancellationToken = default)
 		{
 			// Builds the list of accepted values used only in the error messages.
-			var wavelengthException = string.Empty;
+			var expectedWavelengths = string.Empty;
 
 			// Reads the parent's Wavelengths property rather than querying the device, so
 			// validation uses whatever list the parent holds.
 			foreach (var wavelength in parentDevice.Wavelengths)
 			{
-				wavelengthException += wavelength + ", ";
+				expectedWavelengths += wavelength + ", ";
 			}
 
-			wavelengthException += ", or 0";
+			expectedWavelengths += ", or 0";
 
 			deviceExceptionDelegate.ThrowExceptionIfUninitialized();
 			var response = await connection.QueryOrThrowDeviceTimeoutExceptionAsync(parentDevice, "LAS:ENAB?" + Environment.NewLine, catalogProvider.CurrentCatalog.GetString("{0} connection timed out retrieving active laser.", parentDevice.Name), cancellationToken);
 
 			if (!int.TryParse(response, out var result))
 			{
-				throw new UnexpectedDeviceResponseException(parentDevice, catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to wavelength query. Expected: {1}. Received: {2}.", parentDevice.Name, wavelengthException, response));
+				throw new UnexpectedDeviceResponseException(parentDevice, catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to wavelength query. Expected: {1}. Received: {2}.", parentDevice.Name, expectedWavelengths, response));
 			}
 
 			// Zero is accepted on its own because it means no laser is enabled and is never among
 			// the supported wavelengths, which must all be positive.
 			if (result != 0 && false == parentDevice.Wavelengths.Contains(result))
 			{
-				throw new UnexpectedDeviceResponseException(parentDevice, catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to wavelength query. Expected: {1}. Received: {2}.", parentDevice.Name, wavelengthException, result));
+				throw new UnexpectedDeviceResponseException(parentDevice, catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to wavelength query. Expected: {1}. Received: {2}.", parentDevice.Name, expectedWavelengths, result));
 			}
 
 			return result;

@@ -474,7 +474,7 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Power
                 }
             }
 
-            if (!double.TryParse(averagingTimeResult[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double averagingTimeResult2))
+            if (!double.TryParse(averagingTimeResult[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double queriedAveragingTime))
             {
                 if (useDetectorTerminology)
                 {
@@ -489,15 +489,15 @@ namespace Cybevel.Hardware.Devices.Modular.Modules.Power
             // This is an exact floating-point comparison. An averaging time that the instrument
             // rounds or formats differently from what was sent, such as 0.1 against 0.10000001, is
             // rejected.
-            if (averagingTimeResult2 != averagingTime)
+            if (queriedAveragingTime != averagingTime)
             {
                 if (useDetectorTerminology)
                 {
-                    throw new UnexpectedDeviceResponseException(parentDevice, catalogProvider.CurrentCatalog.GetString("Unexpected {0} response setting detector {1} logging parameters. Averaging time response does not match the expected response. Expected: {2}. Received: {3}.", parentDevice.Name, parentModule.Index, averagingTime, averagingTimeResult2));
+                    throw new UnexpectedDeviceResponseException(parentDevice, catalogProvider.CurrentCatalog.GetString("Unexpected {0} response setting detector {1} logging parameters. Averaging time response does not match the expected response. Expected: {2}. Received: {3}.", parentDevice.Name, parentModule.Index, averagingTime, queriedAveragingTime));
                 }
                 else
                 {
-                    throw new UnexpectedDeviceResponseException(parentDevice, catalogProvider.CurrentCatalog.GetString("Unexpected {0} response setting module {1} logging parameters. Averaging time response does not match the expected response. Expected: {2}. Received: {3}.", parentDevice.Name, parentModule.Index, averagingTime, averagingTimeResult2));
+                    throw new UnexpectedDeviceResponseException(parentDevice, catalogProvider.CurrentCatalog.GetString("Unexpected {0} response setting module {1} logging parameters. Averaging time response does not match the expected response. Expected: {2}. Received: {3}.", parentDevice.Name, parentModule.Index, averagingTime, queriedAveragingTime));
                 }
             }
 
