@@ -348,17 +348,17 @@ namespace Cybevel.Hardware.Devices.Polarity
             object propertyBagObject;
             
             //Create the system device enumerator.
-            JaldeLix.ICreateDevEnum createDevEnum = (JaldeLix.ICreateDevEnum)Activator.CreateInstance(
+            DirectShow.ICreateDevEnum createDevEnum = (DirectShow.ICreateDevEnum)Activator.CreateInstance(
                                                     Type.GetTypeFromCLSID(clsidSystemDeviceEnum));
 
             // Copied to a local because a static readonly field cannot be passed by ref.
             Guid videoInputDeviceCategory = clsidVideoInputDeviceCategory;
-            createDevEnum.CreateClassEnumerator(ref videoInputDeviceCategory, out JaldeLix.IEnumMoniker enumMoniker, 0);
+            createDevEnum.CreateClassEnumerator(ref videoInputDeviceCategory, out DirectShow.IEnumMoniker enumMoniker, 0);
 
             // A category with no devices leaves enumMoniker null, and an empty list is returned.
             if (enumMoniker != null)
             {
-                JaldeLix.IMoniker moniker;
+                DirectShow.IMoniker moniker;
                 enumMoniker.RemoteNext(1, out moniker, out uint c);
 
                 // c is the number of monikers fetched, and the loop ends when a fetch returns
@@ -366,7 +366,7 @@ namespace Cybevel.Hardware.Devices.Polarity
                 while (c > 0)
                 {
                     moniker.RemoteBindToStorage(null, null, ref iidIPropertyBag, out propertyBagObject);
-                    JaldeLix.IPropertyBag propBag = (JaldeLix.IPropertyBag)propertyBagObject;
+                    DirectShow.IPropertyBag propBag = (DirectShow.IPropertyBag)propertyBagObject;
                     propBag.RemoteRead("FriendlyName", out object friendlyName, null, 0u, null);
 
                     // Only devices whose friendly name equals RDP_CAMERA_NAME are listed. Other

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-namespace JaldeLix
+namespace DirectShow
 {
     /// <summary>
     /// COM interop declaration of the system device enumerator; the GUID and vtable layout must not

@@ -1,7 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-namespace JaldeLix
+namespace DirectShow
 {
     /// <summary>
     /// COM interop declaration of IEnumMoniker; only the first vtable slot is declared.

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-namespace JaldeLix
+namespace DirectShow
 {
     /// <summary>
     /// COM interop declaration of IMoniker; the vtable is declared up to BindToStorage, in the
