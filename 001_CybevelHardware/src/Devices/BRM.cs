@@ -191,7 +191,7 @@ namespace Cybevel.Hardware.Devices
             {
                 // The connection gets a 2500 timeout only for the initialization sequence, which
                 // includes the base handshake and the full refresh below.
-                timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
+                timeoutConfigurer.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
 
                 try
                 {
@@ -550,7 +550,7 @@ namespace Cybevel.Hardware.Devices
             {
                 // The synchronous path follows the same order as InitializeAsync: longer timeout,
                 // base initialization, raising the flag, firmware check, then refresh.
-                timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
+                timeoutConfigurer.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
 
                 try
                 {

@@ -103,7 +103,7 @@ namespace Cybevel.Hardware.Devices.Attenuation
         {
             // Initialization may take longer than normal commands, so a 2500 timeout is applied
             // and the finally block restores the usual one whether or not the refresh succeeds.
-            this.timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
+            this.timeoutConfigurer.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
             try { await base.InitializeAsync(); }
             catch (Exception) { this.timeoutConfigurer.RestoreTimeout(); throw; }
             // Set before refreshing because RefreshAsync throws while uninitialized; if the
@@ -274,7 +274,7 @@ namespace Cybevel.Hardware.Devices.Attenuation
         /// </summary>
         public override void Initialize()
         {
-            this.timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
+            this.timeoutConfigurer.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
             try { base.Initialize(); }
             catch (Exception) { this.timeoutConfigurer.RestoreTimeout(); throw; }
             this.IsInitialized = true;

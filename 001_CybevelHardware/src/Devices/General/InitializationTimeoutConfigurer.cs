@@ -17,7 +17,7 @@ namespace Cybevel.Hardware.Devices.General
         /// Calling this twice before RestoreTimeout overwrites the saved value with the temporary
         /// one.
         /// </summary>
-        public void ConfigureInitiailizationTimeout(int timeout = 2500)
+        public void ConfigureInitiailizationTimeout(int timeout = (int)ETimeout.Initialization_2_5s)
         {
             storedTimeout = connection.Timeout;
             connection.Timeout = timeout;

@@ -83,7 +83,7 @@ namespace Cybevel.Hardware.Devices.Modular
          // The 2500 timeout is set before base initialization, so both connecting and the module
          // scan run under it. The finally block restores the previous timeout whether or not the
          // refresh succeeds.
-         timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
+         timeoutConfigurer.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
          try
          {
             await base.InitializeAsync();
@@ -139,7 +139,7 @@ namespace Cybevel.Hardware.Devices.Modular
       {
          // Synchronous mirror of InitializeAsync, with the same timeout handling and the same
          // initialized-flag rollback on failure.
-         timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
+         timeoutConfigurer.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
          try
          {
             base.Initialize();

@@ -100,7 +100,7 @@ namespace Cybevel.Hardware.Devices.Polarity
         public override async Task InitializeAsync()
         {
             // configure timeout for initialization
-            timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
+            timeoutConfigurer.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
 
             // initialize base
             try

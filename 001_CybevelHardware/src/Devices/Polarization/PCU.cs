@@ -77,7 +77,7 @@ namespace Cybevel.Hardware.Devices.Polarization
         {
             // The initialization timeout is widened to 2500 before the base handshake and is
             // always restored in the finally block, whether refresh succeeds or throws.
-            timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
+            timeoutConfigurer.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
             try
             {
                 await base.InitializeAsync();
@@ -238,7 +238,7 @@ namespace Cybevel.Hardware.Devices.Polarization
         /// </summary>
         public override void Initialize()
         {
-            timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
+            timeoutConfigurer.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
             try
             {
                 base.Initialize();

@@ -176,7 +176,7 @@ public partial class PEM : CybevelDevice, IPEM
     {
         // Initialization and the first refresh run under a 2500 ms timeout. The finally block
         // restores the previous timeout whether the refresh succeeds or throws.
-        this.timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
+        this.timeoutConfigurer.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
         try
         {
             await base.InitializeAsync();

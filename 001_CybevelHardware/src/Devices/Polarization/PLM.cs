@@ -205,7 +205,7 @@ namespace Cybevel.Hardware.Devices.Polarization
         {
             // Initialization queries several subsystems, so a longer connection timeout is applied
             // here and always restored in the finally block, even on failure.
-            timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
+            timeoutConfigurer.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
 
             try
             {

@@ -94,7 +94,7 @@ namespace Cybevel.Hardware.Devices.Power
         {
             // Initialization may take longer than normal commands; the usual timeout comes back
             // whether or not it succeeds.
-            this.timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
+            this.timeoutConfigurer.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
             try
             {
                 await base.InitializeAsync();
@@ -143,7 +143,7 @@ namespace Cybevel.Hardware.Devices.Power
         /// </summary>
         public override void Initialize()
         {
-            this.timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
+            this.timeoutConfigurer.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
             try
             {
                 base.Initialize();

@@ -252,7 +252,7 @@ namespace Cybevel.Hardware.Devices
             {
                 // The connection gets a 2500 timeout only for the initialization sequence, which
                 // includes the base handshake and the full refresh below.
-                timeoutConfigurer.ConfigureInitiailizationTimeout(2500);
+                timeoutConfigurer.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
 
                 try
                 {

@@ -71,7 +71,7 @@ namespace Cybevel.Hardware.Devices.Switching
         {
             // The longer 2500 timeout covers the base initialization and the module refresh; the
             // finally block restores the previous timeout whether or not either step fails.
-            timeoutConfigurer!.ConfigureInitiailizationTimeout(2500);
+            timeoutConfigurer!.ConfigureInitiailizationTimeout((int)ETimeout.Initialization_2_5s);
             try
             {
                 await base.InitializeAsync();
