@@ -130,8 +130,7 @@ namespace Cybevel
             // result set to null.
             try
             {
-                Version tmpResult = Parse(input);
-                result = tmpResult;
+                result = Parse(input);
                 return true;
             }
             catch (Exception)

@@ -150,8 +150,7 @@ internal class SimulatedPolarityMeterDelegate : ISimulatedPolarityMeter, IDispos
         // The mapping is built only after the delay, so it uses whatever FailureChance and
         // PolarityMapping are set to at that point.
         await Task.Delay(mapPolarityDuration);
-        var result = GeneratePolarityMapping(numberOfChannels);
-        return result;
+        return GeneratePolarityMapping(numberOfChannels);
     }
     public IReadOnlyList<int?> GeneratePolarityMapping(int numberOfChannels) {
         deviceExceptionDelegate.ThrowExceptionIfUninitialized();
@@ -353,8 +352,7 @@ internal class SimulatedPolarityMeterDelegate : ISimulatedPolarityMeter, IDispos
         deviceExceptionDelegate.ThrowExceptionIfUninitialized();
         deviceExceptionDelegate.ThrowExceptionIfPTMNumberOfChannelsOutOfRange(numberOfChannels);
         Thread.Sleep(mapPolarityDuration);
-        var result = GeneratePolarityMapping(numberOfChannels);
-        return result;
+        return GeneratePolarityMapping(numberOfChannels);
     }
     public bool Ping() {
         throw new NotSupportedException("This is not supported for the simulated polarity meter delegate.");

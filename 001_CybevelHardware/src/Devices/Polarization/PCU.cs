@@ -214,8 +214,7 @@ namespace Cybevel.Hardware.Devices.Polarization
                 return 1;
             }
 
-            int inputChannel = await deviceWithInputsDelegate.GetInputChannelAsync(cancellationToken);
-            return inputChannel;
+            return await deviceWithInputsDelegate.GetInputChannelAsync(cancellationToken);
         }
 
         [GenerateSyncMethod]
@@ -350,8 +349,7 @@ namespace Cybevel.Hardware.Devices.Polarization
                 return 1;
             }
 
-            int inputChannel = deviceWithInputsDelegate.GetInputChannel();
-            return inputChannel;
+            return deviceWithInputsDelegate.GetInputChannel();
         }
 
         public void ChangeInputChannel(int input)

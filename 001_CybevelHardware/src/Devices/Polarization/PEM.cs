@@ -219,10 +219,8 @@ public partial class PEM : CybevelDevice, IPEM
     public override async Task RefreshAsync()
     {        
         this.deviceExceptionDelegate.ThrowExceptionIfUninitialized();
-        var wavelengths = await this.laserSourceDelegate.GetWavelengthsAsync();
-        this.Wavelengths = wavelengths;
-        var detectorCount = await this.powerMeterDelegate.GetNumberOfDetectorsAsync();
-        this.NumberOfDetectors = detectorCount;
+        this.Wavelengths = await this.laserSourceDelegate.GetWavelengthsAsync();
+        this.NumberOfDetectors = await this.powerMeterDelegate.GetNumberOfDetectorsAsync();
         // The detector list is fetched for the count just read, so the number of detectors and the
         // list agree after each refresh.
         var detectors = await this.getDetectorsDelegate.GetDetectorsAsync(this.NumberOfDetectors);
