@@ -309,13 +309,13 @@ namespace Cybevel.Hardware.Devices.Polarity
 							mappingCharacteristicsContext);
 					});
 
-					foreach (MappingCharacteristics detectorProcessedOutputDetectionResultBestMappingCharacteristics in mappingCandidateResults)
+					foreach (MappingCharacteristics candidateMappingCharacteristics in mappingCandidateResults)
 					{
 						// A candidate needs to beat the best score by more than 0.01, so among
 						// near-equal scores the earlier candidate (fewer inputs) is kept.
-						if (detectorProcessedOutputDetectionResultBestMappingCharacteristics.MatchScore < bestMappingCharacteristicsForCable.MatchScore - 0.01)
+						if (candidateMappingCharacteristics.MatchScore < bestMappingCharacteristicsForCable.MatchScore - 0.01)
 						{
-							bestMappingCharacteristicsForCable = detectorProcessedOutputDetectionResultBestMappingCharacteristics;
+							bestMappingCharacteristicsForCable = candidateMappingCharacteristics;
 						}
 					}
 
@@ -396,13 +396,13 @@ namespace Cybevel.Hardware.Devices.Polarity
 						// If no mapping file, just find the highest matching result.
 						if (expectedMapping == null)
 						{
-							foreach (MappingCharacteristics detectorProcessedOutputDetectionResultBestMappingCharacteristics in mappingCandidateResults)
+							foreach (MappingCharacteristics candidateMappingCharacteristics in mappingCandidateResults)
 							{
-								if (detectorProcessedOutputDetectionResultBestMappingCharacteristics.NumberOfMatches > bestMappingCharacteristicsForCable.NumberOfMatches
-									|| (detectorProcessedOutputDetectionResultBestMappingCharacteristics.NumberOfMatches == bestMappingCharacteristicsForCable.NumberOfMatches
-									&& detectorProcessedOutputDetectionResultBestMappingCharacteristics.MatchScore < bestMappingCharacteristicsForCable.MatchScore - 0.01))
+								if (candidateMappingCharacteristics.NumberOfMatches > bestMappingCharacteristicsForCable.NumberOfMatches
+									|| (candidateMappingCharacteristics.NumberOfMatches == bestMappingCharacteristicsForCable.NumberOfMatches
+									&& candidateMappingCharacteristics.MatchScore < bestMappingCharacteristicsForCable.MatchScore - 0.01))
 								{
-									bestMappingCharacteristicsForCable = detectorProcessedOutputDetectionResultBestMappingCharacteristics;
+									bestMappingCharacteristicsForCable = candidateMappingCharacteristics;
 								}
 							}
 						}
@@ -603,8 +603,8 @@ namespace Cybevel.Hardware.Devices.Polarity
 			bool passBasedOffAllExpectedFibersDetectedIgnoringMatchingInputs;
 			int[] possibleMapping = null;
 			int possibleMappingIndex;
-			int numberOfMatches = 0;
-			double outputToInputMatchMeasurementDeviation;
+			int numberOfExpectedOutputs = 0;
+			double lastOutputPrimaryCoordinate;
 			bool mapped;
 			double measurementDeviation;
 			int mappingEndShiftPermutations;
@@ -620,7 +620,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 					{
 						if (expectedMapping[orientationIndependentOutputDetectionData.OutputDetectionData.OutputChannel - 1].HasValue)
 						{
-							numberOfMatches++;
+							numberOfExpectedOutputs++;
 						}
 					}
 				}
@@ -713,7 +713,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 
 							foreach (OrientationIndependentOutputDetectionData[] orientationIndependentOutputDetectionDataRow in processedOutputDetectionData.OutputDetectionResultsDividedIntoRowsOrColumns)
 							{
-								outputToInputMatchMeasurementDeviation = orientationIndependentOutputDetectionDataRow[orientationIndependentOutputDetectionDataRow.Length - 1].PrimaryCoordinate;
+								lastOutputPrimaryCoordinate = orientationIndependentOutputDetectionDataRow[orientationIndependentOutputDetectionDataRow.Length - 1].PrimaryCoordinate;
 
 								rowOrColumnTestSpacing = testSpacing;
 								possibleMappingIndex = rowOrColumnTestStartInput;
@@ -748,7 +748,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 												possibleMappingIndex++;
 												rowOrColumnTestSpacing += testSpacingAjustment;
 
-												if (processedOutputDetectionData.IsSortedInAscendingOrder && rowOrColumnTestSpacing > outputToInputMatchMeasurementDeviation + testSpacingAjustment)
+												if (processedOutputDetectionData.IsSortedInAscendingOrder && rowOrColumnTestSpacing > lastOutputPrimaryCoordinate + testSpacingAjustment)
 												{
 													possibleMappingIndex = -1;
 													currentRowOrColumnMatchScore = 10000;
@@ -757,7 +757,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 													break;
 												}
 
-												if (!processedOutputDetectionData.IsSortedInAscendingOrder && rowOrColumnTestSpacing < outputToInputMatchMeasurementDeviation + testSpacingAjustment)
+												if (!processedOutputDetectionData.IsSortedInAscendingOrder && rowOrColumnTestSpacing < lastOutputPrimaryCoordinate + testSpacingAjustment)
 												{
 													possibleMappingIndex = -1;
 													currentRowOrColumnMatchScore = 10000;
@@ -845,7 +845,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 							// more than one output and at least half of the expected outputs, e.g.
 							// 7 expected outputs need (7 - 1) / 2 + 1 = 4 matches.
 							if (expectedMapping == null ||
-								(currentRowOrColumnNumberOfMatches > 1 && currentRowOrColumnNumberOfMatches >= (numberOfMatches - 1) / 2 + 1))
+								(currentRowOrColumnNumberOfMatches > 1 && currentRowOrColumnNumberOfMatches >= (numberOfExpectedOutputs - 1) / 2 + 1))
 							{
 								// Ties on matches go to the lower score; with an expected mapping,
 								// a near-equal score (within 0.01) also wins when its input count
