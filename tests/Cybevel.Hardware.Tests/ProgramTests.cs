@@ -6,7 +6,7 @@ using Xunit;
 namespace Cybevel.Hardware.Tests;
 
 /// <summary>
-/// The built 003_OPMSample run as its users run it (<c>echo Y | dotnet run</c>), in a
+/// The built OPMSample run as its users run it (<c>echo Y | dotnet run</c>), in a
 /// process of its own, against the default stand-in data stubs/instruments.json (USB OPM0001).
 /// </summary>
 public class ProgramTests
