@@ -110,14 +110,9 @@ namespace Cybevel.Core.Proxy
                     throw new InvalidOperationException("No more recorded calls available for playback.");
                 }
 
-                var record = callTrace.Peek();
-                lock (claimLock)
+                if (ClaimHeadRecord(invocation))
                 {
-                    if (record.Id == id && record.MethodName == invocation.Method.Name && !ReferenceEquals(record, claimedRecord))
-                    {
-                        claimedRecord = record;
-                        return;
-                    }
+                    return;
                 }
 
                 await Task.Delay(50);
@@ -136,18 +131,32 @@ namespace Cybevel.Core.Proxy
                     throw new InvalidOperationException("No more recorded calls available for playback.");
                 }
 
-                var record = callTrace.Peek();
-                lock (claimLock)
+                if (ClaimHeadRecord(invocation))
                 {
-                    if (record.Id == id && record.MethodName == invocation.Method.Name && !ReferenceEquals(record, claimedRecord))
-                    {
-                        claimedRecord = record;
-                        return;
-                    }
+                    return;
                 }
 
                 Thread.Sleep(50);
             }
+        }
+
+        /// <summary>
+        /// Claims the head record for this call when it matches this id and method and no earlier
+        /// call has claimed it, so two overlapping calls never apply the same record.
+        /// </summary>
+        private bool ClaimHeadRecord(IInvocation invocation)
+        {
+            var record = callTrace.Peek();
+            lock (claimLock)
+            {
+                if (record.Id == id && record.MethodName == invocation.Method.Name && !ReferenceEquals(record, claimedRecord))
+                {
+                    claimedRecord = record;
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         private void PopCallAndThrowExceptionIfExceptionWasRecorded(CallRecord callRecord)
