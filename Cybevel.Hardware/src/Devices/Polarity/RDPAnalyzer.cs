@@ -408,14 +408,14 @@ namespace Cybevel.Hardware.Devices.Polarity
 						}
 						else
 						{
-							foreach (MappingCharacteristics detectorProcessedOutputDetectionResultPossibleBestMappingCharacteristics in mappingCandidateResults)
+							foreach (MappingCharacteristics candidateMappingCharacteristics in mappingCandidateResults)
 							{
-								if (detectorProcessedOutputDetectionResultPossibleBestMappingCharacteristics.NumberOfMatches > bestMappingCharacteristicsForCable.NumberOfMatches
-									|| (detectorProcessedOutputDetectionResultPossibleBestMappingCharacteristics.NumberOfMatches == bestMappingCharacteristicsForCable.NumberOfMatches
-									&& detectorProcessedOutputDetectionResultPossibleBestMappingCharacteristics.MatchScore < bestMappingCharacteristicsForCable.MatchScore - 0.01
-									&& (expectedMapping.Count % bestMappingCharacteristicsForCable.NumberOfInputs != 0 || expectedMapping.Count % detectorProcessedOutputDetectionResultPossibleBestMappingCharacteristics.NumberOfInputs == 0)))
+								if (candidateMappingCharacteristics.NumberOfMatches > bestMappingCharacteristicsForCable.NumberOfMatches
+									|| (candidateMappingCharacteristics.NumberOfMatches == bestMappingCharacteristicsForCable.NumberOfMatches
+									&& candidateMappingCharacteristics.MatchScore < bestMappingCharacteristicsForCable.MatchScore - 0.01
+									&& (expectedMapping.Count % bestMappingCharacteristicsForCable.NumberOfInputs != 0 || expectedMapping.Count % candidateMappingCharacteristics.NumberOfInputs == 0)))
 								{
-									bestMappingCharacteristicsForCable = detectorProcessedOutputDetectionResultPossibleBestMappingCharacteristics;
+									bestMappingCharacteristicsForCable = candidateMappingCharacteristics;
 								}
 							}
 						}
