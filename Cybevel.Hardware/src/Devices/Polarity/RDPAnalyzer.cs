@@ -607,7 +607,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 			double lastOutputPrimaryCoordinate;
 			bool mapped;
 			double measurementDeviation;
-			int mappingEndShiftPermutations;
+			int numberOfInputsPerRowOrColumn;
 
 			int numberOfDetectedOutputs = 0;
 			for (int rowOrColumn = 0; rowOrColumn < processedOutputDetectionData.NumberOfRowsOrColumns; rowOrColumn++)
@@ -679,10 +679,10 @@ namespace Cybevel.Hardware.Devices.Polarity
 							// Inputs covered by one row or column, counting the trailing offset
 							// and any non-negative leading offset; it is also the stride added to
 							// the start input for each next row or column.
-							mappingEndShiftPermutations = mappableInputCount + testEndOffset;
+							numberOfInputsPerRowOrColumn = mappableInputCount + testEndOffset;
 							if (testStartOffset >= 0)
 							{
-								mappingEndShiftPermutations += testStartOffset;
+								numberOfInputsPerRowOrColumn += testStartOffset;
 							}
 							mapped = false;
 
@@ -691,7 +691,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 								// Shifts the whole expected mapping by whole rows or columns, e.g.
 								// 12 inputs with a shift of -1 subtracts 12 from every expected
 								// input.
-								int mappingShiftOffset = mappingEndShiftPermutations * mappingShift;
+								int mappingShiftOffset = numberOfInputsPerRowOrColumn * mappingShift;
 								for (int i = 0; i < expectedMappingCount; i++)
 								{
 									possibleMapping[i] = mappingToUse[i] + mappingShiftOffset;
@@ -705,8 +705,8 @@ namespace Cybevel.Hardware.Devices.Polarity
 									int start = 0;
 									while (start < expectedMappingCount)
 									{
-										Array.Reverse(possibleMapping, start, start + mappingEndShiftPermutations <= expectedMappingCount ? mappingEndShiftPermutations : expectedMappingCount - start);
-										start += mappingEndShiftPermutations;
+										Array.Reverse(possibleMapping, start, start + numberOfInputsPerRowOrColumn <= expectedMappingCount ? numberOfInputsPerRowOrColumn : expectedMappingCount - start);
+										start += numberOfInputsPerRowOrColumn;
 									}
 								}
 							}
@@ -815,12 +815,12 @@ namespace Cybevel.Hardware.Devices.Polarity
 									break;
 								}
 
-								rowOrColumnTestStartInput += mappingEndShiftPermutations;
+								rowOrColumnTestStartInput += numberOfInputsPerRowOrColumn;
 							}
 
 							// Even input counts get a 5 point bonus, so of two equally good fits
 							// the even-sized group is preferred.
-							if ((mappingEndShiftPermutations % 2 == 0) && currentRowOrColumnMatchScore != 10000)
+							if ((numberOfInputsPerRowOrColumn % 2 == 0) && currentRowOrColumnMatchScore != 10000)
 							{
 								currentRowOrColumnMatchScore -= 5;
 							}
@@ -828,7 +828,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 							if (testStartOffset == 0 && testEndOffset == 0 && startMappingOffset == 0 && endMappingOffset == 0)
 							{
 								controlMappingCharacteristics = new MappingCharacteristics(passBasedOffAllExpectedFibersDetectedIgnoringMatchingInputs ? bestMapping : null,
-									numberOfDetectedOutputs, currentRowOrColumnNumberOfMatches, mappingEndShiftPermutations, 0, 0, currentRowOrColumnMatchScore);
+									numberOfDetectedOutputs, currentRowOrColumnNumberOfMatches, numberOfInputsPerRowOrColumn, 0, 0, currentRowOrColumnMatchScore);
 							}
 
 							// A candidate whose first output never landed on the group's first
@@ -856,10 +856,10 @@ namespace Cybevel.Hardware.Devices.Polarity
 									&& currentRowOrColumnMatchScore < bestMappingCharacteristics.MatchScore)
 									|| (expectedMapping != null && currentRowOrColumnNumberOfMatches == bestMappingCharacteristics.NumberOfMatches
 									&& currentRowOrColumnMatchScore <= bestMappingCharacteristics.MatchScore + 0.01
-									&& expectedMappingCount % mappingEndShiftPermutations == 0 && expectedMappingCount % bestMappingCharacteristics.NumberOfInputs != 0))
+									&& expectedMappingCount % numberOfInputsPerRowOrColumn == 0 && expectedMappingCount % bestMappingCharacteristics.NumberOfInputs != 0))
 								{
 									bestMappingCharacteristics = new MappingCharacteristics(passBasedOffAllExpectedFibersDetectedIgnoringMatchingInputs ? bestMapping : null,
-										numberOfDetectedOutputs, currentRowOrColumnNumberOfMatches, mappingEndShiftPermutations, testStartOffset, testEndOffset, currentRowOrColumnMatchScore);
+										numberOfDetectedOutputs, currentRowOrColumnNumberOfMatches, numberOfInputsPerRowOrColumn, testStartOffset, testEndOffset, currentRowOrColumnMatchScore);
 								}
 							}
 						}
