@@ -626,7 +626,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 				}
 			}
 
-			OutputToInputMapping[] bestMapping = new OutputToInputMapping[numberOfDetectedOutputs];
+			OutputToInputMapping[] mappingBuffer = new OutputToInputMapping[numberOfDetectedOutputs];
 
 			if (expectedMapping != null)
 			{
@@ -803,7 +803,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 									}
 
 									currentRowOrColumnMatchScore += measurementDeviation;
-									bestMapping[numberOfDetectedOutputs++] = new OutputToInputMapping(orientationIndependentOutputDetectionData.OutputDetectionData.OutputChannel, possibleMappingIndex);
+									mappingBuffer[numberOfDetectedOutputs++] = new OutputToInputMapping(orientationIndependentOutputDetectionData.OutputDetectionData.OutputChannel, possibleMappingIndex);
 									if (possibleMappingIndex == rowOrColumnTestStartInput)
 									{
 										mapped = true;
@@ -827,7 +827,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 
 							if (testStartOffset == 0 && testEndOffset == 0 && startMappingOffset == 0 && endMappingOffset == 0)
 							{
-								controlMappingCharacteristics = new MappingCharacteristics(passBasedOffAllExpectedFibersDetectedIgnoringMatchingInputs ? bestMapping : null,
+								controlMappingCharacteristics = new MappingCharacteristics(passBasedOffAllExpectedFibersDetectedIgnoringMatchingInputs ? mappingBuffer : null,
 									numberOfDetectedOutputs, currentRowOrColumnNumberOfMatches, numberOfInputsPerRowOrColumn, 0, 0, currentRowOrColumnMatchScore);
 							}
 
@@ -858,7 +858,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 									&& currentRowOrColumnMatchScore <= bestMappingCharacteristics.MatchScore + 0.01
 									&& expectedMappingCount % numberOfInputsPerRowOrColumn == 0 && expectedMappingCount % bestMappingCharacteristics.NumberOfInputs != 0))
 								{
-									bestMappingCharacteristics = new MappingCharacteristics(passBasedOffAllExpectedFibersDetectedIgnoringMatchingInputs ? bestMapping : null,
+									bestMappingCharacteristics = new MappingCharacteristics(passBasedOffAllExpectedFibersDetectedIgnoringMatchingInputs ? mappingBuffer : null,
 										numberOfDetectedOutputs, currentRowOrColumnNumberOfMatches, numberOfInputsPerRowOrColumn, testStartOffset, testEndOffset, currentRowOrColumnMatchScore);
 								}
 							}
