@@ -594,9 +594,9 @@ namespace Cybevel.Hardware.Devices.Polarity
 			int expectedMappingCount = mappingCharacteristicsContext.ExpectedMappingCount;
 
 			int[] mappingToUse = null;
-			double testSpacing;
+			double testStartCoordinate;
 			double testSpacingAjustment;
-			double rowOrColumnTestSpacing;
+			double rowOrColumnTestCoordinate;
 			int rowOrColumnTestStartInput;
 			double currentRowOrColumnMatchScore;
 			int currentRowOrColumnNumberOfMatches;
@@ -653,10 +653,10 @@ namespace Cybevel.Hardware.Devices.Polarity
 			{
 				for (int endMappingOffset = startMappingOffsetIterations; endMappingOffset <= endMappingOffsetIterations; endMappingOffset += 4)
 				{
-					testSpacing = processedOutputDetectionData.MinimumPrimaryCoordinate + startMappingOffset;
+					testStartCoordinate = processedOutputDetectionData.MinimumPrimaryCoordinate + startMappingOffset;
 					// Spacing between consecutive inputs along the primary axis, e.g. coordinates
 					// 100 to 190 over 10 inputs give (190 - 100) / 9 = 10 pixels per input.
-					testSpacingAjustment = (processedOutputDetectionData.MaximumPrimaryCoordinate + endMappingOffset - testSpacing) / (mappableInputCount - 1);
+					testSpacingAjustment = (processedOutputDetectionData.MaximumPrimaryCoordinate + endMappingOffset - testStartCoordinate) / (mappableInputCount - 1);
 					// Clamped to at least 5 pixels in the sort direction, so the input stepping
 					// loop always moves and a single-output group does not divide into a zero
 					// step.
@@ -715,7 +715,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 							{
 								lastOutputPrimaryCoordinate = orientationIndependentOutputDetectionDataRow[orientationIndependentOutputDetectionDataRow.Length - 1].PrimaryCoordinate;
 
-								rowOrColumnTestSpacing = testSpacing;
+								rowOrColumnTestCoordinate = testStartCoordinate;
 								possibleMappingIndex = rowOrColumnTestStartInput;
 								double previousPrimaryCoordinate = -1;
 								foreach (OrientationIndependentOutputDetectionData orientationIndependentOutputDetectionData in orientationIndependentOutputDetectionDataRow)
@@ -729,11 +729,11 @@ namespace Cybevel.Hardware.Devices.Polarity
 										{
 											// Move on to the next input.
 											possibleMappingIndex++;
-											rowOrColumnTestSpacing += testSpacingAjustment;
+											rowOrColumnTestCoordinate += testSpacingAjustment;
 										}
 
 										// A close output that hits the expected input is a direct match.
-										measurementDeviation = Math.Abs(orientationIndependentOutputDetectionData.PrimaryCoordinate - rowOrColumnTestSpacing);
+										measurementDeviation = Math.Abs(orientationIndependentOutputDetectionData.PrimaryCoordinate - rowOrColumnTestCoordinate);
 										// A direct hit needs the output within three quarters of a
 										// step of the current input and the expected mapping to
 										// name that same input.
@@ -746,9 +746,9 @@ namespace Cybevel.Hardware.Devices.Polarity
 											while (measurementDeviation > Math.Abs(testSpacingAjustment) / 2)
 											{
 												possibleMappingIndex++;
-												rowOrColumnTestSpacing += testSpacingAjustment;
+												rowOrColumnTestCoordinate += testSpacingAjustment;
 
-												if (processedOutputDetectionData.IsSortedInAscendingOrder && rowOrColumnTestSpacing > lastOutputPrimaryCoordinate + testSpacingAjustment)
+												if (processedOutputDetectionData.IsSortedInAscendingOrder && rowOrColumnTestCoordinate > lastOutputPrimaryCoordinate + testSpacingAjustment)
 												{
 													possibleMappingIndex = -1;
 													currentRowOrColumnMatchScore = 10000;
@@ -757,7 +757,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 													break;
 												}
 
-												if (!processedOutputDetectionData.IsSortedInAscendingOrder && rowOrColumnTestSpacing < lastOutputPrimaryCoordinate + testSpacingAjustment)
+												if (!processedOutputDetectionData.IsSortedInAscendingOrder && rowOrColumnTestCoordinate < lastOutputPrimaryCoordinate + testSpacingAjustment)
 												{
 													possibleMappingIndex = -1;
 													currentRowOrColumnMatchScore = 10000;
@@ -767,7 +767,7 @@ namespace Cybevel.Hardware.Devices.Polarity
 												}
 
 												// Stop as soon as the output hits the expected input.
-												measurementDeviation = Math.Abs(orientationIndependentOutputDetectionData.PrimaryCoordinate - rowOrColumnTestSpacing);
+												measurementDeviation = Math.Abs(orientationIndependentOutputDetectionData.PrimaryCoordinate - rowOrColumnTestCoordinate);
 												if (measurementDeviation <= Math.Abs(testSpacingAjustment) * 0.75 && possibleMapping != null && possibleMappingIndex == possibleMapping[orientationIndependentOutputDetectionData.OutputDetectionData.OutputChannel - 1])
 												{
 													break;
@@ -779,15 +779,15 @@ namespace Cybevel.Hardware.Devices.Polarity
 										if (measurementDeviation > Math.Abs(testSpacingAjustment / 4) && possibleMapping != null && possibleMappingIndex + 1 == possibleMapping[orientationIndependentOutputDetectionData.OutputDetectionData.OutputChannel - 1])
 										{
 											possibleMappingIndex++;
-											rowOrColumnTestSpacing += testSpacingAjustment;
-											measurementDeviation = Math.Abs(orientationIndependentOutputDetectionData.PrimaryCoordinate - rowOrColumnTestSpacing);
+											rowOrColumnTestCoordinate += testSpacingAjustment;
+											measurementDeviation = Math.Abs(orientationIndependentOutputDetectionData.PrimaryCoordinate - rowOrColumnTestCoordinate);
 										}
 
 										previousPrimaryCoordinate = orientationIndependentOutputDetectionData.PrimaryCoordinate;
 									}
 									else
 									{
-										measurementDeviation = Math.Abs(orientationIndependentOutputDetectionData.PrimaryCoordinate - rowOrColumnTestSpacing);
+										measurementDeviation = Math.Abs(orientationIndependentOutputDetectionData.PrimaryCoordinate - rowOrColumnTestCoordinate);
 									}
 
 									if (possibleMapping != null && possibleMappingIndex == possibleMapping[orientationIndependentOutputDetectionData.OutputDetectionData.OutputChannel - 1])
