@@ -45,9 +45,9 @@ namespace Cybevel.Hardware.Devices.Modular
         {
             // The first comma-separated field names the module kind, compared in upper case. Any
             // field order after it is left to the specific factory method.
-            var moduleType = moduleInfoResponse.Split(',')[0].ToUpper();
+            var moduleKind = moduleInfoResponse.Split(',')[0].ToUpper();
 
-            switch (moduleType)
+            switch (moduleKind)
             {
                 case "LAS":
                 case "SOURCE":
