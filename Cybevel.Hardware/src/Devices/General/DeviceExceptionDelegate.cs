@@ -183,9 +183,9 @@ namespace Cybevel.Hardware.Devices.General
         {
             IDetectorDevice detectorWithDetectors = parentDevice as IDetectorDevice;
 
-            if(!detectorWithDetectors.Detectors.Any(detectors => detectors.Index == detector))
+            if(!detectorWithDetectors.Detectors.Any(module => module.Index == detector))
             {
-                throw new ArgumentException(catalogProvider.CurrentCatalog.GetString("{0} detector not found. {0} Detectors: {1}. Detector: {2}.", parentDevice.Name, string.Join(",", detectorWithDetectors.Detectors.Select(detectorIndex => detectorIndex.Index)), detector));
+                throw new ArgumentException(catalogProvider.CurrentCatalog.GetString("{0} detector not found. {0} Detectors: {1}. Detector: {2}.", parentDevice.Name, string.Join(",", detectorWithDetectors.Detectors.Select(module => module.Index)), detector));
             }
         }
 
