@@ -334,7 +334,7 @@ namespace Cybevel.Hardware.Devices.Switching
             deviceExceptionDelegate.ThrowExceptionIfNoSwitchAtIndex(switchIndex);              // Throws exception
 
             // Get the number of channels on the switch
-            var numberOfSwitchChannels = parentDevice.Switches.First(RLMSwitch => RLMSwitch.Index == switchIndex).NumberOfChannels;
+            var numberOfSwitchChannels = parentDevice.Switches.First(deviceSwitch => deviceSwitch.Index == switchIndex).NumberOfChannels;
 
             // Get the currently set channel
             var response = (await connection.QueryOrThrowDeviceTimeoutExceptionAsync(
