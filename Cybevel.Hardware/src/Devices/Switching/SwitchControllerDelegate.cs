@@ -122,15 +122,14 @@ namespace Cybevel.Hardware.Devices.Switching
 
                     // Field 1 is the channel count. It is checked for a number and then for being
                     // at least 1 before use.
-                    if (!int.TryParse(responseComponents[1], out var switchChannelsResponse))
+                    if (!int.TryParse(responseComponents[1], out var numberOfChannels))
                     {
                         throw new UnexpectedDeviceResponseException(parentDevice, catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to switch query for switch {1}. Response is not a valid number. Received: {2}. Full Response: {3}", parentDevice.Name, switchNumber, responseComponents[1], response));
                     }
-                    if (switchChannelsResponse < 1)
+                    if (numberOfChannels < 1)
                     { 
-                        throw new UnexpectedDeviceResponseException(parentDevice, catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to switch query for switch {1}. Channel count must be greater than 0. Received: {2}.", parentDevice.Name, switchNumber, switchChannelsResponse));
+                        throw new UnexpectedDeviceResponseException(parentDevice, catalogProvider.CurrentCatalog.GetString("Unexpected {0} response to switch query for switch {1}. Channel count must be greater than 0. Received: {2}.", parentDevice.Name, switchNumber, numberOfChannels));
                     }
-                    int numberOfChannels = switchChannelsResponse;
 
                     // Parse out the firmware version, if present
                     if (responseComponents.Length >= 4)
