@@ -156,11 +156,8 @@ namespace Cybevel.Hardware.Devices.Polarity
             // check if uninitialized
             deviceExceptionDelegate.ThrowExceptionIfUninitialized();
 
-            // get number of channels
-            int numberOfChannels = await GetNumberOfChannelsAsync();
-
-            // set number of channels
-            NumberOfChannels = numberOfChannels;
+            // get and set number of channels
+            NumberOfChannels = await GetNumberOfChannelsAsync();
 
             // set initialized flag
             IsInitialized = true;
