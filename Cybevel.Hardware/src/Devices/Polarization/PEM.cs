@@ -223,9 +223,8 @@ public partial class PEM : CybevelDevice, IPEM
         this.NumberOfDetectors = await this.powerMeterDelegate.GetNumberOfDetectorsAsync();
         // The detector list is fetched for the count just read, so the number of detectors and the
         // list agree after each refresh.
-        var detectors = await this.getDetectorsDelegate.GetDetectorsAsync(this.NumberOfDetectors);
         // Assigned through the field because Detectors has no setter.
-        this.detectors = detectors;
+        this.detectors = await this.getDetectorsDelegate.GetDetectorsAsync(this.NumberOfDetectors);
         this.Switches = await this.switchControllerDelegate.GetSwitchesAsync();
         // Fiber information is fixed here rather than queried from the device.
         this.Fiber = new FiberInformation(EFiberType.Panda, ECoreSize.Unknown);
