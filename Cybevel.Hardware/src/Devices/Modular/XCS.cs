@@ -129,9 +129,7 @@ namespace Cybevel.Hardware.Devices.Modular
          // list is replaced only after both queries succeed, so a failure leaves the previous list
          // in place.
          int numberOfModules = await moduleControllerDelegate.GetNumberOfModulesAsync().ConfigureAwait(false);
-         IReadOnlyList<IModule> modules = await getModulesDelegate.GetModulesAsync(numberOfModules).ConfigureAwait(false);
-
-         this.modules = modules;
+         this.modules = await getModulesDelegate.GetModulesAsync(numberOfModules).ConfigureAwait(false);
          IsInitialized = true;
       }
 
@@ -173,9 +171,7 @@ namespace Cybevel.Hardware.Devices.Modular
          // Same order as RefreshAsync: the count is read first, then the list is swapped in only
          // when both calls return.
          int numberOfModules = moduleControllerDelegate.GetNumberOfModules();
-         IReadOnlyList<IModule> modules = getModulesDelegate.GetModules(numberOfModules);
-
-         this.modules = modules;
+         this.modules = getModulesDelegate.GetModules(numberOfModules);
          IsInitialized = true;
       }
    }
