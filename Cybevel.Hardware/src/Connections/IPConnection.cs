@@ -65,7 +65,7 @@ internal partial class IPConnection: IConnection
             SendTimeout = this.Timeout,
             NoDelay = true
         };
-        Task tcpConnectTask = this.client.ConnectAsync(this.ipAddress.ToString(), this.port);
+        Task tcpConnectTask = this.client.ConnectAsync(this.ipAddress, this.port);
 
         // ConnectAsync takes no timeout, so it races a delay. On timeout the client is disposed,
         // which ends the pending connect.
