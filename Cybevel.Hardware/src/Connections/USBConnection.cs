@@ -109,7 +109,7 @@ internal class USBConnection : IConnection
     {
         // The retry wrapper is outside the lock. The reopen in HandleDeviceDisconnectAsync
         // therefore runs without holding visaLock.
-        string response = await OperationWithRetryAsync(async () =>
+        return await OperationWithRetryAsync(async () =>
         {
             await visaLock.WaitAsync();
             try {
@@ -120,8 +120,6 @@ internal class USBConnection : IConnection
                 visaLock.Release();
             }
         });
-        
-        return response;
     }
 
     [GenerateSyncMethod(Sync)]
@@ -473,7 +471,7 @@ internal class USBConnection : IConnection
 
     public string Query(string message)
     {
-        string response = OperationWithRetry(() =>
+        return OperationWithRetry(() =>
         {
             visaLock.Wait();
             try {
@@ -484,8 +482,6 @@ internal class USBConnection : IConnection
                 visaLock.Release();
             }
         });
-        
-        return response;
     }
 
     public IReadOnlyList<byte> QueryRaw(string message, int numberOfBytes)
