@@ -196,9 +196,7 @@ namespace Cybevel.Hardware.Devices.Backreflection
             }
             private set
             {
-                // The setter stores the value as a List<DeviceDetector>, which matches the list
-                // built in the constructor.
-                detectors = (List<DeviceDetector>)value;
+                detectors = value;
             }
         }
 
