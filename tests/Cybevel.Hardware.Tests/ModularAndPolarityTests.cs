@@ -71,15 +71,15 @@ public class ModularAndPolarityTests
             var powerMeter = (IOPMModule)mainframe.Modules[1];
             Assert.Equal(-12.34, powerMeter.ReadPower());
 
-            var source = ((ISourceModule)mainframe.Modules[2]).Sources;
-            source[0].TurnOnSource();
-            source[1].TurnOffSource();
+            var sources = ((ISourceModule)mainframe.Modules[2]).Sources;
+            sources[0].TurnOnSource();
+            sources[1].TurnOffSource();
             // The absolute power reads back in exponent form.
-            source[0].SetPowerLevel(37.5);
-            source[0].SetAbsolutePower(22.5);
-            Assert.Equal(ESourceState.On, source[0].GetSourceState());
-            Assert.Equal(37.5, source[0].GetPowerLevel());
-            Assert.Equal(22.5, source[0].GetAbsolutePower());
+            sources[0].SetPowerLevel(37.5);
+            sources[0].SetAbsolutePower(22.5);
+            Assert.Equal(ESourceState.On, sources[0].GetSourceState());
+            Assert.Equal(37.5, sources[0].GetPowerLevel());
+            Assert.Equal(22.5, sources[0].GetAbsolutePower());
 
             var relay = (ISwitchModule)mainframe.Modules[3];
             var switchTypes = new SwitchModuleTypeConverter();

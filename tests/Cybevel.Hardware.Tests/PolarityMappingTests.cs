@@ -102,11 +102,11 @@ public sealed class PolarityMappingTests : IDisposable
     [Fact]
     public async Task SimulatedRDPFactoryMapsPolarityOnSimulatedSystems()
     {
-        var devices = new SimulatedDeviceFactory();
+        var deviceFactory = new SimulatedDeviceFactory();
         var factory = new SimulatedRDPFactory();
 
         // RD-SP over a simulated RLM: camera settings, two cables mapped segmented, laser off through the RLM.
-        var rlm = devices.CreateSimulatedRLM("SRLM0001", [1310, 1550], 1, [1, 8]);
+        var rlm = deviceFactory.CreateSimulatedRLM("SRLM0001", [1310, 1550], 1, [1, 8]);
         rlm.Initialize();
         factory.ConfigureRDSPCreation(true);
         factory.ConfigureMappings([[2, 1, 4, 3, 5, 6, 7, 8], [4, 3, 2, 1, 5, 6, 7, 8]]);
@@ -138,7 +138,7 @@ public sealed class PolarityMappingTests : IDisposable
         }
 
         // One shot over a simulated 51-channel PTM (from 50 channels up the simulated run takes no time).
-        var ptm = devices.CreateSimulatedPTM("SPTM0001", 51);
+        var ptm = deviceFactory.CreateSimulatedPTM("SPTM0001", 51);
         ptm.Initialize();
         using (var rdp = factory.CreateRDP(ptm))
         {
@@ -238,16 +238,16 @@ public sealed class PolarityMappingTests : IDisposable
     [Fact]
     public async Task SimulatedFailureRollsGiveAWrongAnswerWhereThereIsOne()
     {
-        var devices = new SimulatedDeviceFactory();
+        var deviceFactory = new SimulatedDeviceFactory();
 
         // A single output mapped to 1 has no other wrong output: its failure is a missing one.
-        using var ptm = devices.CreateSimulatedPTM("SPTM0003", 1);
+        using var ptm = deviceFactory.CreateSimulatedPTM("SPTM0003", 1);
         ptm.Initialize();
         ptm.ConfigureFailureChance(100);
         Assert.Null(await Task.Run(() => ptm.MapOutput(1)).WaitAsync(TimeSpan.FromSeconds(10)));
 
         // A mapping is always changed by a failure, unless nothing in it can change.
-        var rlm = devices.CreateSimulatedRLM("SRLM0002", [1310], 1, [1, 2]);
+        var rlm = deviceFactory.CreateSimulatedRLM("SRLM0002", [1310], 1, [1, 2]);
         rlm.Initialize();
         var factory = new SimulatedRDPFactory();
         factory.ConfigureFailureChance(100);
