@@ -107,7 +107,7 @@ public static class StandInInstruments
 
     private static IReadOnlyList<StandInInstrument> LoadDefault()
     {
-        // A path named by the environment variable must exist: Load throws if it does not.
+        // A path named by the environment variable must exist: File.ReadAllText throws if it does not.
         var path = DefaultFilePath;
         var file = path == null ? null : ParseFile(File.ReadAllText(path));
         visaInstalled = file?.VisaInstalled ?? true;
