@@ -384,7 +384,7 @@ namespace Cybevel.Core.ModernWpf
             // Sorted by descending start position so the message is cut from the end. Each cut
             // then leaves the earlier positions unchanged, and each piece is inserted at the
             // front. Example: "see A and B" becomes "see ", A, " and ", B.
-            hyperlinkLocations.Sort((messageHyperlink1, messageHyperlink2) => messageHyperlink2.hyperlinkStartLocation.CompareTo(messageHyperlink1.hyperlinkStartLocation));
+            hyperlinkLocations.Sort((hyperlinkLocation1, hyperlinkLocation2) => hyperlinkLocation2.hyperlinkStartLocation.CompareTo(hyperlinkLocation1.hyperlinkStartLocation));
 
             foreach (MessageHyperlink messageHyperlink in hyperlinkLocations.Select(hyperlinkLocation => hyperlinkLocation.messageHyperlink))
             {
