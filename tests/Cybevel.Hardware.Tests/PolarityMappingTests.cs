@@ -70,11 +70,16 @@ public sealed class PolarityMappingTests : IDisposable
         var factory = new RDPFactory();
 
         // One shot with a PTM lighting each output in turn (sync twins: they wait for the camera thread).
-        ShowOutputs([2], [1], [4], [3]);
-        using (var rdp = factory.CreateRDP(OpenPTM(), [Camera]))
+        var ptm = OpenPTM();
+        using (var rdp = factory.CreateRDP(ptm, [Camera]))
         {
             rdp.Initialize();
             Assert.Equal(Camera.CameraSerialNumber, rdp.SerialNumber);
+            // A shot that fails hands the PTM back and stops the camera, so the next one starts afresh.
+            ShowOutputs([1, 2], [], [], []);
+            Assert.Throws<AmbientLightDetectedException>(() => rdp.MapPolarity(4));
+            Assert.Equal(EInteractionMode.Local, ptm.GetInteractionMode());
+            ShowOutputs([2], [1], [4], [3]);
             Assert.Equal(new int?[] { 2, 1, 4, 3 }, rdp.MapPolarity(4));
         }
 

@@ -801,8 +801,6 @@ namespace Cybevel.Hardware.Devices.Polarity
                 {
                     await detector.StopCameraLiveFeedAsync();
                 }
-                // The core is cleaned up only on the success path. An exception skips both
-                // stopping the cameras and this cleanup.
                 await rdpCore.CleanupImageCollectionAsync(cancellationToken);
             }
             catch (Exception)
@@ -810,6 +808,26 @@ namespace Cybevel.Hardware.Devices.Polarity
                 foreach (Mat detectorCombinedImage in detectorCombinedImages)
                 {
                     detectorCombinedImage.Dispose();
+                }
+                // A failed or cancelled collection also stops the cameras and cleans up the core.
+                // Errors from this are ignored, as in EndMappingPolarityAsync, so the collection's
+                // own exception is the one thrown.
+                foreach (RDPDetector detector in detectors)
+                {
+                    try
+                    {
+                        await detector.StopCameraLiveFeedAsync();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+                try
+                {
+                    await rdpCore.CleanupImageCollectionAsync(CancellationToken.None);
+                }
+                catch (Exception)
+                {
                 }
                 throw;
             }
