@@ -122,8 +122,8 @@ namespace Cybevel.Core.WPF.Converters
         }
 
         /// <summary>
-        /// Converts the <see cref="Boolean"/> values to one of the <see cref="Brush"/>es. If the input <see cref="Boolean"/> values are <see langword="true"/> and <see langword="false"/>, the method will
-        /// return the value of <see cref="TrueBrush"/>, <see cref="PrimaryFalseBrush"/> otherwise, and <see cref="SecondaryFalseBrush"/> if both are false.
+        /// Converts the <see cref="Boolean"/> values to one of the <see cref="Brush"/>es. If both input <see cref="Boolean"/> values are <see langword="true"/>, the method will
+        /// return the value of <see cref="TrueBrush"/>, <see cref="PrimaryFalseBrush"/> if only one is true, and <see cref="SecondaryFalseBrush"/> otherwise.
         /// </summary>
         /// <param name="values"><see cref="Boolean"/> values to check.</param>
         /// <param name="targetType">Not used.</param>
@@ -151,15 +151,14 @@ namespace Cybevel.Core.WPF.Converters
                 return DependencyProperty.UnsetValue;
             }
 
-            // The branches are checked in order: both true gives the true brush; a first value of
-            // false gives the primary brush whatever the second is; anything else gives the
-            // secondary brush. Example: (true, false) and (null, true) both give the secondary
-            // brush.
+            // The branches are checked in order: both true gives the true brush; one true value
+            // gives the primary brush; anything else gives the secondary brush. Example: (true,
+            // false) and (null, true) both give the primary brush, (false, false) the secondary.
             if (firstValue == true && secondValue == true)
             {
                 return trueBrush == null ? DependencyProperty.UnsetValue : trueBrush;
             }
-            else if (firstValue == false)
+            else if (firstValue == true || secondValue == true)
             {
                 return primaryFalseBrush == null ? DependencyProperty.UnsetValue : primaryFalseBrush;
             }

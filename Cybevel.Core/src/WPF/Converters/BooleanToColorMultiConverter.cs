@@ -43,8 +43,8 @@ namespace Cybevel.Core.WPF.Converters
         }
 
         /// <summary>
-        /// Converts the <see cref="Boolean"/> values to one of the defined <see cref="Color"/>s . If the input <see cref="Boolean"/> values are <see langword="true"/> and <see langword="false"/>, the method will
-        /// return the value of <see cref="TrueColor"/>, <see cref="PrimaryFalseColor"/> otherwise, and <see cref="SecondaryFalseColor"/> if both are false.
+        /// Converts the <see cref="Boolean"/> values to one of the defined <see cref="Color"/>s . If both input <see cref="Boolean"/> values are <see langword="true"/>, the method will
+        /// return the value of <see cref="TrueColor"/>, <see cref="PrimaryFalseColor"/> if only one is true, and <see cref="SecondaryFalseColor"/> otherwise.
         /// </summary>
         /// <param name="values"><see cref="Boolean"/> values to check.</param>
         /// <param name="targetType">Not used.</param>
@@ -65,20 +65,19 @@ namespace Cybevel.Core.WPF.Converters
             bool? secondValue = (bool?)values[1];
 
             // A single null value falls through; for example, (null, false) gives the secondary
-            // colour.
+            // colour and (null, true) the primary.
             if (firstValue == null && secondValue == null)
             {
                 return DependencyProperty.UnsetValue;
             }
 
-            // The first value decides between the primary and secondary colours: a first value of
-            // false gives the primary colour even if the second is true.
+            // One true value gives the primary colour; both false give the secondary colour.
             if (firstValue == true && secondValue == true)
             {
                 // Colours not set return default(Color), which is transparent black.
                 return trueColor;
             }
-            else if (firstValue == false)
+            else if (firstValue == true || secondValue == true)
             {
                 return primaryFalseColor;
             }
