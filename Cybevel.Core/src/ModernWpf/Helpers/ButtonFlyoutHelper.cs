@@ -1,6 +1,6 @@
 using ModernWpf.Controls;
 using ModernWpf.Controls.Primitives;
-using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -14,9 +14,10 @@ public static class ButtonFlyoutHelper
 {
     /// <summary>
     /// Maps each flyout to its button so the Opened and Closed handlers, which only receive the
-    /// flyout, can reach the button; an entry is added once per flyout and never removed.
+    /// flyout, can reach the button; an entry is added once per flyout and is held only as long as
+    /// the flyout is alive, so a closed window's buttons and flyouts can be collected.
     /// </summary>
-    private static readonly Dictionary<FlyoutBase, Button> flyoutButtonMap = [];
+    private static readonly ConditionalWeakTable<FlyoutBase, Button> flyoutButtonMap = new();
 
     public static readonly DependencyProperty IsOpenProperty =
         DependencyProperty.RegisterAttached(
@@ -111,7 +112,7 @@ public static class ButtonFlyoutHelper
         Button button = (Button)d;
         FlyoutBase flyout = FlyoutService.GetFlyout(button);
 
-        if (flyout != null && !flyoutButtonMap.ContainsKey(flyout))
+        if (flyout != null && !flyoutButtonMap.TryGetValue(flyout, out _))
         {
             flyoutButtonMap.Add(flyout, button);
             // Replays the change by hand for the first value, so a binding that starts as true
@@ -124,11 +125,13 @@ public static class ButtonFlyoutHelper
 
     private static void FlyoutBase_Opened(object sender, object e)
     {
-        SetIsOpen(flyoutButtonMap[(FlyoutBase)sender], true);
+        flyoutButtonMap.TryGetValue((FlyoutBase)sender, out Button? button);
+        SetIsOpen(button!, true);
     }
 
     private static void FlyoutBase_Closed(object sender, object e)
     {
-        SetIsOpen(flyoutButtonMap[(FlyoutBase)sender], false);
+        flyoutButtonMap.TryGetValue((FlyoutBase)sender, out Button? button);
+        SetIsOpen(button!, false);
     }
 }

@@ -13,7 +13,7 @@ public class ContentDialogHelper
             "IsOpen",
             typeof(bool),
             typeof(ContentDialogHelper),
-            new PropertyMetadata(false, OnIsOpenChanged, OnCoerceValue));
+            new PropertyMetadata(false, null, OnCoerceValue));
 
     public static bool GetIsOpen(ContentDialog contentDialog)
     {
@@ -45,8 +45,8 @@ public class ContentDialogHelper
     {
         ContentDialog contentDialog = (ContentDialog)d;
 
-        // Coercion applies the value every time it runs, so the dialog is shown or hidden from
-        // here as well as from the change callback.
+        // Coercion runs on every set, even one that does not change the value, so the dialog is
+        // shown or hidden from here alone; no change callback is registered to do it twice.
         OnIsOpenChanged(d, new DependencyPropertyChangedEventArgs(IsOpenProperty, false, baseValue));
 
         return baseValue;
